@@ -1,7 +1,9 @@
+using System.IO;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Unicode;
+using Serilog;
 
 namespace BradeNex.Framework.Config
 {
@@ -42,7 +44,7 @@ namespace BradeNex.Framework.Config
             Serilog.Log.Logger = new Serilog.LoggerConfiguration()
                 .MinimumLevel.Verbose()
                 .WriteTo.File(
-                    path: @".\Log\Log.txt",
+                    path: Path.Combine("Log", "Log.txt"),
                     restrictedToMinimumLevel: Serilog.Events.LogEventLevel.Verbose,
                     outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff }[{Level:u3}] {Message:lj}{NewLine}{Exception}",
                     encoding: Encoding.UTF8,

@@ -237,7 +237,7 @@ namespace BradeNex.Framework.Entity
         /// Translates the form title every time. Child controls are translated only if their text
         /// contains a CJK character in U+4E00–U+9FA5, and the walk recurses into nested containers.
         /// </summary>
-        public void BatchForm(Form form)
+        public void BatchForm(System.Windows.Forms.Form form)
         {
             form.Text = L(form.Text);
             for (int i = 0; i < form.Controls.Count; ++i)

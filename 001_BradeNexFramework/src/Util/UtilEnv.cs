@@ -15,9 +15,8 @@ namespace BradeNex.Framework.Util
         {
             get
             {
-                // This is the last segment after '\\' in the executable path.
-                string[] tt = Application.ExecutablePath.Split('\\');
-                return tt[tt.Length - 1];
+                // This is the last segment of the executable path.
+                return Path.GetFileName(Application.ExecutablePath);
             }
         }
 

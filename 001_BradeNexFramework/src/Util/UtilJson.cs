@@ -100,7 +100,7 @@ namespace BradeNex.Framework.Util
         /// </summary>
         /// <param name="htable">OrderedDictionary对象</param>
         /// <returns>Json字符串</returns>
-        public static string SerializeOrderedDictionary(System.Collections.Specialized.OrderedDictionary map)
+        public static string SerializeOrderedDictionary(this System.Collections.Specialized.OrderedDictionary map)
         { 
             return JsonSerializer.Serialize(map);
         }

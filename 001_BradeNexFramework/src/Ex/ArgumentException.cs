@@ -1,0 +1,9 @@
+namespace BradeNex.Framework.Ex
+{
+    /// <summary>
+    /// 参数错误。
+    /// </summary>
+    public class ArgumentException : System.ArgumentException
+    {
+    }
+}
