@@ -149,7 +149,7 @@ namespace PelleDor.Printers {
 
         public bool HandShake()
         {
-            var command = new ParameterizedCommand("WO", new ParameterData.WOParameterData(0, 2));
+            var command = new ParameterizedCommand("WO", new Commands.ParameterData.WOParameterData(0, 2));
             return command.execute(_connectionModule) != null;
         }
 
@@ -453,6 +453,11 @@ namespace PelleDor.Printers {
         public override IStatus GetStatus()
         {
             return _status;
+        }
+
+        public override ICommands GetGlobalCommands()
+        {
+            return new LanrotorCommands(_connectionModule);
         }
 
         /// <summary>
@@ -1019,7 +1024,7 @@ namespace PelleDor.Printers {
             SingleLabel bitmapLabel = new BitmapConverter(bitmap, 0, 0).ConvertToSingleLabel();
 
             var queue = new ConcurrentQueue<AbstractCommand>();
-            var extraWo = new ParameterizedCommand("WO", new ParameterData.WOParameterData(0, 2));
+            var extraWo = new ParameterizedCommand("WO", new Commands.ParameterData.WOParameterData(0, 2));
             var extraDs = new GeneralCommand("DS");
             var extraDt = new GeneralCommand("DT");
             var extraCut = new GeneralCommand("XT");
@@ -1070,7 +1075,7 @@ namespace PelleDor.Printers {
             }
 
             var queue = new ConcurrentQueue<AbstractCommand>();
-            var extraWo = new ParameterizedCommand("WO", new ParameterData.WOParameterData(0, 2));
+            var extraWo = new ParameterizedCommand("WO", new Commands.ParameterData.WOParameterData(0, 2));
             var extraDs = new GeneralCommand("DS");
             var extraDt = new GeneralCommand("DT");
             var extraCut = new GeneralCommand("XT");

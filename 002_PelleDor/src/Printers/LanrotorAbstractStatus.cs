@@ -77,6 +77,8 @@ namespace PelleDor.Printers
         public IStatusMap Root { get; set; }
         public EventHandler<Exception> RequestUpdateError { get; set; }
 
+        public abstract bool SetNotify(string id, bool notify);
+
         public List<StatusNodeBuilder> LeafNodes { get; set; }
         public List<StatusNodeBuilder> AllNodes { get; set; }
 
@@ -91,7 +93,7 @@ namespace PelleDor.Printers
 		public LanrotorAbstractStatus(LanrotorAbstractPrinter printer)
 		{
 			Printer = printer;
-			root = new StatusMapBuilder(IdRoot);
+			root = new StatusMapBuilder(IdRoot, null);
 
 			power = new StatusMapBuilder(IdPower, true);
 			root.AddNode(IdPower, power);
@@ -99,8 +101,8 @@ namespace PelleDor.Printers
 			power.AddNode(IdPowerConnected, powerConnected = new StatusFieldBuilder<bool?>(Join(IdPower, IdPowerConnected), true));
 			power.AddNode(IdBatteryType, batteryType = new StatusFieldBuilder<string>(Join(IdPower, IdBatteryType), true));
 
-			materials = new StatusArrayBuilder(IdMaterials);
-			povxMaterial = new StatusMapBuilder(Join(IdMaterials, IdPovxMaterial));
+			materials = new StatusArrayBuilder(IdMaterials, null);
+			povxMaterial = new StatusMapBuilder(Join(IdMaterials, IdPovxMaterial), null);
 			materials.AddNode(povxMaterial);
 			root.AddNode(IdMaterials, materials);
 			povxMaterial.AddNode(IdPaperType, paperType = new StatusFieldBuilder<MaterialTypeEnum>(Join(IdMaterials, IdPovxMaterial, IdPaperType), false));
@@ -156,7 +158,7 @@ namespace PelleDor.Printers
 			InitAllNodes();
 			RestoreStatusValues();
 			// Publishes a first snapshot so Root is never null once construction has finished.
-			Root = root.Build() as IStatusMap;
+			Root = root.Build(false) as IStatusMap;
 		}
 
 

@@ -11,7 +11,6 @@ namespace LabelManager2
     /// by DispId through IDispatch.
     /// </summary>
     [ComImport]
-    [TypeIdentifier]
     [DefaultMember("_Item")]
     [Guid("3624B9CB-9E5D-11D3-A896-00C04F324E22")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
@@ -47,7 +46,6 @@ namespace LabelManager2
     /// </summary>
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     [Guid("3624B9CE-9E5D-11D3-A896-00C04F324E22")]
     public interface Format
     {
@@ -96,7 +94,6 @@ namespace LabelManager2
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("_Value")]
     [Guid("3624B9E8-9E5D-11D3-A896-00C04F324E22")]
-    [TypeIdentifier]
     public interface Free
     {
         /// <summary>
@@ -165,7 +162,6 @@ namespace LabelManager2
     [DefaultMember("_Item")]
     [Guid("3624B9D3-9E5D-11D3-A896-00C04F324E22")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     public interface FreeVariables
     {
         /// <summary>
@@ -202,7 +198,6 @@ namespace LabelManager2
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("_Name")]
     [Guid("3624B9C6-9E5D-11D3-A896-00C04F324E22")]
-    [TypeIdentifier]
     public interface IDocument
     {
         [DispId(1)]
@@ -311,7 +306,6 @@ namespace LabelManager2
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [DefaultMember("_FullName")]
     [Guid("3624B9CC-9E5D-11D3-A896-00C04F324E22")]
-    [TypeIdentifier]
     public interface Printer
     {
         [DispId(1)]
@@ -354,7 +348,6 @@ namespace LabelManager2
     [ComImport]
     [Guid("3624B9EF-9E5D-11D3-A896-00C04F324E22")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     public interface PrinterSystem
     {
         /// <summary>
@@ -375,7 +368,6 @@ namespace LabelManager2
     [DefaultMember("_Item")]
     [Guid("3624B9CA-9E5D-11D3-A896-00C04F324E22")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     public interface Strings
     {
         [DispId(1)]

@@ -1,10 +1,8 @@
 namespace LabelManager2
 {
     /// <summary>
-    /// Embedded enum identified by type library GUID and full name, so values must stay as
-    /// declared.
+    /// Enum of the type library, so values must stay as declared.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier("3624B9C2-9E5D-11D3-A896-00C04F324E22", "LabelManager2.enumCounterBase")]
     public enum enumCounterBase
     {
         /// <summary>
@@ -20,7 +18,6 @@ namespace LabelManager2
         lppxBaseOctal = 8
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier("3624B9C2-9E5D-11D3-A896-00C04F324E22", "LabelManager2.enumKindOfPrinters")]
     public enum enumKindOfPrinters
     {
         /// <summary>

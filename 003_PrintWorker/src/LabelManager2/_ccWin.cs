@@ -1,7 +1,7 @@
 namespace LabelManager2
 {
     /// <summary>
-    /// COM type-embedding stub resolved by GUID at run time, so the GUID, dispatch IDs and BStr
+    /// COM interop type resolved by GUID at run time, so the GUID, dispatch IDs and BStr
     /// marshaling must match the registered type library exactly. Members are late-bound through
     /// IDispatch, so a wrong DispId fails only when called.
     /// </summary>
@@ -9,7 +9,6 @@ namespace LabelManager2
     [System.Reflection.DefaultMember("_Value")]
     [System.Runtime.InteropServices.Guid("3624B9DD-9E5D-11D3-A896-00C04F324E22")]
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
-    [System.Runtime.InteropServices.TypeIdentifier]
     public interface Variable
     {
         // Properties
@@ -33,7 +32,6 @@ namespace LabelManager2
     [System.Reflection.DefaultMember("_Item")]
     [System.Runtime.InteropServices.Guid("3624B9CF-9E5D-11D3-A896-00C04F324E22")]
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
-    [System.Runtime.InteropServices.TypeIdentifier]
     public interface Variables
     {
         // Methods

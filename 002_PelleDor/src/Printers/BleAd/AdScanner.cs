@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using PelleDor.AbstractsPrinters;
 using PelleDor.Status;
 using static System.Net.Mime.MediaTypeNames;
 

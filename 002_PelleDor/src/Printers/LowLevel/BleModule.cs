@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using PelleDor.AbstractsPrinters;
 using PelleDor.Commands;
 using PelleDor.Discovery;
 using PelleDor.LoggerUtils;

@@ -1,4 +1,3 @@
-using PelleDor.AbstractsPrinters;
 using PelleDor.Discovery;
 using PelleDor.Lables;
 

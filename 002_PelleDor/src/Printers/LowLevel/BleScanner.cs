@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using PelleDor.AbstractsPrinters;
 using PelleDor.Discovery;
 using PelleDor.LoggerUtils;
 using PelleDor.Printers.BleAd;

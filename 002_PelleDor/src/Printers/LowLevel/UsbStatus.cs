@@ -1,5 +1,3 @@
-using PelleDor.AbstractsPrinters;
-using PelleDor.Common;
 using PelleDor.Discovery;
 using PelleDor.LoggerUtils;
 using PelleDor.Status;
