@@ -12,27 +12,48 @@ using System.Drawing.Printing;
 namespace PdfiumViewer
 {
     /// <summary>
+    /// PDF旋转
+    /// </summary>
+    public enum PdfRotation
+    {
+        Rotate0,
+        Rotate90,
+        Rotate180,
+        Rotate270,
+    }
+
+    /// <summary>
+    /// 渲染选项（Transparent：保留透明背景，渲染结果本就如此）
+    /// </summary>
+    public enum PdfRenderFlags
+    {
+        None = 0,
+        Annotations = 1,
+        Grayscale = 8,
+        Transparent = 0x10000,
+    }
+
+    /// <summary>
+    /// 打印方式：CutMargin 按原大小从可打印区域左上角绘制；ShrinkToMargin 缩小到可打印区域内
+    /// </summary>
+    public enum PdfPrintMode
+    {
+        CutMargin,
+        ShrinkToMargin,
+    }
+
+    /// <summary>
     /// PDF文档
     /// </summary>
     public class PdfDocument
     {
-        /// <summary>
-        /// PDF旋转
-        /// </summary>
-        public enum PdfRotation
-        {
-            Rotate0,
-            Rotate90,
-            Rotate180,
-            Rotate181,
-        }
-
         private SizeF[] _pageSizes = new SizeF[0];
         private int _pageWidth;
         private int _pageHeight;
         private IDocReader _docReader;
         private int _printPageIndex = -1;
         private byte[] _content;
+        private PdfPrintMode _printMode = PdfPrintMode.CutMargin;
 
         private PdfDocument(string filename)
         {
@@ -73,8 +94,8 @@ namespace PdfiumViewer
                         //获取页码阅读器
                         var pageReader = _docReader.GetPageReader(i);
                         SizeF sizeF = new SizeF();
-                        sizeF.Width = (float)pageReader.GetPageWidthOriginal();
-                        sizeF.Height = (float)pageReader.GetPageHeightOriginal();
+                        sizeF.Width = (float)pageReader.GetPageWidth();
+                        sizeF.Height = (float)pageReader.GetPageHeight();
                         sizeFs.Add(sizeF);
                     }
                     _pageSizes = sizeFs.ToArray(); 
@@ -96,6 +117,12 @@ namespace PdfiumViewer
 
         }
 
+        public PrintDocument CreatePrintDocument(PdfPrintMode mode)
+        {
+            _printMode = mode;
+            return CreatePrintDocument();
+        }
+
         /// <summary>
         /// 这里打印
         /// </summary>
@@ -106,9 +133,9 @@ namespace PdfiumViewer
             //获取页阅读器
             var pageReader = _docReader.GetPageReader(_printPageIndex);
             ////获取页宽度
-            int width = pageReader.GetPageWidthOriginal();
+            int width = pageReader.GetPageWidth();
             //获取页高度
-            int height = pageReader.GetPageHeightOriginal();
+            int height = pageReader.GetPageHeight();
             //更新每像素的dpi
             width = (int)(width * e.Graphics.DpiX / 72);
             height = (int)(height * e.Graphics.DpiY / 72);
@@ -123,7 +150,18 @@ namespace PdfiumViewer
                 Bitmap bmp =new Bitmap(width, height,
                           PixelFormat.Format32bppArgb);
                 AddBytes(bmp, rawBytes);                
-                e.Graphics.DrawImageUnscaled(bmp, 0, 0);
+                bmp.SetResolution(e.Graphics.DpiX, e.Graphics.DpiY);
+                RectangleF area = e.PageSettings.PrintableArea;
+                float zoom = System.Math.Min(area.Width * e.Graphics.DpiX / 100 / width, area.Height * e.Graphics.DpiY / 100 / height);
+                if (_printMode == PdfPrintMode.ShrinkToMargin && zoom < 1)
+                {
+                    e.Graphics.PageUnit = GraphicsUnit.Pixel;
+                    e.Graphics.DrawImage(bmp, 0, 0, width * zoom, height * zoom);
+                }
+                else
+                {
+                    e.Graphics.DrawImageUnscaled(bmp, 0, 0);
+                }
                 if (_printPageIndex < PageCount - 1)
                 {
                     e.HasMorePages = true;
@@ -156,11 +194,15 @@ namespace PdfiumViewer
         /// <param name="dpiX"></param>
         /// <param name="dpiY"></param>
         /// <param name="rect"></param>
-        /// <param name="flags"></param>
+        /// <param name="forPrinting"></param>
         /// <returns></returns>
-        public Bitmap Render(int pageIndex, Graphics g, float dpiX, float dpiY, Rectangle rect, RenderFlags flags)
+        public Bitmap Render(int pageIndex, Graphics g, float dpiX, float dpiY, Rectangle rect, bool forPrinting)
         {
-            return Render(pageIndex, dpiX, dpiY, rect, flags);
+            // 页面铺满 rect
+            SizeF size = PageSizes[pageIndex];
+            Bitmap bmp = Render(pageIndex, rect.Width * 72f / size.Width, rect.Height * 72f / size.Height, rect, forPrinting ? RenderFlags.RenderForPrinting : RenderFlags.RenderAnnotations);
+            g.DrawImage(bmp, rect);
+            return bmp;
         }
 
         /// <summary>
@@ -171,12 +213,14 @@ namespace PdfiumViewer
         /// <param name="height"></param>
         /// <param name="dpiX"></param>
         /// <param name="dpiY"></param>
-        /// <param name="unkwown"></param>
+        /// <param name="rotate"></param>
         /// <param name="flags"></param>
         /// <returns></returns>
-        public Bitmap Render(int pageIndex, float width, float height, float dpiX, float dpiY, int unkwown, RenderFlags flags)
+        public Bitmap Render(int pageIndex, float width, float height, float dpiX, float dpiY, PdfRotation rotate, PdfRenderFlags flags)
         {
-            return Render(pageIndex, dpiX, dpiY, new Rectangle(0, 0, (int)width, (int)height), flags);
+            Bitmap bmp = Render(pageIndex, dpiX, dpiY, new Rectangle(0, 0, (int)width, (int)height), (RenderFlags)((int)flags & 0xFFFF));
+            bmp.RotateFlip((RotateFlipType)rotate);
+            return bmp;
         }
 
         /// <summary>
@@ -187,9 +231,9 @@ namespace PdfiumViewer
         /// <param name="dpiY"></param>
         /// <param name="flags"></param>
         /// <returns></returns>
-        public Bitmap Render(int pageIndex, float dpiX, float dpiY, RenderFlags flags)
+        public Bitmap Render(int pageIndex, float dpiX, float dpiY, PdfRenderFlags flags)
         {
-            return Render(pageIndex, dpiX, dpiY, new Rectangle(0, 0, 0, 0), flags);
+            return Render(pageIndex, dpiX, dpiY, new Rectangle(0, 0, 0, 0), (RenderFlags)((int)flags & 0xFFFF));
         }
 
         /// <summary>
@@ -241,9 +285,9 @@ namespace PdfiumViewer
             //获取页码阅读器
             var pageReader = this._docReader.GetPageReader(pageIndex);
             //获取页面宽度
-            int width = pageReader.GetPageWidthOriginal();
+            int width = pageReader.GetPageWidth();
             //获取页面高度
-            int height = pageReader.GetPageHeightOriginal();
+            int height = pageReader.GetPageHeight();
             //更新每像素的dpi
             width = (int)(width * dpiX / 72);
             height = (int)(height * dpiY / 72);
@@ -270,6 +314,38 @@ namespace PdfiumViewer
                 AddBytes(bmp, rawBytes);
                 return bmp;
             }
+        }
+
+        /// <summary>
+        /// 旋转页面（设置页面的旋转角度）
+        /// </summary>
+        public void RotatePage(int pageIndex, PdfRotation rotation)
+        {
+            Modify(doc => doc.Pages[pageIndex].Rotate = 90 * (int)rotation);
+        }
+
+        /// <summary>
+        /// 删除页面
+        /// </summary>
+        public void DeletePage(int pageIndex)
+        {
+            Modify(doc => doc.Pages.RemoveAt(pageIndex));
+        }
+
+        /// <summary>
+        /// 用 PDFsharp 修改文档内容，再重新打开
+        /// </summary>
+        private void Modify(System.Action<PdfSharp.Pdf.PdfDocument> edit)
+        {
+            MemoryStream ms = new MemoryStream();
+            using (var doc = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(_content), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify))
+            {
+                edit(doc);
+                doc.Save(ms);
+            }
+            Dispose();
+            _pageSizes = new SizeF[0];
+            init(ms.ToArray());
         }
 
         /// <summary>
@@ -337,11 +413,11 @@ namespace PdfiumViewer
         {
             this._content = fileContent;
             //打开要读取PDF的文档。
-            this._docReader = DocLib.Instance.GetDocReader(fileContent, new PageDimensions(288, 288));
+            this._docReader = DocLib.Instance.GetDocReader(fileContent, new PageDimensions(1.0));
             //获取特定页码信息和阅读器对象。
             var pageReader = this._docReader.GetPageReader(0);
-            this._pageWidth = pageReader.GetPageWidthOriginal();
-            this._pageHeight = pageReader.GetPageHeightOriginal();
+            this._pageWidth = pageReader.GetPageWidth();
+            this._pageHeight = pageReader.GetPageHeight();
         }
     }
 }

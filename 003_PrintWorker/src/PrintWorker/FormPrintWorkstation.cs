@@ -31,7 +31,6 @@ using PrintWorker.Service;
 using PrintWorker.Templet;
 using PrintWorker.PrintWorker;
 using PrintWorker.Job;
-using PrintWorker.Wps;
 using PrintWorker.LabelSoftware;
 using PrintWorker.VLabel;
 
@@ -201,7 +200,7 @@ namespace PrintWorker
 
             button2.Visible = false;
 
-            mnuDebug.Visible = ProjectConfig.IS_IXMELIX_PC;
+            mnuDebug.Visible = ProjectConfig.IS_DAVID_PC;
 
             //获取默认 Graphics
             Graphics graphics = Graphics.FromHwnd(this.Handle);
@@ -241,6 +240,8 @@ namespace PrintWorker
 
             if (ProjectConfig.IS_LAND)
             {
+                //启动HTTP监听（仅本机），供Land页面调用
+                HttpServer.StartWebServer();
             }
             else if (ProjectConfig.IS_CLOUD || ProjectConfig.IS_EMBEDDED || ProjectConfig.ClearScript)
             {
@@ -1152,18 +1153,7 @@ namespace PrintWorker
                     string actionName = "aups";
                     string url = ProjectConfig.BradeNexSV + $"/{actionName}/" + "api/print/pdf/getPWPrinterList";
 
-                    LocalPrintServer server = new LocalPrintServer();
-                    PrintQueueCollection printQueueCollection = server.GetPrintQueues();
-
-                    Dictionary<string, PrintQueue> queueDic = new Dictionary<string, PrintQueue>();
-                    HashMap map = new HashMap();
-                    foreach (PrintQueue printQueue in printQueueCollection)
-                    {
-                        queueDic.Add(printQueue.Name, printQueue);
-
-                        String state = GetPrinterState(queueDic[printQueue.Name]);
-                        map.Add(printQueue.Name, state);
-                    }
+                    HashMap map = GetPrinterStates();
 
                     url = ProjectConfig.BradeNexSV + $"/{actionName}/" + "api/print/pdf/uploadPWPrinterList";
                     HashMap data = new HashMap { { "tenantId", ProjectConfig.TENANT_ID }, { "printWorkerId", ProjectConfig.PRINT_WORKER_ID }, { "printerState", map } };
@@ -1176,6 +1166,26 @@ namespace PrintWorker
                 Log.Error(ex);
             }
             timerPrinterState.Enabled = true;
+        }
+
+        /// <summary>
+        /// System.Printing（WPF）在Mono下不存在：单独成方法，加载失败的异常由调用处的try捕获
+        /// </summary>
+        private static HashMap GetPrinterStates()
+        {
+            LocalPrintServer server = new LocalPrintServer();
+            PrintQueueCollection printQueueCollection = server.GetPrintQueues();
+
+            Dictionary<string, PrintQueue> queueDic = new Dictionary<string, PrintQueue>();
+            HashMap map = new HashMap();
+            foreach (PrintQueue printQueue in printQueueCollection)
+            {
+                queueDic.Add(printQueue.Name, printQueue);
+
+                String state = GetPrinterState(queueDic[printQueue.Name]);
+                map.Add(printQueue.Name, state);
+            }
+            return map;
         }
 
         public static void UploadPrintWorkerVersion()

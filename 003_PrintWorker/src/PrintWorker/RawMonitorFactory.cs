@@ -22,7 +22,7 @@ namespace PrintWorker
         /// </summary>
         /// <param name="printerName"></param>
         /// <param name="job"></param>
-        public static void AddPrintTask(String printerName, PrintWorker.Job.JobBase job)
+        public static void AddPrintTask(String printerName, global::PrintWorker.Job.JobBase job)
         {
             try
             {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using Dalreza.BradenexBarcode;
-using BradeNex.Framework.Code;
 using BradeNex.Framework.Util;
 using PdfSharp.Drawing;
 using ZXing.OneD;
@@ -21,7 +20,7 @@ namespace Bradenex.BradenexBarcode
         /// <summary>
         /// One encoder is created lazily in Encoder and shared by all calls.
         /// </summary>
-        private static EAN8Writer_byZ encoder;
+        private static EAN8Writer encoder;
         
         /// <summary>
         /// 绘制Alis.Web.Framework2.Barcode.EAN8D条码
@@ -207,13 +206,13 @@ namespace Bradenex.BradenexBarcode
             }
         }
 
-        private static EAN8Writer_byZ Encoder
+        private static EAN8Writer Encoder
         {
             get
             {
                 if (encoder == null)
                 {
-                    encoder = new EAN8Writer_byZ();
+                    encoder = new EAN8Writer();
                 }
                 return encoder;
             }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using Dalreza.BradenexBarcode;
-using BradeNex.Framework.Code;
 using BradeNex.Framework.Util;
 using PdfSharp.Drawing;
 using System.Text;

@@ -3,7 +3,6 @@ using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
 using PrintWorker.VLabel;
 using PdfSharp.Drawing;
-using PrintWorker.DBEvent;
 using System;
 using System.Collections;
 using System.Collections.Specialized;
@@ -13,7 +12,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using PrintWorker.BradenexBarcode;
-using PrintWorker.BradenexTools;
 
 namespace Bradenex.VLabel
 {

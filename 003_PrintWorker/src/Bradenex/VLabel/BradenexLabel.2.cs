@@ -1,6 +1,5 @@
 using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
-using BradeNex.Framework.WindowsAPI;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PrintWorker.Job;
@@ -20,7 +19,7 @@ using ZXing.Common;
 
 namespace Bradenex.VLabel
 {
-    public class BradenexLabel : BaseLabel
+    public partial class BradenexLabel : BaseLabel
     {
         public void Print(PrintWorker.Job.JobVLabel job)
         {
@@ -61,28 +60,28 @@ namespace Bradenex.VLabel
             {
                 Rotate = Job.Rotate;
             }
-            if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToDesktop))
+            if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToDesktop))
             {
                 dpiX = job.EntityReq.GetInt("printerDpi", (int)dpiX);
                 dpiY = dpiX;
                 threshoding = (byte)job.EntityReq.GetInt("threshoding", threshoding);
                 PrintToDesktop(job.Id, true);
             }
-            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToPDFSharp))
+            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToPDFSharp))
             {
-                string filename = Path.Combine(PrintWorker.Config.ProjectConfig.PATH_MASO_IMG_DESKTOP, "always.pdf");
+                string filename = Path.Combine(PrintWorker.Config.ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "always.pdf");
                 if (File.Exists(filename))
                 {
                     File.Delete(filename);
                 }
                 PrintToPDFSharp(job.Id, filename);
             }
-            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToImage))
+            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToImage))
             {
                 job.Format1bppIndexed = true;
                 PrintToImages(job.Id, job.Fullname, ImageFormat.Bmp);
             }
-            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToBase64))
+            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToBase64))
             {
                 if (bgColor != null && bgColor.Trim().Length > 0)
                 {
@@ -90,7 +89,7 @@ namespace Bradenex.VLabel
                 }
                 PrintToBase64(job.Id);
             }
-            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToBase64_1))
+            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToBase64_1))
             {
                 string id = DateTime.Now.Ticks.ToString();
                 string imgDir = Path.Combine(Application.StartupPath, id);
@@ -295,17 +294,17 @@ namespace Bradenex.VLabel
                     Log.Error(ex);
                 }
             }
-            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_TSPL))
+            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_TSPL))
             {
                 if (!landscape)
                 {
                     Console.WriteLine("start PrintToTSPLs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
-                    List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_TSPL);
+                    List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_TSPL);
                     Console.WriteLine("finish PrintToTSPLs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
                     string bytesBase64String = images[0];
                     if (PrintWorker.Config.ProjectConfig.IS_DEVELOPER_PC)
                     {
-                        File.WriteAllBytes(UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_MASO_IMG_DESKTOP, "m.tspl"), Convert.FromBase64String(bytesBase64String));
+                        File.WriteAllBytes(UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "m.tspl"), Convert.FromBase64String(bytesBase64String));
                     }
                     List<string> images0 = new List<string>() { bytesBase64String };
                     PrintWorker.Job.JobStatus.JobImage(Job.Id, images0);
@@ -386,17 +385,17 @@ namespace Bradenex.VLabel
                     }
                 }
             }
-            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_ZPL))
+            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_ZPL))
             {
                 Console.WriteLine("start PrintToZPLs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
-                List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_ZPL);
+                List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_ZPL);
                 Console.WriteLine("finish PrintToZPLs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
                 string bytesBase64String = images[0];
                 PrintWorker.Job.JobStatus.JobImage(Job.Id, images);
                 PrintWorker.Job.JobBase.AddRipeData(Job.Id, "0,0");
                 uploadPrintResult();
             }
-            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_CPCL))
+            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_CPCL))
             {
                 string id = DateTime.Now.Ticks.ToString();
                 string startUpPath = Application.StartupPath.EndsWith("\\") ? Application.StartupPath : Application.StartupPath + "\\";
@@ -420,17 +419,17 @@ namespace Bradenex.VLabel
                 string send = Convert.ToBase64String(Encoding.UTF8.GetBytes(str.ToString()));
                 if (PrintWorker.Config.ProjectConfig.IS_DEVELOPER_PC)
                 {
-                    File.WriteAllText(BradeNex.Framework.Util.UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_MASO_IMG_DESKTOP, "m.cpcl"), send);
+                    File.WriteAllText(BradeNex.Framework.Util.UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "m.cpcl"), send);
                 }
                 List<string> images = new List<string>() { send };
                 PrintWorker.Job.JobStatus.JobImage(Job.Id, images);
                 PrintWorker.Job.JobBase.AddRipeData(Job.Id, width.ToString() + "," + height.ToString());
                 uploadPrintResult();
             }
-            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_DP))
+            else if (job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_DP))
             {
                 Console.WriteLine("start PrintToDPs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
-                List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_DP);
+                List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_DP);
                 Console.WriteLine("finish PrintToDPs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
                 string bytesBase64String = images[0];
                 string filename = job.Fullname;
@@ -444,7 +443,7 @@ namespace Bradenex.VLabel
                 PrintWorker.Job.JobBase.AddRipeData(Job.Id, "0,0");
                 uploadPrintResult();
             }
-            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.MasoPrintToPDF_1))
+            else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToPDF_1))
             {
                 int Rotate = Job.Rotate;
                 bool landscape = this.landscape;
@@ -573,7 +572,7 @@ namespace Bradenex.VLabel
                 string deviceDriverName = PrintWorker.Printer.UtilPrinterDriver.GetDriverName(this.printerName0);
 
                 bool oRfidWritable = false;
-                string printFile = PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_PPLE;
+                string printFile = PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_PPLE;
                 if (deviceDriverName != null && (deviceDriverName.IndexOf("postek", StringComparison.OrdinalIgnoreCase) >= 0 || deviceDriverName.IndexOf("ZDesigner", StringComparison.OrdinalIgnoreCase) >= 0 || deviceDriverName.IndexOf("Zebra", StringComparison.OrdinalIgnoreCase) >= 0 || deviceDriverName.IndexOf("XT3000", StringComparison.OrdinalIgnoreCase) >= 0))
                 {
                     for (int i = 0; i < this.elements.Length; i++)
@@ -588,11 +587,11 @@ namespace Bradenex.VLabel
                     }
                     if (deviceDriverName.IndexOf("postek", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        printFile = PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_PPLE;
+                        printFile = PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_PPLE;
                     }
                     else
                     {
-                        printFile = PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_ZPL;
+                        printFile = PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_ZPL;
                     }
                 }
 
@@ -615,7 +614,7 @@ namespace Bradenex.VLabel
                         byte[] bytes = temp.ToArray();
                         if (PrintWorker.Config.ProjectConfig.IS_DEVELOPER_PC)
                         {
-                            File.WriteAllBytes(UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_MASO_IMG_DESKTOP, string.Format("mzpl_{0}.code", i)), bytes);
+                            File.WriteAllBytes(UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, string.Format("mzpl_{0}.code", i)), bytes);
                         }
                         
                         PrintWorker.PrintWorker.RawPrinterHelper.SendBytesToPrinter(this.printerName0, bytes);
@@ -705,7 +704,7 @@ namespace Bradenex.VLabel
                                 Job.RipeData = rd;
                                 page = 0;
                                 pages = c0;
-                                List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.MasoPrintToBlueTooth_ZPL);
+                                List<string> images = PrintToSets(Job.Id, PrintWorker.Config.ProjectConfig.ValdalioPrintToBlueTooth_ZPL);
                                 Console.WriteLine("finish PrintToZPLs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
                                 string bytesBase64String = images[0];
                                 PrintWorker.PrintWorker.RawPrinterHelper.SendBytesToPrinter(this.printerName0, Convert.FromBase64String(bytesBase64String));
@@ -831,7 +830,7 @@ namespace Bradenex.VLabel
                             PrintData(size, job, this.printerName0);
                         }
                     }
-                    if (job.RawData != null && job.RawData.Count > 100)
+                    if (job.RawData != null && job.RawData.Count > 100 && Environment.OSVersion.Platform == PlatformID.Win32NT)
                     {
                         string com = System.Environment.MachineName;
                         System.Diagnostics.Process.Start("rundll32.exe", "printui.dll,PrintUIEntry /o /n\\\\" + com + "\\\\\"" + this.printerName0.Replace("\"", "") + "\"");

@@ -13,36 +13,20 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Threading;
 using BradeNex.Framework.Misc;
-using BradeNex.Framework.Print;
-using BradeNex.Framework.Print.Preview;
 using BradeNex.Framework.Util;
-using BradeNex.PDF;
 using PrintWorker;
-using client;
-using com.google.zxing;
 using Dalreza.Config;
 using BradeNex.Framework.Data;
-using SDK.NET;
-using Model.Launch;
-using View.launch;
-using BradeNex.Framework.UI.NPOIExcelAid;
 
-using BradeNex.Framework.Data.SQLServer;
 using System.Data;
 using System.Data.SqlClient;
-using PrintWorker.Land.Config;
-using BradeNex.Framework.Misc.Event;
-using BradeNex.Framework.Misc.Background;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using Microsoft.Data.Sqlite;
 using System.Data.Common;
-using BradeNex.Framework.Data.NTS;
-using PrintWorker.Land.DMS;
 using PrintWorker.Config;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
-using PrintWorker.Land.Default.Domain;
 using System.Timers;
 
 using PrintWorker.VLabel;
@@ -762,7 +746,7 @@ namespace Bradenex.VLabel
             {
                 try
                 {
-                    String fs = UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_MASO_IMG_DESKTOP, "MASO.pdf");
+                    String fs = UtilFile.Combine(PrintWorker.Config.ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "MASO.pdf");
                     int q = 600;
                     while (!File.Exists(fs))
                     {

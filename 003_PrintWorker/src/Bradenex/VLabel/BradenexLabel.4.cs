@@ -1,5 +1,3 @@
-using BradeNex.Framework.Bean;
-using BradeNex.Framework.Configuration;
 using BradeNex.Framework.Http;
 using BradeNex.Framework.Util;
 using Microsoft.ClearScript;
@@ -18,7 +16,6 @@ using System.Text;
 using PrintWorker.Cloud;
 using PrintWorker.Config;
 using PrintWorker.Land;
-using PrintWorker.Land.Custom;
 
 namespace Bradenex.VLabel
 {

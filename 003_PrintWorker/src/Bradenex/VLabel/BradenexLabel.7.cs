@@ -349,8 +349,8 @@ namespace Bradenex.VLabel
             // converted to PDF points.
             PdfSharp.Drawing.XRect rect = new PdfSharp.Drawing.XRect(0, 0, GetPDFPoint(position.Width), GetPDFPoint(position.Height));
             PdfSharp.Drawing.XStringFormat format = new PdfSharp.Drawing.XStringFormat();
-            format.Alignment = elText.Format.Alignment;
-            format.LineAlignment = elText.Format.LineAlignment;
+            format.Alignment = (PdfSharp.Drawing.XStringAlignment)elText.Format.Alignment;
+            format.LineAlignment = (PdfSharp.Drawing.XLineAlignment)elText.Format.LineAlignment;
             PdfSharp.Drawing.XMatrix m;
             if (isScale)//用于缩放
             {

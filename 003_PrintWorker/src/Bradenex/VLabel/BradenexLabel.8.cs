@@ -83,8 +83,8 @@ namespace Bradenex.VLabel
             //不分格的打印
             format = new XStringFormat()
             {
-                Alignment = elText.Format.Alignment,
-                LineAlignment = elText.Format.LineAlignment
+                Alignment = (XStringAlignment)elText.Format.Alignment,
+                LineAlignment = (XLineAlignment)elText.Format.LineAlignment
             };
 
             string tmpValue;

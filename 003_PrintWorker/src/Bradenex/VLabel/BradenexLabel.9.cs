@@ -8,15 +8,12 @@ using System.Collections.Generic;
 using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
 using BradeNex.Framework.Data;
-using BradeNex.Framework.Dialog;
-using BradeNex.Framework.Infra;
 using ZXing;
 using ZXing.Common;
 using PdfSharp;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
 
-using BradenexHandler;
 
 namespace Bradenex.VLabel
 {

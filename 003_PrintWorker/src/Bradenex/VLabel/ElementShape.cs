@@ -2,9 +2,6 @@ using BradeNex.Framework.Util;
 using System;
 using System.Text;
 using System.Drawing;
-using BradeNex.Framework.Core;
-using BradeNex.Framework.Core.Http.Entity;
-using BradeNex.Framework.Message;
 using BradeNex.Framework.Misc;
 
 namespace Bradenex.VLabel

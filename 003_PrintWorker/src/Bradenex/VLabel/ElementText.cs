@@ -1,9 +1,6 @@
 using BradeNex.Framework.Util;
 using System;
 using System.Text;
-using BradeNex.Framework.Core;
-using BradeNex.Framework.Core.Http.Entity;
-using BradeNex.Framework.Message;
 using BradeNex.Framework.Misc;
 using System.Drawing;
 using System.Text.RegularExpressions;

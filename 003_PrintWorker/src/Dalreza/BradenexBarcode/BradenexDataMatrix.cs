@@ -28,7 +28,7 @@ namespace Dalreza.BradenexBarcode
                 // The engine gets file loading and full host access before both script files are
                 // compiled together. barcoderaw.js is appended after bwip-js so that it can call
                 // into it.
-                var jsEngine = PrintWorker.ClearScript.JsEnginePool.GetEngine();
+                var jsEngine = global::PrintWorker.ClearScript.JsEnginePool.GetEngine();
                 jsEngine.DocumentSettings.AccessFlags = Microsoft.ClearScript.DocumentAccessFlags.EnableFileLoading;
                 jsEngine.DefaultAccess = Microsoft.ClearScript.ScriptAccess.Full;
                 var path = UtilFile.Combine(Application.StartupPath, "data\\Res");
@@ -166,7 +166,7 @@ namespace Dalreza.BradenexBarcode
                 {
                     { EncodeHintType.DATA_MATRIX_SHAPE,shape},
                     { EncodeHintType.CHARACTER_SET,characterSet},
-                    { EncodeHintType.GIVE_FNC1,isGS1}
+                    { EncodeHintType.GS1_FORMAT,isGS1}
                 };
 
                 if (UtilString.Equals(shape, "FORCE_SQUARE"))
@@ -234,7 +234,7 @@ namespace Dalreza.BradenexBarcode
             {
                 { EncodeHintType.DATA_MATRIX_SHAPE,shape},
                 { EncodeHintType.CHARACTER_SET,characterSet},
-                { EncodeHintType.GIVE_FNC1,isGS1}
+                { EncodeHintType.GS1_FORMAT,isGS1}
             };
 
             if (UtilString.Equals(shape, "FORCE_SQUARE"))

@@ -53,7 +53,7 @@ namespace Dalreza.BradenexBarcode
 				}
 				else
 				{
-					QRCode qrCode = Encoder_byZ.encode(value, level, dictionary);
+					QRCode qrCode = Encoder.encode(value, level, dictionary);
 					ByteMatrix matrix = qrCode.Matrix;
 					if (meet)
 					{
@@ -109,7 +109,7 @@ namespace Dalreza.BradenexBarcode
 				}
 				else
 				{
-					QRCode qrCode = Encoder_byZ.encode(value, level, dictionary);
+					QRCode qrCode = Encoder.encode(value, level, dictionary);
 					ByteMatrix matrix = qrCode.Matrix;
 					result = Barcode2D.DrawMatrix(g, dpi, matrix, x, y, w, h, textAlign, verticalAlign, textPosition, colorType, blackColor, blackColor1, colorMode, elImage, whiteColor, minLineWidthPixel * MF);
 				}

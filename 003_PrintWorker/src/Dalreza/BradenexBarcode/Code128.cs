@@ -42,7 +42,7 @@ namespace Dalreza.BradenexBarcode
             // compact-mode hint is added.
             if (!UtilString.Equals(type, "AUTO") && !UtilString.Equals(type, ""))
             {
-                barCodeHint.Add(EncodeHintType.CODE128_COMPACT_MODE, type);
+                barCodeHint.Add(EncodeHintType.FORCE_CODE_SET, type);
             }
 
             try
@@ -65,10 +65,10 @@ namespace Dalreza.BradenexBarcode
                     return;
                 }
                 //使用ZXing中绘制一维码Writer来绘制编码后结果
-                Code128Writer_byZ bcWriter = new Code128Writer_byZ();
+                Code128Writer bcWriter = new Code128Writer();
                 // Each element is one module, where true is a bar and false is a space; DrawLine
                 // turns runs of equal modules into bars.
-                bool[] blackWhite = bcWriter.encodeForBradenex(value, barCodeHint);
+                bool[] blackWhite = bcWriter.encode(value, barCodeHint);
                 //画线部分
                 DrawLine(g, blackWhite, x, y, w, h, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
             }
@@ -92,7 +92,7 @@ namespace Dalreza.BradenexBarcode
             };
             if (!UtilString.Equals(type, "AUTO") && !UtilString.Equals(type, ""))
             {
-                barCodeHint.Add(EncodeHintType.CODE128_COMPACT_MODE, type);
+                barCodeHint.Add(EncodeHintType.FORCE_CODE_SET, type);
             }
 
             try
@@ -111,8 +111,8 @@ namespace Dalreza.BradenexBarcode
                     return;
                 }
                 //使用ZXing中绘制一维码Writer来绘制编码后结果
-                Code128Writer_byZ bcWriter = new Code128Writer_byZ();
-                bool[] blackWhite = bcWriter.encodeForBradenex(value, barCodeHint);
+                Code128Writer bcWriter = new Code128Writer();
+                bool[] blackWhite = bcWriter.encode(value, barCodeHint);
                 //画线部分
                 DrawLine(g, dpi, blackWhite, x, y, w, h, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
             }

@@ -12,7 +12,7 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(Graphics g, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code39Writer_byZ code39Writer_byZ = new Code39Writer_byZ();
+			Code39Writer code39Writer_byZ = new Code39Writer();
 			bool[] code = code39Writer_byZ.encode(barcode);
 			Barcode1D.DrawLine(g, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
@@ -22,7 +22,7 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(XGraphics g, float dpi, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code39Writer_byZ code39Writer_byZ = new Code39Writer_byZ();
+			Code39Writer code39Writer_byZ = new Code39Writer();
 			bool[] code = code39Writer_byZ.encode(barcode);
 			Barcode1D.DrawLine(g, dpi, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}

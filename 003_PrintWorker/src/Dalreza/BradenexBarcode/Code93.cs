@@ -11,7 +11,7 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(Graphics g, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code93Writer_byZ code93Writer_byZ = new Code93Writer_byZ();
+			Code93Writer code93Writer_byZ = new Code93Writer();
 			bool[] code = code93Writer_byZ.encode(barcode);
 			Barcode1D.DrawLine(g, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
@@ -20,7 +20,7 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(XGraphics g, float dpi, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code93Writer_byZ code93Writer_byZ = new Code93Writer_byZ();
+			Code93Writer code93Writer_byZ = new Code93Writer();
 			bool[] code = code93Writer_byZ.encode(barcode);
 			Barcode1D.DrawLine(g, dpi, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}

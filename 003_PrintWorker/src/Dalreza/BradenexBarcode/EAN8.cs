@@ -12,7 +12,7 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(Graphics g, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			OneDimensionalCodeWriter ean8Writer = new EAN8Writer_byZ();
+			OneDimensionalCodeWriter ean8Writer = new EAN8Writer();
 			bool[] code = ean8Writer.encode(barcode);
 			Barcode1D.DrawLine(g, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}

@@ -20,7 +20,7 @@ namespace Dalreza.BradenexBarcode
 			{
 				barcode += UtilBradenexLabel.GetChecksumEAN(barcode);
 			}
-			ITFWriter_byZ itfWriter = new ITFWriter_byZ();
+			ITFWriter itfWriter = new ITFWriter();
 			bool[] code = itfWriter.encode(barcode);
 			Barcode1D.DrawLine(g, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
@@ -34,7 +34,7 @@ namespace Dalreza.BradenexBarcode
 			{
 				barcode += UtilBradenexLabel.GetChecksumEAN(barcode);
 			}
-			ITFWriter_byZ itfWriter = new ITFWriter_byZ();
+			ITFWriter itfWriter = new ITFWriter();
 			bool[] code = itfWriter.encode(barcode);
 			Barcode1D.DrawLine(g, dpi, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}

@@ -11,10 +11,11 @@ using PrintWorker.Printer;
 using PrintWorker.Templet;
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Threading;
 using System.Text.Json;
 
-namespace Dalreza.PrintWorker
+namespace PrintWorker
 {
     /// <summary>
     /// One monitor per printer: a dedicated thread drains this printer's queue one job at a time,
@@ -245,7 +246,7 @@ namespace Dalreza.PrintWorker
         }
 
         // 专用打印机驱动
-        private void ExecPrintTask_DedicatedPrinter(BradenexPrinter dPrinter, List<HashMap> listData, TempletBase templet)
+        private void ExecPrintTask_DedicatedPrinter(BradenexPrinter dPrinter, List<OrderedDictionary> listData, TempletBase templet)
         {
             TempletVLabel t = (TempletVLabel)templet;
             // The template content is JSON whose "fields" entry is itself a JSON string mapping
@@ -265,17 +266,17 @@ namespace Dalreza.PrintWorker
             }
         }
 
-        private void FormatData(List<HashMap> listData, HashMap mapField)
+        private void FormatData(List<OrderedDictionary> listData, HashMap mapField)
         {
             HashMap mapSystemFormat = new HashMap();
 
             // Only the first row decides which fields get date formatting. An empty list throws
             // here, and a field missing from a later row throws in the loop below.
-            HashMap hm = listData[0];
+            OrderedDictionary hm = listData[0];
             foreach (string key in mapField.Keys)
             {
                 HashMap value = UtilJson.DeserializeToHashMap(mapField[key].ToString());
-                if (hm.ContainsKey(key))
+                if (hm.Contains(key))
                 {
                     // A field qualifies only when its type is "date" and its rule_date_format is
                     // present and non-empty.

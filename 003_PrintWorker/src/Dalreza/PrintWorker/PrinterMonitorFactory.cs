@@ -7,7 +7,7 @@ using System.ComponentModel.Design;
 using BradeNex.Framework.Misc;
 using PrintWorker.Job;
 
-namespace Dalreza.PrintWorker
+namespace PrintWorker
 {
     /// <summary>
     /// Creates and keeps one PrinterMonitor per printer name. Monitors are created on first use and

@@ -1,7 +1,6 @@
 namespace PrintWorker.ALabel
 {
     using BradeNex.Framework.Util;
-    using PrintWorker.Job;
     using System.Runtime.InteropServices;
 
     /// <summary>

@@ -1,12 +1,13 @@
 namespace PrintWorker.BarTender
 {
     using BradeNex.Framework.Util;
-    using PrintWorker.Job;
-    using PrintWorker.Templet;
+    using global::PrintWorker.Job;
+    using global::PrintWorker.Templet;
     using Seagull.BarTender.Print;
     using System;
     using System.Drawing;
     using System.Drawing.Printing;
+    using System.IO;
     using System.Runtime.ExceptionServices;
     using System.Text;
     using System.Windows.Forms;
@@ -118,6 +119,37 @@ namespace PrintWorker.BarTender
             fileName = UtilFile.Combine(str, job.Id.ToString() + "_" + str3 + ".png");
             this.picPreview.BackgroundImage = Image.FromFile(fileName);
             Application.DoEvents();
+        }
+
+        /// <summary>
+        /// 执行带模板的打印任务：任务数据作为模板的CSV数据源，载入模板，显示摘要和预览，需要时打印。
+        /// </summary>
+        public void PrintJob(JobBT job)
+        {
+            this.FLAG_RUNNING = true;
+            LabelFormatDocument document = null;
+            try
+            {
+                base.Show();
+                File.Copy(job.CsvFile, job.Templet.DiskCsv, true);
+                document = this.LoadTemplet(job.Templet);
+                this.ShowSummary(job.Templet, job);
+                this.PreviewJob(document, job);
+                if (job.FLAG_PRINT)
+                {
+                    document.PrintSetup.PrinterName = job.PrinterName;
+                    document.Print();
+                }
+            }
+            catch (Exception exception)
+            {
+                Log.Error(exception);
+            }
+            finally
+            {
+                document?.Close(SaveOptions.DoNotSaveChanges);
+                this.FLAG_RUNNING = false;
+            }
         }
 
         [HandleProcessCorruptedStateExceptions]

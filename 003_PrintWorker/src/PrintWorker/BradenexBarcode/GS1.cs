@@ -1,4 +1,3 @@
-using PrintWorker.Util;
 using BradeNex.Framework.Util;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

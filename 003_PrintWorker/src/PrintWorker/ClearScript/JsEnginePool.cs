@@ -40,7 +40,7 @@ namespace PrintWorker.ClearScript
         {
             if (pool == null)
             {
-                int gC = ProjectConfig.IS_IXMELIX_PC ? 2 : 0;
+                int gC = ProjectConfig.IS_DAVID_PC ? 2 : 0;
                 Init(gC);
             }
             return pool.Get();

@@ -111,6 +111,11 @@ namespace PrintWorker.Cloud
 
         private void webView2Cloud_CoreWebView2InitializationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2InitializationCompletedEventArgs e)
         {
+            if (!e.IsSuccess)
+            {//缺少WebView2 Runtime
+                Log.Error(e.InitializationException);
+                return;
+            }
             if (!CloudConfig.isDebug)
             {
                 webView2Cloud.CoreWebView2.Settings.IsZoomControlEnabled = false;

@@ -171,7 +171,7 @@ namespace PrintWorker.Cloud
                 this.pctThumb4.Visible = false;
                 this.pctThumb5.Visible = false;
                 // Stops early on the last page, so any thumbnails past the end stay hidden.
-                for (int i = 0; (i + this.startPage) < this.pdfDocument.PageCount && i < PrintWorker.Cloud.FormPrintPDF.THUMB_COUNT; i++)
+                for (int i = 0; (i + this.startPage) < this.pdfDocument.PageCount && i < global::PrintWorker.Cloud.FormPrintPDF.THUMB_COUNT; i++)
                 {
                     Image img = this.pdfDocument.Render(i + startPage, width, height, 144f, 144f, PdfRotation.Rotate0, PdfRenderFlags.Annotations);
 
@@ -328,7 +328,7 @@ namespace PrintWorker.Cloud
             {
                 // Moves back one full page of thumbnails. Does nothing when that would go before
                 // page 1.
-                int next = this.startPage - PrintWorker.Cloud.FormPrintPDF.THUMB_COUNT;
+                int next = this.startPage - global::PrintWorker.Cloud.FormPrintPDF.THUMB_COUNT;
 
                 if (next >= 0)
                 {
@@ -342,7 +342,7 @@ namespace PrintWorker.Cloud
         {
             if (this.pdfDocument != null)
             {
-                int next = this.startPage + PrintWorker.Cloud.FormPrintPDF.THUMB_COUNT;
+                int next = this.startPage + global::PrintWorker.Cloud.FormPrintPDF.THUMB_COUNT;
 
                 // Moves forward only when at least one page exists in the next group.
                 if (next < this.pdfDocument.PageCount)

@@ -1,5 +1,4 @@
 using BradeNex.Framework.Annotation;
-using BradeNex.Framework.Esign;
 using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
 using PrintWorker.Config;
@@ -38,7 +37,7 @@ namespace PrintWorker.Controller
             try
             {
                 LangPack.LANG = lang;
-                if (ProjectConfig.IS_IXMELIX_PC)
+                if (ProjectConfig.IS_DAVID_PC)
                 {
                     userId = ProjectConfig.GetIniValue("userId", "", false);
                 }

@@ -2,7 +2,6 @@ using BradeNex.Framework.Annotation;
 using BradeNex.Framework.Config;
 using BradeNex.Framework.Entity;
 using BradeNex.Framework.Http;
-using BradeNex.Framework.Specific;
 using BradeNex.Framework.Util;
 using PrintWorker.Config;
 using System;

@@ -17,8 +17,6 @@ using PdfSharp.Drawing;
 using BradeNex.Framework.Annotation;
 using BradeNex.Framework.Http;
 using BradeNex.Framework.Misc;
-using BradeNex.Framework.Net;
-using BradeNex.Framework.Model;
 using BradeNex.Framework.Util;
 using PrintWorker.Job;
 using PrintWorker.Templet;

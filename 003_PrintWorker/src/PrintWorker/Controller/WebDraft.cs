@@ -1,6 +1,5 @@
 using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
-using BradeNex.Framework.Esign;
 using System;
 using BradeNex.Framework.Http;
 using BradeNex.Framework.Annotation;

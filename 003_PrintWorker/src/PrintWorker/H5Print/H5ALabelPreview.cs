@@ -1,7 +1,6 @@
 using BradeNex.Framework.Entity;
 using BradeNex.Framework.Http;
 using BradeNex.Framework.Misc;
-using BradeNex.Framework.SDK;
 using BradeNex.Framework.Util;
 using PrintWorker.Config;
 using PrintWorker.Service;
@@ -51,7 +50,7 @@ namespace PrintWorker.H5Print
                         return null;
                     }
                     //制作打印作业
-                    PrintWorker.Job.JobDLabel job = new Job.JobDLabel(printerName, templet, dataRipe) { FLAG_PRINT = flagPrint, FLAG_REVERSE = flagReverse, Copies = copies, PageMarginLeft = entityReq.GetFloat("marginLeft", -1314159f), PageMarginTop = entityReq.GetFloat("marginTop", -1314159f), Rotate = entityReq.GetInt("rotate", -1314159) };
+                    Job.JobDLabel job = new Job.JobDLabel(printerName, templet, dataRipe) { FLAG_PRINT = flagPrint, FLAG_REVERSE = flagReverse, Copies = copies, PageMarginLeft = entityReq.GetFloat("marginLeft", -1314159f), PageMarginTop = entityReq.GetFloat("marginTop", -1314159f), Rotate = entityReq.GetInt("rotate", -1314159) };
                     string fileName = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO.pdf");
                     string imageFileName = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO.png");
                     if(File.Exists(fileName))

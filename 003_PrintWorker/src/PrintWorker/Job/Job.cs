@@ -1,9 +1,7 @@
-using BradeNex.Framework.Api.Token;
 using BradeNex.Framework.Ex;
 using BradeNex.Framework.Http;
 using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
-using BradeNex.Framework.Xml;
 using Org.BouncyCastle.Crypto.Tls;
 using PrintWorker.Config;
 using PrintWorker.Controller;

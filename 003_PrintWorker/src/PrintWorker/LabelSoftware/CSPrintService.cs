@@ -77,7 +77,7 @@ namespace PrintWorker.LabelSoftware
 
                     // open the label
                     m_activeDocument = docs.Open(labFileName, false);
-                    Marshal.ReleaseComObject(docs);
+                    Release(docs);
                     return true;
                 }
 
@@ -89,12 +89,19 @@ namespace PrintWorker.LabelSoftware
                 // so catch expression to uninitialize active document. 
                 if (m_activeDocument != null)
                 {
-                    Marshal.ReleaseComObject(m_activeDocument);
+                    Release(m_activeDocument);
                     m_activeDocument = null;
                 }
                 Debug.Assert(false, e.Message);
             }
             return false;
+        }
+        /// <summary>
+        /// 释放COM对象（托管对象无需释放）
+        /// </summary>
+        private static void Release(object o)
+        {
+            if (Marshal.IsComObject(o)) Marshal.ReleaseComObject(o);
         }
         private static void CloseLabel()
         {
@@ -104,7 +111,7 @@ namespace PrintWorker.LabelSoftware
 
                 if (m_activeDocument != null)
                 {
-                    Marshal.ReleaseComObject(m_activeDocument);
+                    Release(m_activeDocument);
                     m_activeDocument = null;
                 }
             }
@@ -127,7 +134,7 @@ namespace PrintWorker.LabelSoftware
             {
                 Free freeVariable = m_activeDocument.Variables.FreeVariables.Item(i);
                 hmFreeVariableNames.Add(freeVariable.Name.ToLower(), freeVariable.Name);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(freeVariable);
+                Release(freeVariable);
             }
             if (json_strData.GetArrayLength() > 0)
             {
@@ -189,7 +196,7 @@ namespace PrintWorker.LabelSoftware
                 {
                     Free freeVariable = m_activeDocument.Variables.FreeVariables.Item(i);
                     hmFreeVariableNames.Add(freeVariable.Name.ToLower(), freeVariable.Name);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(freeVariable);
+                    Release(freeVariable);
                 }
                 if (json_strData.GetArrayLength() > 0)
                 {
@@ -236,7 +243,7 @@ namespace PrintWorker.LabelSoftware
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 dic.Add(freeVariable.Name, freeVariable.BaseType.ToString() + "____" + freeVariable.Value);
                 dicList.Add(dic);
-                Marshal.ReleaseComObject(freeVariable);
+                Release(freeVariable);
             }
             return dicList.ToArray();
         }

@@ -120,6 +120,11 @@ namespace PrintWorker.Land
             }
 
             e.Cancel = true;
+            if (WebViewLand.CoreWebView2 == null)
+            {//没有浏览器运行环境，页面无从询问：按网站打不开处理
+                global::PrintWorker.Config.ProjectConfig.FLAG_SYSTEM_CLOSE = true;
+                return;
+            }
             WebViewLand.CoreWebView2.ExecuteScriptAsync("needSave()").ContinueWith(
                 res =>
                 {
@@ -196,7 +201,11 @@ namespace PrintWorker.Land
         }
         private void WebViewLand_CoreWebView2InitializationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2InitializationCompletedEventArgs e)
         {
-            
+            if (!e.IsSuccess)
+            {//缺少WebView2 Runtime
+                Log.Error(e.InitializationException);
+                return;
+            }
             // 3.0.0.111 版导入小标签模板，需要清空缓存
             string version311 = global::PrintWorker.Config.ProjectConfig.GetIniValue("version311", "0", false);
             if (version311.Equals("0"))
@@ -281,6 +290,11 @@ namespace PrintWorker.Land
             string content = UtilFile.ReadText(fullname);
             string textHashTable = UtilJson.SerializeHashtable(new Hashtable { { "name", name }, { "fullname", fullname }, { "content", content } });
             WebViewLand.CoreWebView2.ExecuteScriptAsync("app.loadByDoubleClick(" + textHashTable + ")");
+        }
+
+        public Microsoft.Web.WebView2.WinForms.WebView2 GetWebView2()
+        {
+            return WebViewLand;
         }
 
         public void OpenDevToolsWindow()

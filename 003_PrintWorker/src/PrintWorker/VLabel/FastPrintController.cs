@@ -1,6 +1,4 @@
 using System;
-using BradeNex.Framework.Util.Log;
-using BradeNex.UI.Control;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Runtime.InteropServices;
@@ -16,6 +14,8 @@ namespace PrintWorker.VLabel
         StandardPrintController controller = new StandardPrintController();
         IntPtr hDC;
         int count = 0;
+        // gdi32 只在 Windows 上有：其他系统每页都走标准控制器
+        static readonly bool gdi = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         [DllImport("gdi32.dll")]
         public static extern int StartPage(IntPtr hDC);
@@ -27,6 +27,10 @@ namespace PrintWorker.VLabel
         {
             // Only the first page asks the standard controller for a Graphics; its HDC is kept in
             // hDC and reused for all following pages.
+            if (!gdi)
+            {
+                return controller.OnStartPage(document, e);
+            }
             if (count == 0)
             {
                 var g = controller.OnStartPage(document, e);
@@ -45,7 +49,7 @@ namespace PrintWorker.VLabel
         public override void OnEndPage(PrintDocument document, PrintPageEventArgs e)
         {
 
-            if (count == 0)
+            if (count == 0 || !gdi)
             {
                 controller.OnEndPage(document, e);
             }

@@ -1,5 +1,5 @@
 using BradeNex.Framework.Util;
-using Inspector;
+using static PrintWorker.VLabel.Inspector;
 using PrintWorker.PX940;
 using System;
 using System.CodeDom;
@@ -442,9 +442,9 @@ namespace PrintWorker.VLabel
                 if (sj.IndexOf("<VerificationResult>") > -1)
                 {
                     System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
-                    if (PrintWorker.Config.ProjectConfig.IS_DEVELOPER_PC)
+                    if (global::PrintWorker.Config.ProjectConfig.IS_DEVELOPER_PC)
                     {
-                        File.WriteAllText(PrintWorker.Config.ProjectConfig.PATH_MASO_IMG_DESKTOP + "t.xml", sj);
+                        File.WriteAllText(global::PrintWorker.Config.ProjectConfig.PATH_VALDALIO_IMG_DESKTOP + "t.xml", sj);
                     }
                     // A declaration that is not at the very start of the text makes LoadXml throw.
                     // Split pieces can begin with a newline, so it is stripped.
@@ -583,7 +583,7 @@ namespace PrintWorker.VLabel
                             if (stopped)
                             {
                                 _printing = false;
-                                PrintWorker.Config.ProjectConfig.PrintStopped = false;
+                                global::PrintWorker.Config.ProjectConfig.PrintStopped = false;
                                 break;
                             }
                         }
@@ -703,7 +703,7 @@ namespace PrintWorker.VLabel
                 mNSImage = null;
 			}
 
-            PrintWorker.Config.ProjectConfig.PrintStopped = false;
+            global::PrintWorker.Config.ProjectConfig.PrintStopped = false;
 
             Printing = false;
         }
