@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -59,6 +60,15 @@ namespace PrintWorker.Tests
             }
             p.WaitForExit();
             lock (sb) return sb.ToString();
+        }
+
+        /// <summary>Starts the program's own HTTP service on 127.0.0.1:4195 with the program's controllers.</summary>
+        public static global::PrintWorker.Service.HttpServer StartHttp()
+        {
+            var server = new global::PrintWorker.Service.HttpServer();
+            Assert.True(server.Start(new List<string> { BASE_URL + "/" }, typeof(global::PrintWorker.Service.HttpServer).Assembly,
+                Path.Combine(Folder, "data", "WebRoot"), true));
+            return server;
         }
 
         /// <summary>POSTs JSON to a route of the running HTTP service and returns the reply's text.</summary>
