@@ -246,7 +246,7 @@ namespace PrintWorker
             this.tabMain.Location = new System.Drawing.Point(10, 33);
             this.tabMain.Margin = new System.Windows.Forms.Padding(2, 3, 2, 3);
             this.tabMain.Name = "tabMain";
-            this.tabMain.SelectedIndex = 0;
+            this.tabMain.SelectedIndex = 1;
             this.tabMain.Size = new System.Drawing.Size(526, 320);
             this.tabMain.TabIndex = 16;
             // 

@@ -297,6 +297,8 @@ namespace PrintWorker
 
             Log.Info("启动完成，指向服务器：" + ProjectConfig.BradeNexSV);
             timerLog.Enabled = true;
+            //首次布局：最大化未改变窗口大小时（如无窗口管理器）SizeChanged不触发
+            timerResize.Enabled = true;
 
             string logFolder = Path.Combine(ProjectConfig.AppPath, @"data\");
             string logPath = Path.Combine(logFolder, DateTime.Now.ToString("yyyyMMdd") + ".log");
