@@ -267,7 +267,7 @@ namespace PrintWorker.LabelSoftware
             MemoryStream outStream2 = new MemoryStream();
             pdf.Save(outStream2);
             string dest = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO.pdf");
-            pdf.Save(dest);
+            File.WriteAllBytes(dest, outStream2.ToArray());
             return outStream2.ToArray();
         }
     }
