@@ -1040,7 +1040,7 @@ namespace PrintWorker
                 if (JobPoolNL.Count > 0)
                 {
                     JobNL job = JobPoolNL.GetJobNL();
-                    String printerName = job.GetDictionary()["printerName"].ToString();
+                    String printerName = new BradeNex.Framework.Http.EntityRequest(job.GetDictionary()).GetString("printerName", "");
                     if (printerName.Equals(ProjectConfig.ValdalioPrintToBase64) || printerName.Equals(ProjectConfig.ValdalioPrintToBase64_1))
                     {
                         byte[] array = NLPrintService.GetPng(job.GetDictionary(), 1);

@@ -55,12 +55,11 @@ namespace PrintWorker.Tests.Routes
             return Regex.Matches(jobs, @"^PDF-(\d+)", RegexOptions.Multiline).Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(0).Max();
         }
 
-        /// <summary>Waits for the jobs sent to the "PDF" printer after job since, and returns their count.</summary>
-        static int Printed(int since, int expected)
+        /// <summary>Waits for the jobs sent to the "PDF" printer after job since; false if fewer came (others may print too).</summary>
+        static bool Printed(int since, int expected)
         {
             for (int i = 0; i < 300 && LastJob() - since < expected; i++) Thread.Sleep(100);
-            Thread.Sleep(1000);
-            return LastJob() - since;
+            return LastJob() - since >= expected;
         }
 
         static void WithHttp(Action body)
@@ -94,27 +93,30 @@ namespace PrintWorker.Tests.Routes
         public void BarTenderVariablesInfoPreviewAndPrint() => InProgram.Run(this, () => WithHttp(() =>
         {
             AssertVariablesAndInfo("BarTender", "Text", 1);
-            string label = Label("bt");
-            AssertPreview("/WebPrint/PrintBarTender1", label);
+            string label = Label("bt"), web = Path.Combine(InProgram.Folder, "data", "WebRoot", "bt");
+            Directory.CreateDirectory(web);
+            File.Copy(label, Path.Combine(web, "bt.json"));
+            AssertPreview("/WebPrint/PrintBarTender1", InProgram.BASE_URL + "/bt/bt.json"); // a label file by its URL
+            Directory.Delete(web, true);
             int job = LastJob();
             Post("/WebPrint/PrintBarTender1", "{\"printerName\":\"PDF\",\"content\":" + Json(label) + ",\"data\":" + DATA + "}");
             Tick("timerJobBT");
-            Assert.Equal(2, Printed(job, 2));
+            Assert.True(Printed(job, 2));
         }));
 
-        /// <summary>A job with a BarTender template: its data becomes the template's CSV data source, and the monitor window prints it.</summary>
+        /// <summary>A job with a BarTender template: its data, in the columns of the template's CSV data source, becomes that source, and the monitor window prints it.</summary>
         [Fact]
         public void BarTenderTempletJobPrintsThroughTheMonitor() => InProgram.Run(this, () => WithHttp(() =>
         {
-            foreach (string route in new[] { "/WebPrint/PrintBarTender", "/LabelPrint/Print" })
+            foreach (var (route, data, rows) in new[] { ("/WebPrint/PrintBarTender", DATA, "B2,3 C3,4"), ("/LabelPrint/Print", "[{\"qty\":\"3\",\"code\":\"B2\"}],\"copies\":2", "B2,3 B2,3") })
             {
                 string label = Label("btt", true);
                 string csv = Path.ChangeExtension(label, "csv");
                 int job = LastJob();
-                Post(route, "{\"printerName\":\"PDF\",\"diskBtw\":" + Json(label) + ",\"diskCsv\":" + Json(csv) + ",\"data\":" + DATA + "}");
+                Post(route, "{\"printerName\":\"PDF\",\"diskBtw\":" + Json(label) + ",\"diskCsv\":" + Json(csv) + ",\"data\":" + data + "}");
                 Tick("timerJobBT");
-                Assert.Equal(new[] { "code,qty", "B2,3", "C3,4" }, File.ReadAllLines(csv));
-                Assert.Equal(1, Printed(job, 1));
+                Assert.Equal(("code,qty " + rows).Split(' '), File.ReadAllLines(csv));
+                Assert.True(Printed(job, 1));
             }
         }));
 
@@ -125,11 +127,11 @@ namespace PrintWorker.Tests.Routes
             string label = Label("nl");
             AssertPreview("/WebPrint/PrintNiceLabel", label);
             string pdf = Post("/WebPrint/PrintNiceLabel", "{\"printerName\":\"打印为矢量PDF文件\",\"content\":" + Json(label) + ",\"data\":" + DATA + "}").GetString("base64");
-            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(pdf)));
+            Assert.Contains("/Count 2", System.Text.Encoding.ASCII.GetString(Convert.FromBase64String(pdf))); // a page a row
             int job = LastJob();
             Post("/WebPrint/PrintNiceLabel", "{\"printerName\":\"PDF\",\"content\":" + Json(label) + ",\"data\":" + DATA + "}");
             Tick("timerJobNL");
-            Assert.Equal(1, Printed(job, 1));
+            Assert.True(Printed(job, 1));
         }));
 
         [Fact]
@@ -141,7 +143,7 @@ namespace PrintWorker.Tests.Routes
             int job = LastJob();
             Post("/WebPrint/PrintCodeSoft", "{\"printerName\":\"PDF\",\"content\":" + Json(label) + ",\"data\":" + DATA + "}");
             Tick("timerJobCS");
-            Assert.Equal(2, Printed(job, 2));
+            Assert.True(Printed(job, 2));
         }));
     }
 }
