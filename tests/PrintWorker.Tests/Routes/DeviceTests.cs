@@ -14,51 +14,51 @@ using Xunit;
 
 namespace PrintWorker.Tests.Routes
 {
-    /// <summary>A device on 127.0.0.1: takes one connection and answers each message it reads with answer(message) until the client closes.</summary>
-    public sealed class Device
-    {
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        readonly Task task;
-        public readonly List<string> Got = new List<string>();
-
-        public Device(Func<string, string> answer)
-        {
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            task = Task.Run(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                {
-                    NetworkStream s = client.GetStream();
-                    byte[] buffer = new byte[4096];
-                    for (int n; (n = s.Read(buffer, 0, buffer.Length)) > 0;)
-                    {
-                        string message = Encoding.UTF8.GetString(buffer, 0, n);
-                        Got.Add(message);
-                        byte[] reply = Encoding.UTF8.GetBytes(answer(message));
-                        s.Write(reply, 0, reply.Length);
-                    }
-                }
-                listener.Stop();
-            });
-        }
-
-        public readonly int Port;
-
-        /// <summary>What the device was sent, once the client has closed.</summary>
-        public List<string> Wait()
-        {
-            Assert.True(task.Wait(20000), "the device was not called, or not closed");
-            return Got;
-        }
-    }
-
     public class DeviceTests
     {
+        /// <summary>A device on 127.0.0.1: takes one connection and answers each message it reads with answer(message) until the client closes.</summary>
+        sealed class Device
+        {
+            readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            readonly Task task;
+            public readonly List<string> Got = new List<string>();
+
+            public Device(Func<string, string> answer)
+            {
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                task = Task.Run(() =>
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        NetworkStream s = client.GetStream();
+                        byte[] buffer = new byte[4096];
+                        for (int n; (n = s.Read(buffer, 0, buffer.Length)) > 0;)
+                        {
+                            string message = Encoding.UTF8.GetString(buffer, 0, n);
+                            Got.Add(message);
+                            byte[] reply = Encoding.UTF8.GetBytes(answer(message));
+                            s.Write(reply, 0, reply.Length);
+                        }
+                    }
+                    listener.Stop();
+                });
+            }
+
+            public readonly int Port;
+
+            /// <summary>What the device was sent, once the client has closed.</summary>
+            public List<string> Wait()
+            {
+                Assert.True(task.Wait(20000), "the device was not called, or not closed");
+                return Got;
+            }
+        }
+
         const string DATA = "[[\"code\",\"$raw\",\"qty\"],[\"A;1\",\"x\",\"5\"],[\"B\",\"y\",\"6\"]]";
 
         /// <summary>Writes config\printer.ini, makes the database and starts the HTTP service as the program does, runs body, and puts printer.ini back.</summary>
-        internal static void WithPrinters(Action body, params BradenexPrinter[] printers)
+        static void WithPrinters(Action body, params BradenexPrinter[] printers)
         {
             string ini = Path.Combine(InProgram.Folder, "config", "printer.ini");
             string old = File.Exists(ini) ? File.ReadAllText(ini) : null;
