@@ -20,6 +20,7 @@ namespace PrintWorker.Service {
                 };
                 count = UtilSqlite.getInt(ProjectConfig.DB_PrintWorker, sql, sqlParameters);
                 if (count == 1) {
+                    key = UtilSqlite.getString(ProjectConfig.DB_PrintWorker, "SELECT pk FROM label WHERE code = @code", sqlParameters);
                     sql = "SELECT content FROM label WHERE pk = @key";
                     sqlParameters = new SqlParameters() {
                         {"key", key}
