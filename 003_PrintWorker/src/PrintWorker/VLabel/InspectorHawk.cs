@@ -15,7 +15,7 @@ namespace PrintWorker.VLabel
         /// A 2 MB buffer.
         /// </summary>
         static byte[] mBuffer = new Byte[2097152];
-        private static string mServerUrl;
+        private static string mServerUrl => "http://" + Config.ProjectConfig.INSPECTOR_SERVER_IP + ":" + Config.ProjectConfig.INSPECTOR_SERVER_PORT + "/general_v1";
         private static bool mWarningOpened = false;
         private static bool _paused = true;
         public static bool DetectionPaused
@@ -169,17 +169,14 @@ namespace PrintWorker.VLabel
         }
 
         /// <summary>
-        /// Builds the base URL that the other commands use, so it must run before StartDetection,
-        /// WindowMinimized or TrySetProduct. It checks that the server is reachable through
-        /// cur_product before registering the result callback to localhost:4195. Returns false if
+        /// It checks that the server is reachable through cur_product before registering the
+        /// result and state callbacks to localhost:4195. Returns false if
         /// the reply status is not "success" or on any error.
         /// </summary>
         public static bool ConnectHawk()
         {
             try
             {
-                mServerUrl = "http://" + Config.ProjectConfig.INSPECTOR_SERVER_IP + ":"
-                    + Config.ProjectConfig.INSPECTOR_SERVER_PORT + "/general_v1";
                 var ht = new HashMap();
                 ht.Add("cmd", "cur_product");
                 var htResult = UtilAjax.Post(mServerUrl, ht);
@@ -201,6 +198,7 @@ namespace PrintWorker.VLabel
                 ht.Add("topic", "detection_state");
                 ht.Add("callback_url", "http://localhost:4195");
                 ht.Add("callback_path", "/Hawk/detection_state");
+                UtilAjax.Post(register_callback_url, ht);
                 return true;
             }
             catch (Exception ex)

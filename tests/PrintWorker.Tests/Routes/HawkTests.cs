@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using BradeNex.Framework.Misc;
+using PrintWorker.Config;
+using PrintWorker.VLabel;
+using Xunit;
+using static PrintWorker.Tests.Routes.CommonTests;
+
+namespace PrintWorker.Tests.Routes
+{
+    /// <summary>The Hawk vision inspector's callbacks (/Hawk/*); its server and the result receiver are the test's, on 127.0.0.1.</summary>
+    public class HawkTests
+    {
+        static Dictionary<string, object> Map(string key, object value) => new Dictionary<string, object> { { key, value } };
+
+        static object Label(string sn) => new Dictionary<string, object>
+        {
+            { "Result", true },
+            { "Cameras", Map("#00", Map("Operations", Map("#00", new Dictionary<string, string> { { "Operation name", "序号_SN" }, { "Result string", sn } }))) }
+        };
+
+        static string Message => ProjectConfig.FormPW.frmHawk.Controls["lblMessage"].Text;
+
+        [Fact]
+        public void InspectorSessionRunsThroughTheCallbacks() => InProgram.Run(this, () =>
+        {
+            using (new App())
+            using (var hawk = new FakeHttp(r => r.Contains("\"cur_product\"") ? "{\"status\":\"success\",\"data\":{\"product_name\":\"P0\"}}"
+                : r.Contains("\"products_list\"") ? "{\"status\":\"success\",\"data\":{\"product_list\":[\"P0\",\"L1\"]}}" : "{\"status\":\"success\"}"))
+            using (var receiver = new FakeHttp(r => "{}"))
+            {
+                ProjectConfig.INSPECTOR_SERVER_PORT = new Uri(hawk.Url).Port.ToString(); // at inspector_server_ip 127.0.0.1
+                HashMap notify = Call("/Hawk/regist_inspector_result_notify", new { port = new Uri(receiver.Url).Port.ToString() });
+                Assert.Equal(ProjectConfig.BradeNexSV, notify.GetString("BradeNexSV"));
+
+                Assert.True(Call("/Hawk/init_hawk", new { code = "L1", taskId = "T9" }).GetBool("ok"));
+                Assert.Contains("\"start\":true", hawk.WaitFor("state_detection_control"));
+                Assert.Contains("\"product_tag\":\"T9\"", hawk.WaitFor("\"product_name\":\"L1\""));
+                Assert.Contains("/register_callback", hawk.WaitFor("/Hawk/detection_result"));
+                Assert.Contains("/register_callback", hawk.WaitFor("/Hawk/detection_state"));
+
+                Assert.True(Call("/Hawk/detection_state", new { code = "detection_state", topic = "detection_state", data = new { code = 1, description = "就绪" } }).GetBool("ok"));
+                Assert.False(InspectorHawk.DetectionPaused);
+                Assert.Equal("检测状态正常：就绪", Message);
+
+                // Each label's serial goes to the receiver; a serial seen before is a sequence alert.
+                string sn = Guid.NewGuid().ToString("N");
+                Call("/Hawk/detection_result", new { code = 0, topic = "detection_result", data = Label(sn) });
+                Assert.Equal("收到标签检测结果", Message);
+                Assert.Contains("\"result\":1", receiver.WaitFor(sn));
+                Call("/Hawk/detection_result", new { code = 0, topic = "detection_result", data = Label(sn) });
+                Assert.Contains("\"name\":\"sn\"", receiver.WaitFor("\"result\":-2"));
+
+                Assert.True(Call("/Hawk/reset_lights").GetBool("ok")); // no inspector_comm_port: the lights are left alone
+                Assert.True(Call("/Hawk/window_minimize").GetBool("ok"));
+                hawk.WaitFor("\"program_control_code\":\"window_minimize\"");
+            }
+        });
+    }
+}
