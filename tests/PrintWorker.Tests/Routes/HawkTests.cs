@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using BradeNex.Framework.Misc;
 using PrintWorker.Config;
 using PrintWorker.VLabel;
@@ -54,6 +55,24 @@ namespace PrintWorker.Tests.Routes
                 Assert.True(Call("/Hawk/reset_lights").GetBool("ok")); // no inspector_comm_port: the lights are left alone
                 Assert.True(Call("/Hawk/window_minimize").GetBool("ok"));
                 hawk.WaitFor("\"program_control_code\":\"window_minimize\"");
+            }
+        });
+    
+        [V8Fact]
+        public void PrintOneFetchesTheRowFromTheServerAndPrintsIt() => InProgram.Run(this, () =>
+        {
+            string folder = Path.Combine(InProgram.Folder, "data", "F1-" + Guid.NewGuid().ToString("N"));
+            using (var app = new App())
+            using (var server = new FakeHttp(r => "{\"ok\":true,\"taskData\":[{\"code\":\"AB12\"}],\"printId\":5}"))
+            {
+                File.WriteAllText(Path.Combine(InProgram.Folder, "config", "printer.ini"), "[{\"Name\":\"F1\",\"Brand\":\"File\",\"DataFormat\":\"Raw\",\"Path\":\"" + folder + "\"}]");
+                ProjectConfig.BradeNexSV = server.Url;
+                Assert.True(Call("/Label/CacheTemplet", new { code = "H1", content = LabelTests.Content("code") }).GetBool("ok"));
+                HashMap reply = Call("/Hawk/print_one", new { token = "tk", taskId = "T9", rowNo = "3", printerName = "F1", code = "H1" });
+                Assert.True(reply.GetBool("ok"), reply.GetString("error"));
+                Assert.Contains("\"rowNoFrom\":\"3\"", server.WaitFor("POST /aups/print/quick/getTaskData"));
+                for (int i = 0; i < 600 && !Directory.Exists(folder); i++) System.Threading.Thread.Sleep(100);
+                Assert.Contains("AB12", File.ReadAllText(Directory.GetFiles(folder)[0]));
             }
         });
     }

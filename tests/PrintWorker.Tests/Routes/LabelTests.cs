@@ -11,7 +11,7 @@ namespace PrintWorker.Tests.Routes
     /// <summary>The label templates kept in the program's SQLite database (/Label/*).</summary>
     public class LabelTests
     {
-        static string Content(string field) => JsonSerializer.Serialize(new
+        internal static string Content(string field) => JsonSerializer.Serialize(new
         {
             paper = new { width = 60, height = 40, pageWidth = 60, pageHeight = 40 },
             fields = new System.Collections.Generic.Dictionary<string, object> { { field, new { name = field, type = "string" } } },
@@ -39,9 +39,10 @@ namespace PrintWorker.Tests.Routes
 
                 Assert.Equal("2024,2025", string.Join(",", Call("/Label/GetTempletList", new { code = L1 }).GetArrayList("list").Cast<JsonElement>().Select(t => t.GetProperty("mdate").GetString())));
                 Assert.Equal(1, Call("/Label/DeleteTemplet", new { code = L1, mdate = "2024" }).GetInt("result"));
-                Assert.Equal(1, Call("/Label/DeleteTemplet", new { code = L1 }).GetInt("result"));
+                Assert.True(Call("/Label/GetFieldList", new { code = L1, mdate = "2025" }).GetBool("ok"));
+                Assert.Equal(1, Call("/Label/DeleteTemplet", new { code = L1 }).GetInt("result")); // every version
                 Assert.Empty(Call("/Label/GetTempletList", new { code = L1 }).GetArrayList("list"));
-                Assert.False(Call("/Label/GetTemplet", new { code = L1, mdate = "2025" }).GetBool("ok", true));
+                Assert.False(Call("/Label/GetFieldList", new { code = L1, mdate = "2025" }).GetBool("ok", true));
             }
         });
 

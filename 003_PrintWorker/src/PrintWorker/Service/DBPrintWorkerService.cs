@@ -118,6 +118,7 @@ namespace PrintWorker.Service {
             Templet.TempletPool.RemoveTemplet(key);
             SqlParameters sqlParameters;
             if (UtilString.IsEmpty(mdate)) {
+                foreach (var t in GetTempletList(code)) Templet.TempletPool.RemoveTemplet(Templet.TempletBase.GetLabelKey(code, t["mdate"]));
                 sql = "DELETE FROM label WHERE code = @code";
                 sqlParameters = new SqlParameters() {
                         {"code", code}
