@@ -20,6 +20,7 @@ namespace PrintWorker.Service {
                 };
                 count = UtilSqlite.getInt(ProjectConfig.DB_PrintWorker, sql, sqlParameters);
                 if (count == 1) {
+                    key = UtilSqlite.getString(ProjectConfig.DB_PrintWorker, "SELECT pk FROM label WHERE code = @code", sqlParameters);
                     sql = "SELECT content FROM label WHERE pk = @key";
                     sqlParameters = new SqlParameters() {
                         {"key", key}
@@ -117,6 +118,7 @@ namespace PrintWorker.Service {
             Templet.TempletPool.RemoveTemplet(key);
             SqlParameters sqlParameters;
             if (UtilString.IsEmpty(mdate)) {
+                foreach (var t in GetTempletList(code)) Templet.TempletPool.RemoveTemplet(Templet.TempletBase.GetLabelKey(code, t["mdate"]));
                 sql = "DELETE FROM label WHERE code = @code";
                 sqlParameters = new SqlParameters() {
                         {"code", code}
