@@ -78,6 +78,11 @@ namespace PrintWorker.Cloud
             CloudConfig.FormMain = this;
             this.Text = CloudConfig.APP_TITLE;
             csobj = new ScriptCallbackObject(this);
+            //首次打开：先选择登录或注册（FormFirst），再打开所选网址
+            if (CloudConfig.GetAppConfig("IsFirstOpen") != "0")
+            {
+                new FormFirst().ShowDialog(this);
+            }
             webView2Cloud.Source = new Uri(CloudConfig.getUrl());
             lblLoading.Left = (this.Width - lblLoading.Width) / 2;
             lblLoading.Top = (this.Height - lblLoading.Height) / 2 - 160;
@@ -227,7 +232,7 @@ namespace PrintWorker.Cloud
         {
             string tempFilePath = Path.Combine(Application.StartupPath, "web_print_preview_" + taskId + ".html");
             File.WriteAllText(tempFilePath, html, System.Text.Encoding.UTF8);
-            return "file:///" + tempFilePath.Replace("\\", "/") + "?rnc=" + DateTime.Now.Ticks;
+            return new Uri(tempFilePath).AbsoluteUri + "?rnc=" + DateTime.Now.Ticks;
         }
 
         private async Task<bool> PrintToPDF(Microsoft.Web.WebView2.WinForms.WebView2 wvPrintPreview, bool printToPrinter)

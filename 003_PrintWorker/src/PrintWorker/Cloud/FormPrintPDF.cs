@@ -1321,7 +1321,7 @@ namespace PrintWorker.Cloud
 
                 string mergedFileName = LP.L("MASO合并后的文件");
                 // The merged file goes in the folder of the first selected file.
-                string fullMergedFileName = fileNames[0].Substring(0, fileNames[0].LastIndexOf("\\")) + "\\" + mergedFileName;
+                string fullMergedFileName = Path.Combine(Path.GetDirectoryName(fileNames[0]), mergedFileName);
                 mergedPDF.Save(  fullMergedFileName);
 
                 UtilMessage.ShowMessage(LP.L("合并后的文件已保存为 【{0}】。", fullMergedFileName));

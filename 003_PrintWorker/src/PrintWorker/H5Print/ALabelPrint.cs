@@ -187,7 +187,7 @@ namespace PrintWorker.H5Print
                 fileName = Path.Combine(Application.StartupPath, "web_print_preview_" + taskId + "_" + fName + ".html");
             }
             File.WriteAllText(fileName, html, Encoding.UTF8);
-            return "file:///" + fileName.Replace("\\","/") + "?rnc=" + DateTime.Now.Ticks.ToString();
+            return new Uri(fileName).AbsoluteUri + "?rnc=" + DateTime.Now.Ticks.ToString();
         }
         public static Task TaskRunSTA(Func<Task> action)
         {
