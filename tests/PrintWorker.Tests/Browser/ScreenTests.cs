@@ -33,11 +33,11 @@ namespace PrintWorker.Tests.Browser
 
         internal static void Click(Control form, string button) => ((Button)form.Controls.Find(button, true)[0]).PerformClick();
 
-        static T Field<T>(object o, string name) => (T)o.GetType().BaseType.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        static T Field<T>(object o, Type type, string name) => (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
         /// <summary>
         /// Answers the modal windows the screens open, as a user would: answer(window or its dialog) gives the file or folder
-        /// to choose, or the button to click; message boxes get OK.
+        /// to choose, or the button to click; message boxes get their first button (OK, Yes).
         /// </summary>
         internal static System.Windows.Forms.Timer Answer(Func<object, string> answer)
         {
@@ -49,19 +49,19 @@ namespace PrintWorker.Tests.Browser
                 {
                     object dialog = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f) ?? f;
                     string choice = f.GetType().Name == "MessageBoxForm" ? "" : answer(dialog);
+                    if (choice == "") Field<Button[]>(f, f.GetType(), "buttons")[0].PerformClick();
                     if (choice == null) answered.Remove(f);
                     else if (dialog is FileDialog file)
                     {
-                        Field<ComboBox>(file, "fileNameComboBox").Text = choice;
-                        Field<Button>(file, "openSaveButton").PerformClick();
+                        Field<ComboBox>(file, typeof(FileDialog), "fileNameComboBox").Text = choice;
+                        Field<Button>(file, typeof(FileDialog), "openSaveButton").PerformClick();
                     }
                     else if (dialog is FolderBrowserDialog folder)
                     {
                         folder.SelectedPath = choice;
                         f.DialogResult = DialogResult.OK;
                     }
-                    else if (choice == "") f.DialogResult = DialogResult.OK;
-                    else Click(f, choice);
+                    else if (choice != "") Click(f, choice);
                 }
             };
             timer.Start();
@@ -71,6 +71,7 @@ namespace PrintWorker.Tests.Browser
         /// <summary>The program's start (Program.Main) once the mode is set: the main window opens the mode's window.</summary>
         static void Start()
         {
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException); // a fault fails the test at once
             ProjectConfig.FormPW = new global::PrintWorker.FormPrintWorkstation();
             ProjectConfig.FormPW.Show();
         }
@@ -93,14 +94,51 @@ namespace PrintWorker.Tests.Browser
             Assert.Equal(page, new Uri(CloudConfig.getUrl()).LocalPath);
         });
 
-        [Fact]
-        public void LandOpensItsPage() => InProgram.Run(this, () =>
+        /// <summary>LAND mode's start; returns the Land window once its page (data\WebRoot, served by the program) is loaded.</summary>
+        static FormLandMain StartLand()
         {
             ProjectConfig.IS_LAND = true;
             Start();
             bool? loaded = null;
-            Until(() => LandConfig.FormMain).GetWebView2().NavigationCompleted += (s, e) => loaded = e.IsSuccess;
+            FormLandMain land = Until(() => LandConfig.FormMain);
+            land.GetWebView2().NavigationCompleted += (s, e) => loaded = e.IsSuccess;
             Assert.True(Until(() => loaded));
+            return land;
+        }
+
+        /// <summary>Runs a script in the page as the program does, and waits for its JSON result.</summary>
+        static string Script(FormLandMain land, string script)
+        {
+            var task = land.GetWebView2().ExecuteScriptAsync(script);
+            return Until(() => task.IsCompleted ? task.Result : null);
+        }
+
+        [Fact]
+        public void LandOpensItsPage() => InProgram.Run(this, () => StartLand());
+
+        [V8Fact]
+        public void LandLoadsLocalTemplate() => InProgram.Run(this, () =>
+        {
+            FormLandMain land = StartLand();
+            string alb = Path.Combine(InProgram.Folder, "模板.alb");
+            File.WriteAllText(alb, "{\"width\":60}");
+            UtilLand.SendDblClickMessage(alb);
+            Assert.Equal("\"{\\\"width\\\":60}\"", Until(() => Script(land, "templet && templet.content") is string r && r != "null" ? r : null));
+        });
+
+        [V8Fact]
+        public void LandMenusOpenPrintWindowsAndCloseAsksThePage() => InProgram.Run(this, () =>
+        {
+            FormLandMain land = StartLand();
+            Script(land, "shellHandle.PrintPDF()");
+            Script(land, "shellHandle.PrintImage()");
+            Assert.Single(Application.OpenForms.OfType<FormPrintPDF>());
+            Assert.Single(Application.OpenForms.OfType<FormPrintImage>());
+            using (Answer(w => null))
+            {
+                land.Close(); // the page says nothing is unsaved; the confirmation is answered Yes
+                Until(() => ProjectConfig.FLAG_SYSTEM_CLOSE);
+            }
         });
 
         static string Pdf(string file, int pages)

@@ -285,7 +285,7 @@ namespace PrintWorker.Land
         private void DblClickTemplet(string fullname)
         {
 
-            int index = fullname.LastIndexOf("\\");
+            int index = fullname.LastIndexOfAny(new[] { '\\', '/' });
             string name = fullname.Substring(index + 1);
             string content = UtilFile.ReadText(fullname);
             string textHashTable = UtilJson.SerializeHashtable(new Hashtable { { "name", name }, { "fullname", fullname }, { "content", content } });
