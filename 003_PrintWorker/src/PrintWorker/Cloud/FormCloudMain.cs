@@ -32,6 +32,11 @@ namespace PrintWorker.Cloud
 
         public FormCloudMain()
         {
+            //首次打开：先选择登录或注册（FormFirst），窗口随后打开所选网址
+            if (CloudConfig.GetAppConfig("IsFirstOpen") != "0")
+            {
+                new FormFirst().ShowDialog();
+            }
             InitializeComponent();
         }
 
@@ -78,11 +83,6 @@ namespace PrintWorker.Cloud
             CloudConfig.FormMain = this;
             this.Text = CloudConfig.APP_TITLE;
             csobj = new ScriptCallbackObject(this);
-            //首次打开：先选择登录或注册（FormFirst），再打开所选网址
-            if (CloudConfig.GetAppConfig("IsFirstOpen") != "0")
-            {
-                new FormFirst().ShowDialog(this);
-            }
             webView2Cloud.Source = new Uri(CloudConfig.getUrl());
             lblLoading.Left = (this.Width - lblLoading.Width) / 2;
             lblLoading.Top = (this.Height - lblLoading.Height) / 2 - 160;
