@@ -30,6 +30,10 @@ namespace PrintWorker.Tests.Start
             long before = File.Exists(log) ? new FileInfo(log).Length : 0;
             // LAND listens on localhost only
             string url = mode == "LAND" ? "http://localhost:4195/" : InProgram.BASE_URL + "/";
+            // CLOUD shows its first-run dialog until the exe's .config says IsFirstOpen=0 (Browser tests answer it)
+            string exeConfig = Path.Combine(InProgram.Folder, "PrintWorker.exe.config"), keep = File.ReadAllText(exeConfig);
+            if (mode == "CLOUD")
+                File.WriteAllText(exeConfig, keep.Replace("</configuration>", "<appSettings><add key=\"IsFirstOpen\" value=\"0\" /></appSettings></configuration>"));
             var psi = new ProcessStartInfo("mono", "PrintWorker.exe " + mode) { WorkingDirectory = InProgram.Folder, UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process p = Process.Start(psi))
@@ -52,6 +56,7 @@ namespace PrintWorker.Tests.Start
                 {
                     p.Kill();
                     p.WaitForExit();
+                    File.WriteAllText(exeConfig, keep);
                 }
             }
         }
