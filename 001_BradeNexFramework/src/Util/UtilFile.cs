@@ -87,6 +87,8 @@ namespace BradeNex.Framework.Util
 
         public static string DesktopFile(string name)
         {
+            // 已是完整路径时（如 C:\a.png、\tmp\a.png）不放到桌面下
+            if (Path.IsPathRooted(NormPath(name))) return NormPath(name);
             return Combine(DesktopPath(), name);
         }
 

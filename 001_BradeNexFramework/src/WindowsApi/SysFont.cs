@@ -361,11 +361,18 @@ namespace BradeNex.Framework.WindowsApi
                 // set. One family can therefore come back once per character set.
                 lf.lfCharSet = FontCharSet.DEFAULT_CHARSET;
                 // 枚举字体
-                EnumFontFamiliesEx(nparam, lf, EnumFontEx, IntPtr.Zero, 0);
+                try
+                {
+                    EnumFontFamiliesEx(nparam, lf, EnumFontEx, IntPtr.Zero, 0);
+                }
+                finally
+                {
+                    // 没有 gdi32 时（Mono）也归还 HDC，否则 Graphics 终结时出错并结束程序
+                    graphics.ReleaseHdc(nparam);
+                }
 
                 // Enumeration has finished here. EnumFontFamiliesEx runs every callback before it
                 // returns, so the delegate made from EnumFontEx only has to live for the call.
-                graphics.ReleaseHdc(nparam);
                 graphics.Dispose();
                 bt.Dispose();
             }

@@ -433,11 +433,11 @@ namespace Bradenex.VLabel
                 Console.WriteLine("finish PrintToDPs:" + (System.DateTime.Now - dt).TotalMilliseconds.ToString());
                 string bytesBase64String = images[0];
                 string filename = job.Fullname;
-                if (filename == null)
+                if (UtilString.IsEmpty(filename))
                 {
                     filename = "m_small.dp";
                 }
-                File.WriteAllBytes(CombineWithinFolder(Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), filename), Convert.FromBase64String(bytesBase64String));
+                File.WriteAllBytes(CombineWithinFolder(UtilFile.DesktopPath(), filename), Convert.FromBase64String(bytesBase64String));
                 List<string> images0 = new List<string>() { bytesBase64String };
                 PrintWorker.Job.JobStatus.JobImage(Job.Id, images0);
                 PrintWorker.Job.JobBase.AddRipeData(Job.Id, "0,0");
@@ -445,7 +445,7 @@ namespace Bradenex.VLabel
             }
             else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToPDF_1))
             {
-                int Rotate = Job.Rotate;
+                int Rotate = this.Rotate;
                 bool landscape = this.landscape;
                 Job.Rotate = 0;
                 this.landscape = false;

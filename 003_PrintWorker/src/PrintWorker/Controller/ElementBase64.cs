@@ -56,7 +56,8 @@ namespace PrintWorker.Controller
             // Create bitmap and then Graphics
             Bitmap bmp = new Bitmap(10, 10);
             System.Drawing.Graphics grapAtPos = System.Drawing.Graphics.FromImage(bmp);
-            grapAtPos.PageUnit = GraphicsUnit.Millimeter; // 使用毫米单位, 不然粗略计算
+            // 按像素量取再换算为毫米（libgdiplus 的 MeasureString 不理会 PageUnit）
+            Func<SizeF, SizeF> mm = s => new SizeF(s.Width * 25.4f / grapAtPos.DpiX, s.Height * 25.4f / grapAtPos.DpiY);
 
             FontStyle fontStyle = FontStyle.Regular;
             if (bold) { fontStyle = fontStyle | FontStyle.Bold; }
@@ -67,7 +68,7 @@ namespace PrintWorker.Controller
             if (wordWrap == false)
             {
                 measureString = measureString.Replace("\n", " ");
-                sizeF = grapAtPos.MeasureString(measureString, currentFont, 999999, sf);
+                sizeF = mm(grapAtPos.MeasureString(measureString, currentFont, 999999, sf));
                 if (spacing != 0)
                 {
                     sizeF.Width += (measureString.Length - 1) * spacing;
@@ -86,7 +87,7 @@ namespace PrintWorker.Controller
             }
             else
             {
-                sizeF = grapAtPos.MeasureString(measureString, currentFont);
+                sizeF = mm(grapAtPos.MeasureString(measureString, currentFont));
             }
 
             sizeF.Width += frameWidth * 2;

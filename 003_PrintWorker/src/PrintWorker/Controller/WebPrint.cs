@@ -74,7 +74,7 @@ namespace PrintWorker.Controller
             {
                 string title = Para("title", "");
                 string printerName = Para("printerName", "");
-                IntPtr hWndOwerW = FindWindow(null, title);
+                IntPtr hWndOwerW = Environment.OSVersion.Platform == PlatformID.Win32NT ? FindWindow(null, title) : IntPtr.Zero; // 非 Windows 无 user32
                 WindowWrapper iwndParentFormW = new WindowWrapper(hWndOwerW);
                 FormTopDialog frmTopDialog = new FormTopDialog(title, printerName);
                 frmTopDialog.ShowDialog(iwndParentFormW);

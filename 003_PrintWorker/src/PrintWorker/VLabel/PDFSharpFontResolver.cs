@@ -24,10 +24,10 @@ namespace PrintWorker.VLabel
         //Linux环境
         private string[,] fontMapLinux = new string[,]
         {
-            { "Arial", "arial", "arial.ttf" },      //SAAS  Linux环境
-            { "宋体", "simsun", "gb/国标宋体-GBT2312.ttf" },
-            { "黑体", "simhei", "gb/国标黑体.ttf" },
-            { "楷体", "simkai", "gb/国标楷体-GBT2312.ttf" }
+            { "Arial", "arial", "truetype/dejavu/DejaVuSans.ttf" },      //Debian: fonts-dejavu-core
+            { "宋体", "simsun", "truetype/droid/DroidSansFallbackFull.ttf" },      //Debian: fonts-droid-fallback（PDFsharp 不支持 .ttc）
+            { "黑体", "simhei", "truetype/droid/DroidSansFallbackFull.ttf" },
+            { "楷体", "simkai", "truetype/droid/DroidSansFallbackFull.ttf" }
         };
 
 
