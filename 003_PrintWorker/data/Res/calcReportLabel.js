@@ -11,8 +11,10 @@ function calcReportLabelByPW(group, allLabels, data, fcs) {
         rows[0].forEach(function (k, i) { o[k] = r[i]; });
         return o;
     });
-    // 元素引用的文本：字段值，或由固定、符号、字段、脚本片段组成的组合变量
+    // 元素引用的文本：字段值，或由固定、符号、字段、脚本片段组成的组合变量（脚本可用 $ 与 CS.getValue）
     function text(ref, $, vars) {
+        var CS = { getValue: function (n) { return $[n]; } };
+        CS.GetValue = CS.getValue;
         return ref in $ ? $[ref] : (vars[ref] || []).map(function (s) {
             return s.type == "fixed" ? s.value : s.type == "symbol" ? "\n" : s.type == "field" ? $[s.value] : s.type ? eval(s.type == "script" ? s.value : "(() => {" + s.value + "})()") : "";
         }).join("");

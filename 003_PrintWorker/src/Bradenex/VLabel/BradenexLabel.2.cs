@@ -445,7 +445,7 @@ namespace Bradenex.VLabel
             }
             else if (Job.PrinterName.Equals(PrintWorker.Config.ProjectConfig.ValdalioPrintToPDF_1))
             {
-                int Rotate = Job.Rotate;
+                int Rotate = this.Rotate;
                 bool landscape = this.landscape;
                 Job.Rotate = 0;
                 this.landscape = false;
