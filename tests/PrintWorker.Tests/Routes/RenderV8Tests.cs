@@ -21,7 +21,7 @@ namespace PrintWorker.Tests.Routes
             + "{\"head\":{\"name\":\"b1\",\"elementType\":\"barcode\",\"valueRef\":\"code\",\"scanRef\":\"code\"},\"position\":{\"left\":2,\"top\":12,\"width\":36,\"height\":15},\"frame\":{},\"text\":{\"name\":\"DejaVu Sans\",\"size\":8},\"barcode\":{\"type\":\"CODE_128\"}}";
 
         /// <summary>A print request for the label; the emulated x64 machine is slow, hence the long timeout.</summary>
-        static JsonElement Print(string route, string printer, object extra = null, string elements = Elements)
+        internal static JsonElement Print(string route, string printer, object extra = null, string elements = Elements)
         {
             var body = JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, object>>(JsonSerializer.Serialize(extra ?? new { }));
             body["printerName"] = printer;

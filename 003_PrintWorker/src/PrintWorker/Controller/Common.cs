@@ -288,6 +288,12 @@ namespace PrintWorker.Controller
         {
             string printerName = this.Para("printerName", "");
             bool isOffline = false;
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // CUPS：停用的队列（cupsdisable，printer-state 5）照收任务却不送往打印机，即 Windows 的“脱机使用打印机”（WorkOffline）
+                this.Ok("isOffline", Printer.UtilPrinterDriver.GetCupsOption(printerName, "printer-state") == "5");
+                return;
+            }
 
             string escapedName = (printerName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
             string strSql = string.Format("SELECT * from Win32_Printer where Name='{0}'", escapedName);

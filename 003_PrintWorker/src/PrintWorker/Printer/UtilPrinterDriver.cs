@@ -1,6 +1,8 @@
 using BradeNex.Framework.Util;
 using System;
+using System.Diagnostics;
 using System.Management;
+using System.Text.RegularExpressions;
 
 namespace PrintWorker.Printer
 {
@@ -14,6 +16,11 @@ namespace PrintWorker.Printer
         /// </summary>
         public static string GetDriverName(string printerName)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // CUPS：队列的驱动即其型号（PPD 的 NickName）
+                return GetCupsOption(printerName, "printer-make-and-model");
+            }
             try
             {
                 string escapedName = (printerName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
@@ -28,6 +35,29 @@ namespace PrintWorker.Printer
             catch (Exception ex)
             {
                 Log.Error("取打印机驱动名称失败：" + ex.Message);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// CUPS 队列的一项属性（lpoptions -p），如 device-uri、printer-state，取不到时为null
+        /// </summary>
+        public static string GetCupsOption(string printerName, string name)
+        {
+            try
+            {
+                ProcessStartInfo psi = new ProcessStartInfo("lpoptions", "-p \"" + printerName + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                using (Process p = Process.Start(psi))
+                {
+                    string options = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    Match m = Regex.Match(options, "(?<![^ ])" + name + "=('(?<v>[^']*)'|(?<v>[^ \n]*))");
+                    return m.Success ? m.Groups["v"].Value : null;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("取打印机 " + printerName + " 的 " + name + " 失败：" + ex.Message);
             }
             return null;
         }

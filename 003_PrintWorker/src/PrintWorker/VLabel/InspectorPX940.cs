@@ -1,6 +1,7 @@
 using BradeNex.Framework.Util;
 using static PrintWorker.VLabel.Inspector;
 using PrintWorker.PX940;
+using PrintWorker.Printer;
 using System;
 using System.CodeDom;
 using System.Collections;
@@ -92,9 +93,32 @@ namespace PrintWorker.VLabel
         /// <summary>
         /// Finds the local print queue with this exact, case-sensitive name and takes its printer's
         /// IP from the queue port. It returns false when no queue matches, or when the port
-        /// resolves to no IP and its name is not an IP literal either.
+        /// resolves to no IP and its name is not an IP literal either. Without System.Printing
+        /// (Mono) the queue is a CUPS queue, whose port is its device URI: its host is the IP.
         /// </summary>
         public static bool SetPrinter(string printerName)
+        {
+            try
+            {
+                return SetPrintQueue(printerName);
+            }
+            catch (FileNotFoundException)
+            {
+                // 没有 System.Printing：CUPS 队列的设备URI，如 socket://192.168.1.43:9100
+                string uri = UtilPrinterDriver.GetCupsOption(printerName, "device-uri");
+                if (uri == null)
+                    return false;
+                mPrinterIP = Uri.TryCreate(uri, UriKind.Absolute, out Uri u) && IPAddress.TryParse(u.Host, out var _) ? u.Host : null;
+                return mPrinterIP != null;
+            }
+        }
+
+        /// <summary>
+        /// The lookup through System.Printing, which Mono lacks: compiling this method throws
+        /// FileNotFoundException to its caller.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool SetPrintQueue(string printerName)
         {
             // 获取所有打印队列
             LocalPrintServer printServer = new LocalPrintServer();
