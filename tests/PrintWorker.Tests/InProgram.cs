@@ -62,7 +62,7 @@ namespace PrintWorker.Tests
             lock (sb) return sb.ToString();
         }
 
-        /// <summary>Starts the program's own HTTP service on 127.0.0.1:4195 with the program's controllers.</summary>
+        /// <summary>Starts the program's own HTTP service on 127.0.0.1:4195 with the program's controllers; it ends with the process Run started.</summary>
         public static global::PrintWorker.Service.HttpServer StartHttp()
         {
             var server = new global::PrintWorker.Service.HttpServer();

@@ -24,21 +24,17 @@ namespace PrintWorker.Tests.Browser
         {
             string pdf = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "valdalio.pdf");
             File.Delete(pdf);
-            var server = InProgram.StartHttp();
-            try
-            {
-                string message = UtilJson.SerializeHashtable(new Hashtable {
-                    { "action", "print" }, { "taskId", 7 }, { "printerName", ProjectConfig.ValdalioPrintToPDF }, { "copies", 1 },
-                    { "pageWidth", 60 }, { "pageHeight", 40 }, { "orientation", 1 },
-                    { "htmlString", "<!DOCTYPE html><html><body style=\"margin:0\"><div>标签 A-001</div></body></html>" } });
-                Assert.Contains("\"result\": true", InProgram.Post("/WebPrint/PrintALabel", UtilJson.SerializeHashtable(new Hashtable { { "message", message } })));
-                for (int i = 0; i < 100 && !File.Exists(pdf); i++) Thread.Sleep(200);
-                // Orientation 1 turns the 60 x 40 mm label: 40 x 60 mm, in points.
-                double[] size = MediaBox(pdf);
-                Assert.InRange(size[0], 112, 114);
-                Assert.InRange(size[1], 168, 171);
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            string message = UtilJson.SerializeHashtable(new Hashtable {
+                { "action", "print" }, { "taskId", 7 }, { "printerName", ProjectConfig.ValdalioPrintToPDF }, { "copies", 1 },
+                { "pageWidth", 60 }, { "pageHeight", 40 }, { "orientation", 1 },
+                { "htmlString", "<!DOCTYPE html><html><body style=\"margin:0\"><div>标签 A-001</div></body></html>" } });
+            Assert.Contains("\"result\": true", InProgram.Post("/WebPrint/PrintALabel", UtilJson.SerializeHashtable(new Hashtable { { "message", message } })));
+            for (int i = 0; i < 100 && !File.Exists(pdf); i++) Thread.Sleep(200);
+            // Orientation 1 turns the 60 x 40 mm label: 40 x 60 mm, in points.
+            double[] size = MediaBox(pdf);
+            Assert.InRange(size[0], 112, 114);
+            Assert.InRange(size[1], 168, 171);
         });
     }
 }

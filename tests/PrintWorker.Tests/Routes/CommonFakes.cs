@@ -63,7 +63,6 @@ namespace PrintWorker.Tests.Routes
     /// <summary>The program as Program.Main starts it, and its HTTP service; the settings files are put back afterwards.</summary>
     public sealed class App : IDisposable
     {
-        readonly HttpServer server;
         readonly Dictionary<string, byte[]> kept = new Dictionary<string, byte[]>();
 
         public App()
@@ -75,12 +74,11 @@ namespace PrintWorker.Tests.Routes
             UtilDbScheme.UpgradeDatabase(typeof(HttpServer).Assembly, UtilSqlite.GetConnection(ProjectConfig.DB_PrintWorker));
             CacheService.ClearCacheOnStart();
             ProjectConfig.FormPW = new FormPrintWorkstation();
-            server = InProgram.StartHttp();
+            InProgram.StartHttp();
         }
 
         public void Dispose()
         {
-            server.Stop();
             foreach (var f in kept)
                 if (f.Value == null) File.Delete(Path.Combine(InProgram.Folder, f.Key));
                 else File.WriteAllBytes(Path.Combine(InProgram.Folder, f.Key), f.Value);

@@ -64,11 +64,10 @@ namespace PrintWorker.Tests.Routes
             string old = File.Exists(ini) ? File.ReadAllText(ini) : null;
             File.WriteAllText(ini, JsonSerializer.Serialize(printers));
             UtilDbScheme.UpgradeDatabase(typeof(global::PrintWorker.Service.HttpServer).Assembly, UtilSqlite.GetConnection(UtilFile.Combine(InProgram.Folder, "data\\PrintWorker.db")));
-            var server = InProgram.StartHttp();
+            InProgram.StartHttp();
             try { body(); }
             finally
             {
-                server.Stop();
                 if (old == null) File.Delete(ini); else File.WriteAllText(ini, old);
             }
         }

@@ -64,9 +64,8 @@ namespace PrintWorker.Tests.Routes
 
         static void WithHttp(Action body)
         {
-            var server = InProgram.StartHttp();
-            try { body(); }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            body();
         }
 
         static string Json(string s) => System.Text.Json.JsonSerializer.Serialize(s);

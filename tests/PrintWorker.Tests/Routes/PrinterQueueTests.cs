@@ -59,7 +59,7 @@ namespace PrintWorker.Tests.Routes
         public void GetPrinterIsOfflineTellsADisabledQueue() => InProgram.Run(this, () =>
         {
             string queue = AddQueue("Generic Label");
-            var server = InProgram.StartHttp();
+            InProgram.StartHttp();
             try
             {
                 Func<bool> offline = () => Post("/Common/GetPrinterIsOffline", new { printerName = queue }).GetProperty("isOffline").GetBoolean();
@@ -67,7 +67,7 @@ namespace PrintWorker.Tests.Routes
                 Sh("cupsdisable", queue);
                 Assert.True(offline());
             }
-            finally { server.Stop(); Sh("lpadmin", "-x " + queue); }
+            finally { Sh("lpadmin", "-x " + queue); }
         });
 
         [V8Fact]
@@ -92,7 +92,7 @@ namespace PrintWorker.Tests.Routes
             }) { IsBackground = true }.Start();
             var feedback = channels[1].AcceptTcpClientAsync();
             channels[2].AcceptTcpClientAsync();
-            var server = InProgram.StartHttp();
+            InProgram.StartHttp();
             try
             {
                 JsonElement r = RenderV8Tests.Print("/LabelPrint/PrintVLabel", queue, new { silence = true, taskId = 7, inspectorData = "[[\"code\"],[\"OLD1\"]]", inspectorPosition = "{\"code\":\"1\"}" });
@@ -110,14 +110,14 @@ namespace PrintWorker.Tests.Routes
                 Assert.False(ProjectConfig.PrintStopped);
                 Assert.Contains("AB12", File.ReadAllText(Path.Combine(InProgram.Folder, "data", "inspector", "7", "1.xml")));
             }
-            finally { server.Stop(); Sh("lpadmin", "-x " + queue); foreach (TcpListener l in channels) l.Stop(); }
+            finally { Sh("lpadmin", "-x " + queue); foreach (TcpListener l in channels) l.Stop(); }
         });
 
         [V8Fact]
         public void RfidLabelGoesToAPostekQueueAsPPLE() => InProgram.Run(this, () =>
         {
             string queue = AddQueue("Postek RFID");
-            var server = InProgram.StartHttp();
+            InProgram.StartHttp();
             try
             {
                 RenderV8Tests.Print("/LabelPrint/PrintVLabel", queue, new { silence = true },
@@ -126,7 +126,7 @@ namespace PrintWorker.Tests.Routes
                 Assert.StartsWith("I8,1,001\r\nZN\r\nq319\r\n", pple); // 40 mm at 203 dpi, cut to whole dots
                 Assert.Contains("RF1,1,2,4,1,\"AB12\"\r\n", pple); // the text AB12 written to the EPC
             }
-            finally { server.Stop(); Sh("lpadmin", "-x " + queue); }
+            finally { Sh("lpadmin", "-x " + queue); }
         });
     }
 }

@@ -47,89 +47,73 @@ namespace PrintWorker.Tests.Routes
         [Fact]
         public void TextWidthHeightMeasuresInMillimetres() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                // 10 pt "Hello" is about 9 mm wide and 4 mm high
-                JsonElement r = Post("/ElementBase64/TextWidthHeight", new { fontName = "DejaVu Sans", fontSize = 10, measureString = "Hello", frameWidth = 0.5 });
-                Assert.InRange(r.GetProperty("width").GetDouble(), 8.5, 11.5);
-                Assert.InRange(r.GetProperty("height").GetDouble(), 4, 6);
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            // 10 pt "Hello" is about 9 mm wide and 4 mm high
+            JsonElement r = Post("/ElementBase64/TextWidthHeight", new { fontName = "DejaVu Sans", fontSize = 10, measureString = "Hello", frameWidth = 0.5 });
+            Assert.InRange(r.GetProperty("width").GetDouble(), 8.5, 11.5);
+            Assert.InRange(r.GetProperty("height").GetDouble(), 4, 6);
         });
 
         [Fact]
         public void ElementPreviewsDrawOneVLabelAndOneDLabelElement() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
+            InProgram.StartHttp();
+            JsonElement v = Post("/ElementBase64/Base64", new
             {
-                JsonElement v = Post("/ElementBase64/Base64", new
-                {
-                    dpiX = 300, dpiY = 300,
-                    headString = "{\"name\":\"b1\",\"elementType\":\"barcode\",\"value\":\"AB12\",\"scan\":\"AB12\"}",
-                    positionString = "{\"width\":40,\"height\":15}", frameString = "{}",
-                    textString = "{\"name\":\"DejaVu Sans\",\"size\":8}", barcodeString = "{\"type\":\"CODE_128\"}"
-                });
-                Bitmap bmp = Png(v.GetProperty("base64").GetString());
-                Assert.Equal(new Size(472, 177), bmp.Size); // 40 x 15 mm at 300 dpi
-                Assert.Equal("AB12", Scan(bmp));
+                dpiX = 300, dpiY = 300,
+                headString = "{\"name\":\"b1\",\"elementType\":\"barcode\",\"value\":\"AB12\",\"scan\":\"AB12\"}",
+                positionString = "{\"width\":40,\"height\":15}", frameString = "{}",
+                textString = "{\"name\":\"DejaVu Sans\",\"size\":8}", barcodeString = "{\"type\":\"CODE_128\"}"
+            });
+            Bitmap bmp = Png(v.GetProperty("base64").GetString());
+            Assert.Equal(new Size(472, 177), bmp.Size); // 40 x 15 mm at 300 dpi
+            Assert.Equal("AB12", Scan(bmp));
 
-                JsonElement d = Post("/ElementGenerator/Base64", new
-                {
-                    dpiX = 300, dpiY = 300, text = "AB12", value = "AB12",
-                    headString = "{\"name\":\"b1\",\"elementType\":\"barcode\",\"barcodeType\":\"CODE_128\"}",
-                    positionString = "{\"width\":40,\"height\":15,\"verticalAlign\":\"bottom\"}", frameString = "{}",
-                    fontString = "{\"name\":\"DejaVu Sans\",\"size\":8}"
-                });
-                bmp = Png(d.GetProperty("base64").GetString());
-                Assert.Equal(new Size(945, 354), bmp.Size); // drawn twice as large below 600 dpi
-                Assert.Equal("AB12", Scan(bmp));
-            }
-            finally { server.Stop(); }
+            JsonElement d = Post("/ElementGenerator/Base64", new
+            {
+                dpiX = 300, dpiY = 300, text = "AB12", value = "AB12",
+                headString = "{\"name\":\"b1\",\"elementType\":\"barcode\",\"barcodeType\":\"CODE_128\"}",
+                positionString = "{\"width\":40,\"height\":15,\"verticalAlign\":\"bottom\"}", frameString = "{}",
+                fontString = "{\"name\":\"DejaVu Sans\",\"size\":8}"
+            });
+            bmp = Png(d.GetProperty("base64").GetString());
+            Assert.Equal(new Size(945, 354), bmp.Size); // drawn twice as large below 600 dpi
+            Assert.Equal("AB12", Scan(bmp));
         });
 
         [Fact]
         public void PrinterAndFontListsNameTheQueueTheVirtualPrintersAndTheFonts() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                Func<string, string[]> names = route => Post(route, "{\"withDPI\":true}").GetProperty("printers").EnumerateArray()
-                    .Select(p => p.ValueKind == JsonValueKind.String ? p.GetString() : p.GetProperty("Name").GetString()).ToArray();
-                Assert.Contains("PDF", names("/EmbeddedPrint/GetPrinterList"));
-                Assert.Empty(new[] { "PDF", "VALDALIO Image Document Writer", "VALDALIO Image Desktop Writer" }.Except(names("/WebPrint/GetPrinterList")));
-                JsonElement pro = Post("/WebPrint/GetPrinterListPro", "{\"withDPI\":true}").GetProperty("printers");
-                JsonElement pdf = pro.EnumerateArray().First(p => p.GetProperty("Name").GetString() == "PDF");
-                Assert.True(pdf.GetProperty("DPI").GetDouble() > 0);
-                Assert.Contains("打印为矢量PDF文件", names("/WebPrint/GetPrinterListPro"));
-                Assert.Empty(names("/WebPrint/GetUSBPrinterList"));
+            InProgram.StartHttp();
+            Func<string, string[]> names = route => Post(route, "{\"withDPI\":true}").GetProperty("printers").EnumerateArray()
+                .Select(p => p.ValueKind == JsonValueKind.String ? p.GetString() : p.GetProperty("Name").GetString()).ToArray();
+            Assert.Contains("PDF", names("/EmbeddedPrint/GetPrinterList"));
+            Assert.Empty(new[] { "PDF", "VALDALIO Image Document Writer", "VALDALIO Image Desktop Writer" }.Except(names("/WebPrint/GetPrinterList")));
+            JsonElement pro = Post("/WebPrint/GetPrinterListPro", "{\"withDPI\":true}").GetProperty("printers");
+            JsonElement pdf = pro.EnumerateArray().First(p => p.GetProperty("Name").GetString() == "PDF");
+            Assert.True(pdf.GetProperty("DPI").GetDouble() > 0);
+            Assert.Contains("打印为矢量PDF文件", names("/WebPrint/GetPrinterListPro"));
+            Assert.Empty(names("/WebPrint/GetUSBPrinterList"));
 
-                JsonElement fonts = Post("/WebPrint/GetFontList", "{}");
-                Assert.Equal(fonts.GetProperty("count").GetInt32(), fonts.GetProperty("fonts").GetArrayLength());
-                Assert.Contains("DejaVu Sans", fonts.GetProperty("fonts").EnumerateArray().Select(f => f.GetString()));
-            }
-            finally { server.Stop(); }
+            JsonElement fonts = Post("/WebPrint/GetFontList", "{}");
+            Assert.Equal(fonts.GetProperty("count").GetInt32(), fonts.GetProperty("fonts").GetArrayLength());
+            Assert.Contains("DejaVu Sans", fonts.GetProperty("fonts").EnumerateArray().Select(f => f.GetString()));
         });
 
         [Fact]
         public void CalcMultiLineAndHeightBreaksTextIntoLinesOfTheElementWidth() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
+            InProgram.StartHttp();
+            string text = "Labels printed here wrap over several lines of one text element";
+            JsonElement r = Post("/WebPrint/CalcMultiLineAndHeight", new
             {
-                string text = "Labels printed here wrap over several lines of one text element";
-                JsonElement r = Post("/WebPrint/CalcMultiLineAndHeight", new
-                {
-                    eleJsonString = "{\"head\":{\"name\":\"t\",\"elementType\":\"text\"},\"position\":{\"width\":20,\"height\":10},\"frame\":{},\"text\":{\"name\":\"DejaVu Sans\",\"size\":10,\"wordWrap\":true}}",
-                    value = text, paperString = "{\"width\":40,\"height\":30,\"point\":203}", fieldsString = "{}", variablesString = "{}"
-                });
-                JsonElement[] lines = JsonDocument.Parse(r.GetProperty("calcResult").GetString()).RootElement.EnumerateArray().ToArray();
-                Assert.True(lines.Length > 1);
-                Assert.All(lines, l => Assert.True(l.GetProperty("height").GetDouble() > 0));
-                Assert.Equal(text.Replace(" ", ""), string.Concat(lines.Select(l => l.GetProperty("words")[0].GetProperty("word").GetString())).Replace(" ", ""));
-            }
-            finally { server.Stop(); }
+                eleJsonString = "{\"head\":{\"name\":\"t\",\"elementType\":\"text\"},\"position\":{\"width\":20,\"height\":10},\"frame\":{},\"text\":{\"name\":\"DejaVu Sans\",\"size\":10,\"wordWrap\":true}}",
+                value = text, paperString = "{\"width\":40,\"height\":30,\"point\":203}", fieldsString = "{}", variablesString = "{}"
+            });
+            JsonElement[] lines = JsonDocument.Parse(r.GetProperty("calcResult").GetString()).RootElement.EnumerateArray().ToArray();
+            Assert.True(lines.Length > 1);
+            Assert.All(lines, l => Assert.True(l.GetProperty("height").GetDouble() > 0));
+            Assert.Equal(text.Replace(" ", ""), string.Concat(lines.Select(l => l.GetProperty("words")[0].GetProperty("word").GetString())).Replace(" ", ""));
         });
 
         /// <summary>The CUPS queue "PDF" (cups-pdf) writes each job into ~/PDF; the label's page size tells it apart.</summary>
@@ -151,38 +135,30 @@ namespace PrintWorker.Tests.Routes
         [Fact]
         public void PrintDLabelPrintsOnTheCupsQueue() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                DateTime since = DateTime.Now.AddSeconds(-1);
-                JsonElement r = Post("/WebPrint/PrintDLabel", new { printerName = "PDF", content = DLabel, data = new object[] { new { t1 = "Hello", b1 = new { value = "AB12", text = "AB12" } } } });
-                Assert.True(r.GetProperty("ok").GetBoolean());
-                Assert.True(PdfPrinted(since, "11[56] 7[67]"), "no 41 x 27 mm page in ~/PDF");
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            DateTime since = DateTime.Now.AddSeconds(-1);
+            JsonElement r = Post("/WebPrint/PrintDLabel", new { printerName = "PDF", content = DLabel, data = new object[] { new { t1 = "Hello", b1 = new { value = "AB12", text = "AB12" } } } });
+            Assert.True(r.GetProperty("ok").GetBoolean());
+            Assert.True(PdfPrinted(since, "11[56] 7[67]"), "no 41 x 27 mm page in ~/PDF");
         });
 
         [Fact]
         public void ShowPrinterSettingsOpensThePrintDialogOverATopForm() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
+            InProgram.StartHttp();
+            Task<string> reply = Task.Run(() => InProgram.Post("/WebPrint/ShowPrinterSettings", "{\"title\":\"x\",\"printerName\":\"PDF\"}"));
+            Form dialog = null;
+            for (int i = 0; i < 100 && dialog == null; i++)
             {
-                Task<string> reply = Task.Run(() => InProgram.Post("/WebPrint/ShowPrinterSettings", "{\"title\":\"x\",\"printerName\":\"PDF\"}"));
-                Form dialog = null;
-                for (int i = 0; i < 100 && dialog == null; i++)
-                {
-                    Thread.Sleep(100);
-                    Form[] open = Application.OpenForms.Cast<Form>().ToArray();
-                    if (open.Any(f => f is global::PrintWorker.PrintWorker.FormTopDialog))
-                        dialog = open.FirstOrDefault(f => f.Text == "Print");
-                }
-                Assert.NotNull(dialog);
-                dialog.BeginInvoke((Action)dialog.Close);
-                Assert.True(reply.Wait(20000));
-                Assert.True(JsonDocument.Parse(reply.Result).RootElement.GetProperty("result").GetBoolean());
+                Thread.Sleep(100);
+                Form[] open = Application.OpenForms.Cast<Form>().ToArray();
+                if (open.Any(f => f is global::PrintWorker.PrintWorker.FormTopDialog))
+                    dialog = open.FirstOrDefault(f => f.Text == "Print");
             }
-            finally { server.Stop(); }
+            Assert.NotNull(dialog);
+            dialog.BeginInvoke((Action)dialog.Close);
+            Assert.True(reply.Wait(20000));
+            Assert.True(JsonDocument.Parse(reply.Result).RootElement.GetProperty("result").GetBoolean());
         });
     }
 }

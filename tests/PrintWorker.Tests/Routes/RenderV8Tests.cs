@@ -46,123 +46,99 @@ namespace PrintWorker.Tests.Routes
         [V8Fact]
         public void EmbeddedPreviewReturnsTheLabelAsPng() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                Bitmap png = Png(Print("/EmbeddedPrint/Preview", "").GetProperty("base64").GetString());
-                Assert.Equal(new Size(320, 240), png.Size); // 40 x 30 mm at 203 dpi
-                Assert.Equal("AB12", Scan(png));
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            Bitmap png = Png(Print("/EmbeddedPrint/Preview", "").GetProperty("base64").GetString());
+            Assert.Equal(new Size(320, 240), png.Size); // 40 x 30 mm at 203 dpi
+            Assert.Equal("AB12", Scan(png));
         });
 
         [V8Fact]
         public void EmbeddedPrintPrintsOnTheCupsQueue() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                DateTime since = DateTime.Now.AddSeconds(-1);
-                JsonElement r = Print("/EmbeddedPrint/Print", "PDF");
-                Assert.True(r.GetProperty("ok").GetBoolean(), r.ToString());
-                Assert.True(PdfPrinted(since, "11[23] 8[45]"), "no 40 x 30 mm page in ~/PDF");
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            DateTime since = DateTime.Now.AddSeconds(-1);
+            JsonElement r = Print("/EmbeddedPrint/Print", "PDF");
+            Assert.True(r.GetProperty("ok").GetBoolean(), r.ToString());
+            Assert.True(PdfPrinted(since, "11[23] 8[45]"), "no 40 x 30 mm page in ~/PDF");
         });
 
         [V8Fact]
         public void PrintVLabelPrintsOnTheCupsQueue() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                DateTime since = DateTime.Now.AddSeconds(-1);
-                Assert.True(Print("/LabelPrint/PrintVLabel", "PDF", new { silence = true }).GetProperty("ok").GetBoolean());
-                Assert.True(PdfPrinted(since, "11[23] 8[45]"), "no 40 x 30 mm page in ~/PDF");
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            DateTime since = DateTime.Now.AddSeconds(-1);
+            Assert.True(Print("/LabelPrint/PrintVLabel", "PDF", new { silence = true }).GetProperty("ok").GetBoolean());
+            Assert.True(PdfPrinted(since, "11[23] 8[45]"), "no 40 x 30 mm page in ~/PDF");
         });
 
         [V8Fact]
         public void PrintVLabelDrawsImagesAndPdfsOnTheVirtualPrinters() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
+            InProgram.StartHttp();
             string dir = Path.Combine(InProgram.Folder, "out");
             Directory.CreateDirectory(dir);
-            try
+            Assert.Equal("AB12", Scan(Png(Print("/LabelPrint/PrintVLabel", "VALDALIO_BASE64").GetProperty("base64")[0].GetString())));
+
+            JsonElement r = Print("/LabelPrint/PrintVLabel", "GetPNGImage");
+            Assert.Equal("AB12", Scan(Png(r.GetProperty("base64")[0].GetString())));
+            string pdf = r.GetProperty("fileName").GetString();
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf));
+            File.Delete(pdf);
+
+            r = Print("/LabelPrint/PrintVLabel", "PrintToImagePDF", new { fullname = Path.Combine(dir, "image.pdf") });
+            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Convert.FromBase64String(r.GetProperty("base64")[0].GetString())));
+            Assert.True(File.Exists(Path.Combine(dir, "image.pdf")));
+
+            Assert.True(Print("/LabelPrint/PrintVLabel", "VALDALIO Image Desktop Writer", new { fullname = Path.Combine(dir, "desk.png") }).GetProperty("completed").GetBoolean());
+            Assert.Equal("AB12", Scan(new Bitmap(Path.Combine(dir, "desk.png"))));
+
+            Print("/LabelPrint/PrintVLabel", "VALDALIO Image Document Writer", new { fullname = dir });
+            using (var bmp = new Bitmap(WaitFile(Path.Combine(dir, "0_0001.dat"))))
             {
-                Assert.Equal("AB12", Scan(Png(Print("/LabelPrint/PrintVLabel", "VALDALIO_BASE64").GetProperty("base64")[0].GetString())));
-
-                JsonElement r = Print("/LabelPrint/PrintVLabel", "GetPNGImage");
-                Assert.Equal("AB12", Scan(Png(r.GetProperty("base64")[0].GetString())));
-                string pdf = r.GetProperty("fileName").GetString();
-                Assert.StartsWith("%PDF", File.ReadAllText(pdf));
-                File.Delete(pdf);
-
-                r = Print("/LabelPrint/PrintVLabel", "PrintToImagePDF", new { fullname = Path.Combine(dir, "image.pdf") });
-                Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Convert.FromBase64String(r.GetProperty("base64")[0].GetString())));
-                Assert.True(File.Exists(Path.Combine(dir, "image.pdf")));
-
-                Assert.True(Print("/LabelPrint/PrintVLabel", "VALDALIO Image Desktop Writer", new { fullname = Path.Combine(dir, "desk.png") }).GetProperty("completed").GetBoolean());
-                Assert.Equal("AB12", Scan(new Bitmap(Path.Combine(dir, "desk.png"))));
-
-                Print("/LabelPrint/PrintVLabel", "VALDALIO Image Document Writer", new { fullname = dir });
-                using (var bmp = new Bitmap(WaitFile(Path.Combine(dir, "0_0001.dat"))))
-                {
-                    Assert.Equal(System.Drawing.Imaging.PixelFormat.Format1bppIndexed, bmp.PixelFormat);
-                }
-
-                // vector PDF (PDFsharp): the text is drawn with an embedded font
-                string vector = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "VALDALIO_IMG", "always.pdf");
-                File.Delete(vector);
-                Print("/LabelPrint/PrintVLabel", "码尚PDF(测试)");
-                Assert.Contains("/FontFile2", File.ReadAllText(WaitFile(vector)));
+                Assert.Equal(System.Drawing.Imaging.PixelFormat.Format1bppIndexed, bmp.PixelFormat);
             }
-            finally { server.Stop(); }
+
+            // vector PDF (PDFsharp): the text is drawn with an embedded font
+            string vector = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "VALDALIO_IMG", "always.pdf");
+            File.Delete(vector);
+            Print("/LabelPrint/PrintVLabel", "码尚PDF(测试)");
+            Assert.Contains("/FontFile2", File.ReadAllText(WaitFile(vector)));
         });
 
         [V8Fact]
         public void PrintVLabelWritesPrinterCommandStreams() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                Func<string, string> commands = printer => Encoding.ASCII.GetString(Convert.FromBase64String(
-                    Print("/LabelPrint/PrintVLabel", printer).GetProperty("base64")[0].GetString()));
-                string tspl = commands("GetBlueToothImage_TSPL");
-                Assert.StartsWith("SIZE 40 mm,30 mm", tspl);
-                Assert.Contains("PRINT", tspl);
-                string zpl = commands("GetBlueToothImage_ZPL");
-                Assert.StartsWith("^XA", zpl);
-                Assert.Contains("^XZ", zpl);
+            InProgram.StartHttp();
+            Func<string, string> commands = printer => Encoding.ASCII.GetString(Convert.FromBase64String(
+                Print("/LabelPrint/PrintVLabel", printer).GetProperty("base64")[0].GetString()));
+            string tspl = commands("GetBlueToothImage_TSPL");
+            Assert.StartsWith("SIZE 40 mm,30 mm", tspl);
+            Assert.Contains("PRINT", tspl);
+            string zpl = commands("GetBlueToothImage_ZPL");
+            Assert.StartsWith("^XA", zpl);
+            Assert.Contains("^XZ", zpl);
 
-                string dp = UtilFile.DesktopFile("m_small.dp"); // the file the DP stream is written to without a fullname
-                File.Delete(dp);
-                Print("/LabelPrint/PrintVLabel", "GetBlueToothImage_DP");
-                Assert.True(new FileInfo(WaitFile(dp)).Length > 0);
-                File.Delete(dp);
-            }
-            finally { server.Stop(); }
+            string dp = UtilFile.DesktopFile("m_small.dp"); // the file the DP stream is written to without a fullname
+            File.Delete(dp);
+            Print("/LabelPrint/PrintVLabel", "GetBlueToothImage_DP");
+            Assert.True(new FileInfo(WaitFile(dp)).Length > 0);
+            File.Delete(dp);
         });
 
         [V8Fact]
         public void UnlicensedPrintCarriesTheWatermark() => InProgram.Run(this, () =>
         {
-            var server = InProgram.StartHttp();
-            try
-            {
-                // a label without elements: whatever is drawn on it is the watermark (dim gray, across the middle)
-                Bitmap png = Png(Print("/LabelPrint/PrintVLabel", "VALDALIO_BASE64", null, "").GetProperty("base64")[0].GetString());
-                int gray = 0;
-                for (int x = 0; x < png.Width; x++)
-                    for (int y = png.Height / 3; y < png.Height * 2 / 3; y++)
-                    {
-                        Color c = png.GetPixel(x, y);
-                        if (c.R < 160 && Math.Abs(c.R - c.B) < 10) gray++;
-                    }
-                Assert.True(gray > 200, gray + " watermark pixels");
-            }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            // a label without elements: whatever is drawn on it is the watermark (dim gray, across the middle)
+            Bitmap png = Png(Print("/LabelPrint/PrintVLabel", "VALDALIO_BASE64", null, "").GetProperty("base64")[0].GetString());
+            int gray = 0;
+            for (int x = 0; x < png.Width; x++)
+                for (int y = png.Height / 3; y < png.Height * 2 / 3; y++)
+                {
+                    Color c = png.GetPixel(x, y);
+                    if (c.R < 160 && Math.Abs(c.R - c.B) < 10) gray++;
+                }
+            Assert.True(gray > 200, gray + " watermark pixels");
         });
     }
 }

@@ -58,9 +58,8 @@ namespace PrintWorker.Tests.Scripts
 
         static void WithHttp(Action body)
         {
-            var server = InProgram.StartHttp();
-            try { body(); }
-            finally { server.Stop(); }
+            InProgram.StartHttp();
+            body();
         }
 
         [V8Fact]
