@@ -617,12 +617,11 @@ namespace PelleDor.Printers {
             var singleLabels = new List<SingleLabel>();
             for ( int i = 0; i < bitmaps.Length; i++ )
             {
-                // Here the offset is applied and the margin label reads the height before
-                // ReviseHeight runs.
+                // The offset is applied and the height revised before the margin label reads it.
                 AddOffset(bitmaps[i], XOffset, YOffset);
                 var bitmap = bitmaps[i];
-                var marginLabel = new MarginLabel(bitmaps[i].Height, (int)( margin * 8 ));
                 bitmap.ReviseHeight();
+                var marginLabel = new MarginLabel(bitmaps[i].Height, (int)( margin * 8 ));
                 var bitmapLabel = new BitmapConverter(bitmap, 0, 0).ConvertToSingleLabel();
                 var l = new List<IMergeable>
                         {

@@ -55,19 +55,19 @@ namespace PrintWorker.Tests.PelleDor
             return printer;
         }
 
-        /// <summary>A 40 x 16 label; its printed columns run bottom-up, one bool per dot.</summary>
-        private static AbstractBitmap Label(out List<bool[]> columns)
+        /// <summary>A 40 x height label; its printed columns run bottom-up, one bool per dot, padded white to a multiple of 8.</summary>
+        private static AbstractBitmap Label(out List<bool[]> columns, int height = 16)
         {
-            var bitmap = new Bitmap(40, 16);
+            var bitmap = new Bitmap(40, height);
             columns = new List<bool[]>();
             for (int x = 0; x < 40; x++)
             {
-                var column = new bool[16];
-                for (int y = 0; y < 16; y++)
+                var column = new bool[(height + 7) / 8 * 8];
+                for (int y = 0; y < height; y++)
                 {
                     bool black = x < 2 || (x * 3 + y) % 7 == 0;
                     bitmap.SetPixel(x, y, black ? Color.Black : Color.White);
-                    column[15 - y] = black;
+                    column[height - 1 - y] = black;
                 }
                 columns.Add(column);
             }
@@ -153,6 +153,16 @@ namespace PrintWorker.Tests.PelleDor
             Assert.Equal(2, device.Counters[3]);
             Assert.Equal(5000 * 8 - device.Printed.Count, device.LengthLeftDots);
             Assert.Equal(100, callbacks.Progress);
+        }
+
+        [Fact]
+        public async Task ContinuousPrintOfImagesWhoseHeightIsNoMultipleOf8()
+        {
+            var p = Connect();
+            var images = new[] { Label(out var first, 12), Label(out var second, 20) };
+            await p.Print(images, 0, 0, 1, SplitLineEnum.Dashed, 1, SplitLineEnum.Cut, false, false, false, true);
+            Assert.Equal(true, callbacks.Success);
+            Assert.Equal((1, 1), (Occurrences(device.Printed, first), Occurrences(device.Printed, second)));
         }
 
         [Fact]
