@@ -240,7 +240,7 @@ namespace Microsoft.Web.WebView2.Core
             string html = null;
             try
             {
-                html = await Task.Run(() => Fetch(uri));
+                html = await Fetch(uri);
             }
             catch (Exception e)
             {
@@ -258,7 +258,7 @@ namespace Microsoft.Web.WebView2.Core
                         Match src = Regex.Match(m.Groups[1].Value, @"\bsrc\s*=\s*[""']?([^""'\s>]+)", RegexOptions.IgnoreCase);
                         try
                         {
-                            Engine().Execute(src.Success ? src.Groups[1].Value : uri.ToString(), src.Success ? Fetch(new Uri(uri, src.Groups[1].Value)) : m.Groups[2].Value);
+                            Engine().Execute(src.Success ? src.Groups[1].Value : uri.ToString(), src.Success ? await Fetch(new Uri(uri, src.Groups[1].Value)) : m.Groups[2].Value);
                         }
                         catch (Exception e) when (!(e is NotSupportedException))
                         {
@@ -274,10 +274,11 @@ namespace Microsoft.Web.WebView2.Core
             view.OnNavigationCompleted(html != null);
         }
 
-        private static string Fetch(Uri uri)
+        /// <summary>Asynchronous: a download waiting on a pool thread starves Mono's small pool, whose HTTP scheduler needs one.</summary>
+        private static async Task<string> Fetch(Uri uri)
         {
-            if (uri.IsFile) return File.ReadAllText(uri.LocalPath);
-            using (var wc = new WebClient { Encoding = Encoding.UTF8 }) return wc.DownloadString(uri);
+            if (uri.IsFile) return await Task.Run(() => File.ReadAllText(uri.LocalPath));
+            using (var wc = new WebClient { Encoding = Encoding.UTF8 }) return await wc.DownloadStringTaskAsync(uri);
         }
 
         /// <summary>The page's script engine: made on first use, with window, chrome.webview and the host's scripts.</summary>
