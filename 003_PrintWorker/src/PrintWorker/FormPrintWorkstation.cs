@@ -369,14 +369,15 @@ namespace PrintWorker
                 tabPreviewArray.Left = 8;
                 tabPreviewArray.Width = tabPreview.Width - 2 * tabPreviewArray.Left;
                 tabPreviewArray.Height = tabPreview.Height - tabPreviewArray.Top - 8;
+            }
 
-                if (tabPreviewArray.TabCount == 0)
-                {
-                    var tabPage = AddBlankWebView("DLabel");
-                    tabPage.Text = "DLabel";
-                    tabPage = AddBlankWebView("ALabel");
-                    tabPage.Text = "ALabel";
-                }
+            //预览页（DLabel/ALabel）在各模式都要加载：GetWebView 从中取页面计算打印数据
+            if (tabPreviewArray.TabCount == 0)
+            {
+                var tabPage = AddBlankWebView("DLabel");
+                tabPage.Text = "DLabel";
+                tabPage = AddBlankWebView("ALabel");
+                tabPage.Text = "ALabel";
             }
 
             if (ProjectConfig.IS_LAND || ProjectConfig.IS_EMBEDDED || ProjectConfig.ClearScript)

@@ -33,7 +33,7 @@ namespace PrintWorker.Tests.Browser
 
         internal static void Click(Control form, string button) => ((Button)form.Controls.Find(button, true)[0]).PerformClick();
 
-        static T Field<T>(object o, Type type, string name) => (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        internal static T Field<T>(object o, Type type, string name) => (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
         /// <summary>
         /// Answers the modal windows the screens open, as a user would: answer(window or its dialog) gives the file or folder
@@ -69,7 +69,7 @@ namespace PrintWorker.Tests.Browser
         }
 
         /// <summary>The program's start (Program.Main) once the mode is set: the main window opens the mode's window.</summary>
-        static void Start()
+        internal static void Start()
         {
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException); // a fault fails the test at once
             ProjectConfig.FormPW = new global::PrintWorker.FormPrintWorkstation();

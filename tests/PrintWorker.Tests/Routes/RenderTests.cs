@@ -15,7 +15,7 @@ namespace PrintWorker.Tests.Routes
     public class RenderTests
     {
         // A DLabel template (Bradenex.DLabel.BradenexLabel): a text and a CODE_128 with its text below, 41 x 27 mm.
-        const string DLabel = "{\"paper\":{\"width\":41,\"height\":27,\"pageWidth\":41,\"pageHeight\":27,\"rows\":1,\"cols\":1},\"elements\":["
+        internal const string DLabel = "{\"paper\":{\"width\":41,\"height\":27,\"pageWidth\":41,\"pageHeight\":27,\"rows\":1,\"cols\":1},\"elements\":["
             + "{\"head\":{\"name\":\"t1\",\"elementType\":\"text\"},\"sections\":[],\"font\":{\"name\":\"DejaVu Sans\",\"size\":12},\"frame\":{},\"position\":{\"left\":2,\"top\":1,\"width\":36,\"height\":7}},"
             + "{\"head\":{\"name\":\"b1\",\"elementType\":\"barcode\",\"barcodeType\":\"CODE_128\"},\"font\":{\"name\":\"DejaVu Sans\",\"size\":8},\"frame\":{},\"position\":{\"left\":2,\"top\":9,\"width\":36,\"height\":16,\"verticalAlign\":\"bottom\"}}]}";
 

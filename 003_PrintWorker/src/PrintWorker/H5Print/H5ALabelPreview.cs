@@ -51,7 +51,7 @@ namespace PrintWorker.H5Print
                     }
                     //制作打印作业
                     Job.JobDLabel job = new Job.JobDLabel(printerName, templet, dataRipe) { FLAG_PRINT = flagPrint, FLAG_REVERSE = flagReverse, Copies = copies, PageMarginLeft = entityReq.GetFloat("marginLeft", -1314159f), PageMarginTop = entityReq.GetFloat("marginTop", -1314159f), Rotate = entityReq.GetInt("rotate", -1314159) };
-                    string fileName = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO.pdf");
+                    string fileName = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "valdalio.pdf");
                     string imageFileName = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO.png");
                     if(File.Exists(fileName))
                     {
