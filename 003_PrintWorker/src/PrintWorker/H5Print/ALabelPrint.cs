@@ -191,6 +191,9 @@ namespace PrintWorker.H5Print
         }
         public static Task TaskRunSTA(Func<Task> action)
         {
+            //Mono的WinForms只有一个界面线程：await的续体都回到主窗口的线程，Application.Idle各线程共用，ExitThread结束的是主窗口的消息循环，
+            //两个消息循环同时读X事件时主窗口滚动日志会卡死。Mono下打印不另开消息循环：在调用它的线程上开始，续体在主窗口的消息循环中运行
+            if (Type.GetType("Mono.Runtime") != null) return action();
             var tcs = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
             var thread = new Thread(() =>
             {
