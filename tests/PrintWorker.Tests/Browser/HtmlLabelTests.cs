@@ -58,8 +58,9 @@ namespace PrintWorker.Tests.Browser
                     Assert.Contains("\"ok\": true", InProgram.Post("/WebPrint/PrintDLabelRaw", JsonSerializer.Serialize(new
                         { printerName = "PDF", content = Routes.RenderTests.DLabel, data = new[] { new[] { "t1", "b1" }, new[] { "Hello", "AB12" } } })));
                     var log = Field<RichTextBox>(form, typeof(FormPrintWorkstation), "rtbLog");
-                    for (int i = 0; i < 50 && !((string)form.Invoke((Func<string>)(() => log.Text))).Contains("任务单3开始打印"); i++) Thread.Sleep(100);
-                    Assert.Contains("任务单3开始打印", (string)form.Invoke((Func<string>)(() => log.Text)));
+                    Func<string> logTab = () => (string)form.Invoke((Func<string>)(() => log.Text));
+                    for (int i = 0; i < 50 && !logTab().Contains("任务单3开始打印"); i++) Thread.Sleep(100);
+                    Assert.Contains("任务单3开始打印", logTab());
                 }
                 finally
                 {
