@@ -38,6 +38,13 @@ namespace BradeNex.Framework.Data
             if (values != null)
             {
                 ReadEntity();
+                if (FLAG_NEW)
+                {
+                    for (int i = 0; i < keys.Length; ++i)
+                    {
+                        KV[keys[i]] = values[i];
+                    }
+                }
             }
         }
 
