@@ -155,8 +155,20 @@ namespace BradeNex.Framework.WebView
             HashMap mapRes;
             if (dispatch != null)
             {
-                HashMap mapData = UtilJson.DeserializeToHashMap(data);
-                mapRes = await dispatch(action, mapData);
+                try
+                {
+                    HashMap mapData = UtilJson.DeserializeToHashMap(data);
+                    mapRes = await dispatch(action, mapData);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("处理Web端请求失败(action = " + action + ")：" + ex.Message);
+                    mapRes = new HashMap()
+                    {
+                        {"ok", false},
+                        {"error", ex.Message}
+                    };
+                }
             }
             else
                 mapRes = new HashMap()
