@@ -303,7 +303,7 @@ namespace BradeNex.Framework.WindowsApi
             public LogFont elfLogFont;
 
             /// <summary>指定字体的唯一名称。对于TrueType字体，此名称与LogFont结构的lfFaceName成员中的名称相同。</summary>
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = LF_FACESIZE)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = LF_FACESIZE * 2)]
             public string elfFullName;
 
             /// <summary>指定字体的样式，例如粗体斜体。对于TrueType字体，此成员的值为NULL。</summary>
@@ -390,7 +390,7 @@ namespace BradeNex.Framework.WindowsApi
         static int EnumFontEx(ref EnumLogFontEx lpelfe, IntPtr lpntme, int FontType, int lParam)
         {
             // This takes the full name, not elfLogFont.lfFaceName. The marshaller reads it from a
-            // fixed buffer of LF_FACESIZE characters.
+            // fixed buffer of twice LF_FACESIZE characters.
             string name = lpelfe.elfFullName;
 
             // This drops the repeats caused by per-character-set enumeration. Names keep the order
