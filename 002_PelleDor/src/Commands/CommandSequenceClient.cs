@@ -203,6 +203,7 @@ namespace PelleDor.Commands
                         if (lanrotorAbstractPrinter.Suspended)
                         {
                             Logger.Info("Suspend the printing.");
+                            lanrotorAbstractPrinter.ContinueEvent -= ContinuePrint;
                             lanrotorAbstractPrinter.ContinueEvent += ContinuePrint;
                             _suspendWait.WaitOne();
                         }
@@ -314,8 +315,8 @@ namespace PelleDor.Commands
 
 
                                     // The same command is resent up to 5 times while the printer
-                                    // reports a validation error. A null reply does not count as
-                                    // an attempt, so repeated nulls would loop indefinitely.
+                                    // reports a validation error. A null reply also counts as
+                                    // an attempt.
                                     if (dsResponse.IsValidationError())
                                     {
                                         string logString = "OnDataValidationError:";
@@ -339,6 +340,10 @@ namespace PelleDor.Commands
                                                 {
                                                     times++;
                                                 }
+                                            }
+                                            else
+                                            {
+                                                times++;
                                             }
                                         }
 
@@ -373,6 +378,7 @@ namespace PelleDor.Commands
                 {
                     Logger.Error("Printing Occurs Error, exit print:" + qrException);
                     lanrotorAbstractPrinter.PrinterCallback?.PrintOver(false, qrException);
+                    return;
                 }
                 catch (TimeoutException)
                 {
@@ -380,6 +386,7 @@ namespace PelleDor.Commands
                     Logger.Error("Error:Command Timeout, cancel print");
                     lanrotorAbstractPrinter.CancelPrinting();
                     CheckAndCancelPrint();
+                    return;
                 }
                 catch (OperationCanceledException)
                 {
@@ -390,6 +397,7 @@ namespace PelleDor.Commands
                 {
                     Logger.Error("Other Error in Printing, exit print:" + e);
                     lanrotorAbstractPrinter.PrinterCallback?.PrintOver(false, e);
+                    return;
                 }
                 finally
                 {
@@ -401,8 +409,7 @@ namespace PelleDor.Commands
                     Clear();
                 }
 
-                // This is reached after a caught LanrotorException or another exception too, so
-                // PrintOver(true) can follow PrintOver(false).
+                // This is reached only when every command completed without a caught exception.
                 Logger.Info("Print Success.");
                 lanrotorAbstractPrinter.PrinterCallback?.PrintOver(true, null);
             }), _token);
