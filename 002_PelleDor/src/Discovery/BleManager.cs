@@ -157,14 +157,15 @@ namespace PelleDor.Discovery
         }
 
         /// <summary>
-        /// Disposes the shared instance but leaves the static reference set, so InitBleManager
-        /// afterwards returns the disposed object.
+        /// Disposes the shared instance and clears the static reference, so InitBleManager
+        /// afterwards builds a new object.
         /// </summary>
         public static void DisposeBleManager()
         {
             if (Instance != null)
             {
                 Instance.Dispose();
+                Instance = null;
             }
         }
 
@@ -258,6 +259,10 @@ namespace PelleDor.Discovery
         /// </summary>
         public void StartDiscovery(BleDiscovery bleDiscovery)
         {
+            if (Manager == null)
+            {
+                OnCreate();
+            }
             var radio = GetRadio();
             if (radio != null)
             {
@@ -363,11 +368,11 @@ namespace PelleDor.Discovery
         /// </summary>
         private void Manager_OnDiscoveringCompleted(object Sender, wclBluetoothRadio Radio, int Error)
         {
-            // When nothing was found the completion callback is never called, so listeners get no
-            // completed event for an empty BLE scan.
+            // When nothing was found the completion callback is called with an empty list.
             if (printerList.Count == 0)
             {
                 PelleDor.LoggerUtils.Logger.Error("No BLE devices were found.");
+                bleDiscovery.callback.OnDiscoveryCompleted(new List<LanrotorAbstractPrinter>(), PrinterConnectionTypeEnum.Ble);
             }
             else
             {
@@ -522,7 +527,10 @@ namespace PelleDor.Discovery
                     // 500 ms pauses separate the GATT steps, adding about one second before the
                     // subscription.
                     Task.Delay(500).Wait();
-                    GetCharacteristics();
+                    if (!GetCharacteristics())
+                    {
+                        return;
+                    }
                     Task.Delay(500).Wait();
                     Subscribe();
                     return;
@@ -541,7 +549,7 @@ namespace PelleDor.Discovery
         /// Finds the notify and write characteristics; failure is reported only when neither is
         /// found, so a single match still passes.
         /// </summary>
-        private void GetCharacteristics()
+        private bool GetCharacteristics()
         {
             FCharacteristics = null;
             var s = service;
@@ -550,12 +558,12 @@ namespace PelleDor.Discovery
             {
                 PelleDor.LoggerUtils.Logger.Error("Get Characteristics Error: 0x" + Err.ToString("X8"));
                 ConnectFailedTodo();
-                return;
+                return false;
             }
             if (FCharacteristics == null)
             {
                 ConnectFailedTodo();
-                return;
+                return false;
             }
 
             var bFound = false;
@@ -587,6 +595,7 @@ namespace PelleDor.Discovery
                 PelleDor.LoggerUtils.Logger.Info("Not Found Lanraria Valid Character");
                 ConnectFailedTodo();
             }
+            return bFound;
         }
 
         /// <summary>
@@ -645,14 +654,14 @@ namespace PelleDor.Discovery
 
 
         /// <summary>
-        /// Starts the advertisement watcher on the selected radio; InitBleManager leaves this
-        /// instance untouched, so it only makes sure a shared manager exists.
+        /// Starts the advertisement watcher on the selected radio; a disposed instance is opened
+        /// again first.
         /// </summary>
         public void StartMonitor()
         {
             if (Manager == null)
             {
-                BleManager.InitBleManager();
+                OnCreate();
             }
             wclBluetoothRadio Radio = GetRadio();
             if (Radio == null)
