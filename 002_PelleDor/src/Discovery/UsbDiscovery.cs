@@ -67,9 +67,8 @@ namespace PelleDor.Discovery
         {
             UsbManagedCPlusPlusDriver driver = new UsbManagedCPlusPlusDriver();
             string[] list = driver.GetAllDeviceName();
-            // The same list is reused and handed to listeners, so a later run clears the list an
-            // earlier listener may still hold.
-            _printers?.Clear();
+            // Each run starts a fresh list, so a list already handed to listeners is left as it was.
+            _printers = new List<LanrotorAbstractPrinter>();
 
             foreach (string deviceName in list)
             {
