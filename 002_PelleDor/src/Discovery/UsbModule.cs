@@ -278,14 +278,15 @@ namespace PelleDor.Discovery
                 {
                     //varioPrintExp ~ 00000011 |}
                     int resEnd = buffer.Length - 1;
-                    int splitIndex = buffer.Length - "00000011 |}".Length;
+                    int splitIndex;
                     while (resEnd >= 0)
                     {
                         // This reads buffer[resEnd - 1], so it relies on a match being found
                         // before resEnd reaches 0.
                         if (buffer[resEnd] == '}' && buffer[resEnd - 1] == '|')
                         {
-                            if (buffer[splitIndex] == '1')
+                            splitIndex = resEnd + 1 - "00000011 |}".Length;
+                            if (splitIndex >= 0 && buffer[splitIndex] == '1')
                             {
                                 buffer[splitIndex] = (byte)'0';
                                 break;
