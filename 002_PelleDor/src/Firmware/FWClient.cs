@@ -116,6 +116,8 @@ namespace PelleDor.Firmware
             else
             {
                 Logger.Info("FW: firmware invalid and first two bytes are：" + A1 + "," + A2);
+                this.updateData = null;
+                return;
             }
            
             updateParameterContent = new byte[6];
@@ -207,6 +209,12 @@ namespace PelleDor.Firmware
                     else
                     {
                         this.CurrentMode = PrinterMode.Boot;
+                        if (this.updateData == null)
+                        {
+                            Logger.Info("FW: no valid firmware loaded, erase skipped.");
+                            this.UpdateFailedHandler?.Invoke(null, this);
+                            return;
+                        }
                         Logger.Info("FW: * Erase....");
                         FWDataPackage res_Erase = FWErase();
                         if (res_Erase == null)
