@@ -63,7 +63,7 @@ namespace PelleDor.Firmware
                 index = serial.IndexOf("GT100");
                 if (index > -1)
                 {
-                    return DataTransferHelper.SubArray(resHandShake.ucSourceData, index + 6, index + 6 + 12);
+                    return DataTransferHelper.SubArray(resHandShake.ucSourceData, index + 5, index + 5 + 12);
                 }
             }
             index = serial.IndexOf("BOOT1V");
