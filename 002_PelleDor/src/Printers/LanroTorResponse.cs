@@ -417,7 +417,7 @@ namespace PelleDor.Printers
         public WOResponse WOResponseParse()
         {
             WOResponse response = new WOResponse();
-            if(IsResponseBytesLengthValid(15))
+            if(IsResponseBytesLengthValid(11))
             {
                 // The field layout depends on the total reply length. A 16-byte reply has a model
                 // field one byte longer than a 15-byte reply.
