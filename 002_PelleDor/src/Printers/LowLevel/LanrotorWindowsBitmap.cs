@@ -21,7 +21,7 @@ namespace PelleDor.Printers.LowLevel
 		public override void AddWhiteFromLeft(int whiteColumnsLeftAdd)
 		{
 			// temp is a transparent blank, so the new left columns stay white from Clear.
-			Bitmap temp = new Bitmap(whiteColumnsLeftAdd, this.Height, PixelFormat.Format32bppArgb);
+			Bitmap temp = whiteColumnsLeftAdd > 0 ? new Bitmap(whiteColumnsLeftAdd, this.Height, PixelFormat.Format32bppArgb) : null;
 			if (temp != null)
 			{
 				// Width must grow before newBmp is allocated, because the new size is read from
@@ -114,7 +114,7 @@ namespace PelleDor.Printers.LowLevel
 		/// </summary>
 		public override void AddWhiteFromBottom(int xoffset)
 		{
-			Bitmap temp = new Bitmap(this.Width, xoffset, PixelFormat.Format32bppArgb);
+			Bitmap temp = xoffset > 0 ? new Bitmap(this.Width, xoffset, PixelFormat.Format32bppArgb) : null;
 
 			if (temp != null && xoffset > 0)
 			{
