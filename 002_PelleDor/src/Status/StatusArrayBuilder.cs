@@ -11,8 +11,8 @@ namespace PelleDor.Status
     public class StatusArrayBuilder : StatusNodeBuilder
     {
         /// <summary>
-        /// Private and never raised outside this builder; the published StatusArray has its own
-        /// separate events.
+        /// Private to this builder; the published StatusArray forwards its ArrayUpdated
+        /// subscriptions here.
         /// </summary>
         private event EventHandler<ArrayChangedEventArgs> ArrayUpdated;
 
@@ -114,8 +114,8 @@ namespace PelleDor.Status
             public IReadOnlyDictionary<string, IStatusValue> Properties { get; }
             public IReadOnlyList<IStatusNode> Items { get; }
 
-            public event EventHandler<ArrayChangedEventArgs> ArrayUpdated;
-            public event EventHandler<NodeRemovedEventArgs> NodeRemoved;
+            public event EventHandler<ArrayChangedEventArgs> ArrayUpdated { add { builder.ArrayUpdated += value; } remove { builder.ArrayUpdated -= value; } }
+            public event EventHandler<NodeRemovedEventArgs> NodeRemoved { add { builder.NodeRemoved += value; } remove { builder.NodeRemoved -= value; } }
 
             public StatusArray(StatusArrayBuilder builder, string id, bool? isNotifiable, long lastSyncTime,
                 IReadOnlyDictionary<string, IStatusValue> properties, IReadOnlyList<IStatusNode> items) 
