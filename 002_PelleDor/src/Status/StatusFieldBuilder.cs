@@ -81,8 +81,8 @@ namespace PelleDor.Status
 
             public IReadOnlyDictionary<string, IStatusValue> Properties { get; }
 
-            public event EventHandler<FieldUpdatedEventArgs> FieldUpdated;
-            public event EventHandler<NodeRemovedEventArgs> NodeRemoved;
+            public event EventHandler<FieldUpdatedEventArgs> FieldUpdated { add { builder.ValuesUpdated += value; } remove { builder.ValuesUpdated -= value; } }
+            public event EventHandler<NodeRemovedEventArgs> NodeRemoved { add { builder.NodeRemoved += value; } remove { builder.NodeRemoved -= value; } }
 
             public StatusField(StatusFieldBuilder<T> builder, string id, T value, bool? isNotifiable, long lastSyncTime, IReadOnlyDictionary<string, IStatusValue> properties)
             {
