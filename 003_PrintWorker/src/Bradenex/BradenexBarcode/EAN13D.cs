@@ -206,9 +206,9 @@ namespace Bradenex.BradenexBarcode
             if (UtilString.Equals(textAlign, "compact"))
             {
                 format.Alignment = StringAlignment.Center;
-                // 36 modules is the centre of the left half relative to the drawing origin, not to
-                // x; adding 46 reaches the centre of the right half.
-                var textFrameX = 36 * lineWidth;
+                // 36 modules from x is the centre of the left half; adding 46 reaches the centre
+                // of the right half.
+                var textFrameX = x + 36 * lineWidth;
                 g.DrawString(text.Substring(1, 6), font, brush, new PointF(textFrameX, y), format);
                 textFrameX += 46 * lineWidth;
                 g.DrawString(text.Substring(7), font, brush, new PointF(textFrameX, y), format);
