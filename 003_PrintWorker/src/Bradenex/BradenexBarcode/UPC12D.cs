@@ -65,9 +65,9 @@ namespace Bradenex.BradenexBarcode
                 string upcString;
                 bool[] bins;
 
-                // An input of up to 8 characters is treated as UPC-E. Lengths 9 to 11 become UPC-A
-                // and are padded with zeros before the check digit is added.
-                if (barcode.Length <= 8)
+                // An input of 1 to 8 characters is treated as UPC-E. Empty input and lengths 9 to 11
+                // become UPC-A and are padded with zeros before the check digit is added.
+                if (barcode.Length <= 8 && barcode.Length > 0)
                 {
                     mode = "UPC-E";
                     upcString = ParseCode(barcode, 8);
@@ -141,7 +141,7 @@ namespace Bradenex.BradenexBarcode
                 string upcString;
                 bool[] bins;
 
-                if (barcode.Length <= 8)
+                if (barcode.Length <= 8 && barcode.Length > 0)
                 {
                     mode = "UPC-E";
                     upcString = ParseCode(barcode, 8);
