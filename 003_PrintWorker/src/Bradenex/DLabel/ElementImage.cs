@@ -94,11 +94,14 @@ namespace Bradenex.DLabel
                             if (!File.Exists(imgPath))
                                 return Image.FromStream(null);
 
-                            // The stream is opened before decoding and closed right after, so the
+                            // The file is copied into memory before decoding and closed right after, so the
                             // cached image no longer holds the file open.
                             Stream imageStream = File.Open(imgPath, FileMode.Open);
-                            _image = Image.FromStream(imageStream);
+                            MemoryStream memoryStream = new MemoryStream();
+                            imageStream.CopyTo(memoryStream);
                             imageStream.Close();
+                            memoryStream.Position = 0;
+                            _image = Image.FromStream(memoryStream);
                         }
                         else
                         {

@@ -92,7 +92,7 @@ namespace Bradenex.DLabel
                                 // the 1x1 fallback in the catch below.
                                 return Image.FromStream(null);
                             }
-                            _image = Image.FromFile(fileFullName);
+                            _image = Image.FromStream(new MemoryStream(File.ReadAllBytes(fileFullName)));
                         }
                         else
                         {

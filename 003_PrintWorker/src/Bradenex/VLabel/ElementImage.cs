@@ -185,12 +185,14 @@ namespace Bradenex.VLabel
                     if (value.Length > 5 && value.Substring(1, 2).Equals(":\\"))
                     {
                         // 如果是本地文件，直接加载图片文件
-                        _image = Image.FromFile(value);
+                        _image = Image.FromStream(new MemoryStream(File.ReadAllBytes(value)));
                         if (_image.RawFormat.Equals(ImageFormat.Png))
                         {
                             var ms = new MemoryStream();
                             _image.Save(ms, ImageFormat.Bmp);
+                            Image src = _image;
                             _image = new Bitmap(ms);
+                            src.Dispose();
                         }
                         return;
                     }
@@ -325,6 +327,8 @@ namespace Bradenex.VLabel
                 metafile.Dispose();
                 g.Dispose();
                 gh.ReleaseHdc();
+                gh.Dispose();
+                bmp.Dispose();
 
                 ms.Position = 0;
                 Metafile img = new Metafile(ms);
@@ -489,6 +493,7 @@ namespace Bradenex.VLabel
                     if (dpi != 96)
                     {
                         Image image = new Bitmap(_image);
+                        _image.Dispose();
                         _image = image;
                     }
                 }

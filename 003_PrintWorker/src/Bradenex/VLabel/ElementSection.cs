@@ -97,7 +97,7 @@ namespace Bradenex.VLabel
                             {
                                 return Image.FromStream(null);
                             }
-                            _image = Image.FromFile(path);
+                            _image = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
                         }
                         else
                         {
