@@ -398,7 +398,7 @@ namespace Bradenex.DLabel
                 }
                 else if (VerticalAlign.Equals("middle"))
                 {
-                    y = UtilPrinter.GetPrintPixelByMM(frame.Width + MarginTop, g.DpiY) + (UtilPrinter.GetPrintPixelByMM(Height - 2 * frame.Width, g.DpiY) - fs.LineHeight * lineCount) / 2;
+                    y = UtilPrinter.GetPrintPixelByMM(frame.Width + MarginTop, g.DpiY) + (UtilPrinter.GetPrintPixelByMM(Height - 2 * frame.Width - MarginY, g.DpiY) - fs.LineHeight * lineCount) / 2;
                 }
                 _rectangleMulti = new Rectangle()
                 {

@@ -206,7 +206,7 @@ namespace Bradenex.VLabel
                     // For a rotated element the origin is shifted by the x of the nested "P1"
                     // point; a missing P1 adds 0.
                     HashMap hashMap = UtilJson.DeserializeToHashMap(this.mapPosition.GetString("P1", ""));
-                    this._x0 += hashMap.GetFloat("x", 0f);
+                    this._x0 += hashMap.GetFloat("x", 0f)*MF;
                 }
                 return this._x0;
             }
@@ -223,7 +223,7 @@ namespace Bradenex.VLabel
                 {
                     HashMap hashMap = UtilJson.DeserializeToHashMap(this.mapPosition.GetString("P1", ""));
 
-                    this._y0 += hashMap.GetFloat("y", 0f);
+                    this._y0 += hashMap.GetFloat("y", 0f)*MF;
                 }
                 return this._y0;
             }
@@ -579,9 +579,9 @@ namespace Bradenex.VLabel
                 }
                 else if (verticalAlign.Equals("middle"))
                 {
-                    // Middle alignment: centre lineCount lines inside the height without frame;
-                    // margins only shift the top, not the centred span.
-                    num = UtilPrinter.GetPrintPixelByMM(frame.Width + this.MarginTop, g.DpiY) + (UtilPrinter.GetPrintPixelByMM(this.Height - 2f * frame.Width, g.DpiY) - fs.LineHeight * (float)lineCount) / 2f;
+                    // Middle alignment: centre lineCount lines inside the height without frame
+                    // and margins, starting below the top margin.
+                    num = UtilPrinter.GetPrintPixelByMM(frame.Width + this.MarginTop, g.DpiY) + (UtilPrinter.GetPrintPixelByMM(this.Height - 2f * frame.Width - this.MarginY, g.DpiY) - fs.LineHeight * (float)lineCount) / 2f;
                 }
                 this._rectangleMulti = new Rectangle
                 {
