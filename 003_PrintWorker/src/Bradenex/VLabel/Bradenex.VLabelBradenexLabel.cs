@@ -495,6 +495,7 @@ namespace Bradenex.VLabel
                     newBitmap.Save(Job.Fullname, ImageFormat.Png);
                 }
 
+                newBitmap.Dispose();
                 counter++;
             }
 
@@ -624,6 +625,7 @@ namespace Bradenex.VLabel
                     // In 1-bit mode the PNG data is written with a ".dat" extension, and the
                     // chosen format is ignored.
                     bitmap1bppIndex.Save(basename + ".dat", ImageFormat.Png);
+                    bitmap1bppIndex.Dispose();
                 }
                 else
                 {
@@ -797,6 +799,7 @@ namespace Bradenex.VLabel
 
                 // Each page's bitmap is disposed once it has been encoded, so memory does not grow
                 // with the page count.
+                graphics.Dispose();
                 bitmap.Dispose();
                 bitmap = null;
             }
