@@ -35,6 +35,7 @@ namespace Bradenex.VLabel
             if (Job.PrinterName.Equals(""))
             {
                 Job.PrinterName = BradeNex.Framework.Util.UtilPrinter.DefaultPrinterName;
+                this.printerName0 = Job.PrinterName;
             }
 
             if (Job.SPECIFIED_COLOR != Color.Empty)
@@ -127,7 +128,7 @@ namespace Bradenex.VLabel
                         MemoryStream ms = new MemoryStream();
                         bit.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                         List<string> images0 = new List<string>();
-                        images0.Add(Convert.ToBase64String(ms.GetBuffer()));
+                        images0.Add(Convert.ToBase64String(ms.ToArray()));
                         PrintWorker.Job.JobStatus.JobImage(Job.Id, images0);
                     }
                 }
@@ -481,7 +482,7 @@ namespace Bradenex.VLabel
                 }
                 MemoryStream ms0 = new MemoryStream();
                 document.Save(ms0);
-                byte[] buffer = ms0.GetBuffer();
+                byte[] buffer = ms0.ToArray();
                 File.WriteAllBytes(fullname, buffer);
                 Directory.Delete(dir, true);
                 this.landscape = landscape;

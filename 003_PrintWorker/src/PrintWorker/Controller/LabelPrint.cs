@@ -575,7 +575,7 @@ namespace PrintWorker.Controller
                 MemoryStream newstream = new MemoryStream();
                 newImage.Save(newstream, System.Drawing.Imaging.ImageFormat.Png);
 
-                string pngBase64 = Convert.ToBase64String(newstream.GetBuffer());
+                string pngBase64 = Convert.ToBase64String(newstream.ToArray());
 
                 List<string> newImageBase64Strings = new List<string>();
                 newImageBase64Strings.Add(pngBase64);
