@@ -617,6 +617,8 @@ namespace Bradenex.VLabel
         }
 
 
+        private object landscapeRotatedJob;
+
         private void PrintData(PaperSize ps, PrintWorker.Job.JobBase job, String printerName0)
         {
 
@@ -660,13 +662,17 @@ namespace Bradenex.VLabel
                     // When Rotate holds -1314159 it is replaced by 90. Any other value gets 90
                     // added, so 0 becomes 90 and 90 becomes 180. Landscape is then switched off,
                     // because the rotation is applied to the image itself.
-                    if (Job.Rotate == -1314159)
+                    if (!ReferenceEquals(landscapeRotatedJob, Job))
                     {
-                        Job.Rotate = 90;
-                    }
-                    else
-                    {
-                        Job.Rotate += 90;
+                        landscapeRotatedJob = Job;
+                        if (Job.Rotate == -1314159)
+                        {
+                            Job.Rotate = 90;
+                        }
+                        else
+                        {
+                            Job.Rotate += 90;
+                        }
                     }
                     pd.DefaultPageSettings.Landscape = false;
                 }
