@@ -464,7 +464,7 @@ namespace Bradenex.VLabel
 
                                 v8ProcessEngine.Execute(script);
                                 object result = v8ProcessEngine.Script.fn(recordJson);
-                                if (result.GetType() != typeof(bool))
+                                if (result == null || result.GetType() != typeof(bool))
                                 {
                                     script = v8ProcessEngine.Compile("function fn(data){var $=JSON.parse(data);return !(" + elements[j].position.VisibleCondition + ")}");
 
@@ -633,6 +633,7 @@ namespace Bradenex.VLabel
                                 e.Graphics.DrawImage(zImage, 0, 0, length, width);
                             }
 
+                            graphicsToImage.Dispose();
                             zImage.Dispose();
                         }
                         row = 0;
@@ -677,6 +678,7 @@ namespace Bradenex.VLabel
                                 e.Graphics.DrawImage(zImage, 0, 0, length, width);
                             }
 
+                            graphicsToImage.Dispose();
                             zImage.Dispose();
                         }
 
