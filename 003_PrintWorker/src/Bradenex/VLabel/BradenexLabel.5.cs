@@ -16,6 +16,7 @@ namespace Bradenex.VLabel
         {
             int paperHeightPx = (int)(paperHeight / 25.4 * dpiX);
             list = new List<byte[]>();
+            V8ScriptEngine engine = null;
             try
             {
                 int checkPage;
@@ -29,7 +30,7 @@ namespace Bradenex.VLabel
                 {
                     pageMarginLeft = Job.PageMarginLeft;
                 }
-                var engine = new V8ScriptEngine();
+                engine = new V8ScriptEngine();
 
                 engine.DocumentSettings.AccessFlags = DocumentAccessFlags.None;
                 engine.DefaultAccess = ScriptAccess.None;
@@ -89,7 +90,7 @@ namespace Bradenex.VLabel
                                      */
                                     var printlog = UtilJson.SerializeOrderedDictionary(Job.RawData[checkPage]);
                                     var ret = engine.Script.fn(printlog);
-                                    Type retType = ret.GetType();
+                                    Type retType = ret?.GetType();
                                     if (retType == Type.GetType("System.Boolean"))
                                     {
                                         if (!ret)
@@ -149,7 +150,7 @@ namespace Bradenex.VLabel
                                     tmp = string.Format("FT \"Univers\",{0},0,100\r\n", element.text.Font.Size);
                                     byte[] fontname = Encoding.Default.GetBytes(tmp);
                                     list.Add(fontname);
-                                    tmp = string.Format("PRPOS {0}, {1}\r\nPT \"{2}\"\r\n", tmpLeft, paperHeightPx - tmpTop - bmpHeight, element.Value);
+                                    tmp = string.Format("PRPOS {0}, {1}\r\nPT \"{2}\"\r\n", tmpLeft, paperHeightPx - tmpTop - bmpHeight, ("" + element.Value).Replace("\"", "\"+CHR$(34)+\""));
                                     byte[] txtbytes = Encoding.Default.GetBytes(tmp);
                                     list.Add(txtbytes);
                                     hasDraw = true;
@@ -192,8 +193,14 @@ namespace Bradenex.VLabel
                                 list.Add(cmdBytes);
                                 list.Add(bmpBytes);
                                 list.Add(Encoding.ASCII.GetBytes("\r\n"));
+                                gs.Dispose();
                                 printElementBitmap.Dispose();
                                 printElementBitmap = null;
+                            }
+                            else
+                            {
+                                gs.Dispose();
+                                printElementBitmap.Dispose();
                             }
                         }
                         catch (Exception ex)
@@ -235,6 +242,10 @@ namespace Bradenex.VLabel
             catch (Exception ex)
             {
                 UtilMessage.ShowError(ex);
+            }
+            finally
+            {
+                engine?.Dispose();
             }
             list.Add(Encoding.GetEncoding("GBK").GetBytes("LAYOUT RUN \"\"\r\nPF\r\nPRINT KEY OFF\r\n"));
             return true;
