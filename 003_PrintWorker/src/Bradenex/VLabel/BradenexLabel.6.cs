@@ -51,7 +51,7 @@ namespace Bradenex.VLabel
                     _pageMarginLeft = Job.PageMarginLeft;
                 }
 
-                V8ScriptEngine _jsEngine = new V8ScriptEngine();
+                using V8ScriptEngine _jsEngine = new V8ScriptEngine();
                 //SCRIPT仅计算条件表达式，不访问宿主成员与文件
                 _jsEngine.DocumentSettings.AccessFlags = DocumentAccessFlags.None;
                 _jsEngine.DefaultAccess = ScriptAccess.None;
@@ -109,7 +109,7 @@ namespace Bradenex.VLabel
                                 // When the condition returns something other than a bool, it is
                                 // run again negated, so any truthy value shows the element and any
                                 // falsy value hides it.
-                                if (result.GetType() == typeof(bool))
+                                if (result != null && result.GetType() == typeof(bool))
                                 {
                                     if (!result)
                                     {
@@ -145,9 +145,9 @@ namespace Bradenex.VLabel
                                 pw = (int)UtilPrinter.GetFloatPrintPixelByMM(element.position.Width, dpiX);
                                 px = (int)UtilPrinter.GetFloatPrintPixelByMM(element.position.Left, dpiX);
                             }
-                            var bitmap = new Bitmap(pw, ph);
+                            using var bitmap = new Bitmap(pw, ph);
                             bitmap.SetResolution(dpiX, dpiY);
-                            var graphics = Graphics.FromImage(bitmap);
+                            using var graphics = Graphics.FromImage(bitmap);
                             graphics.Clear(Color.White);
                             graphics.PageUnit = GraphicsUnit.Pixel;
                             if (UtilString.Equals(type, "grid"))
@@ -233,7 +233,7 @@ namespace Bradenex.VLabel
                                         y2 = UtilPrinter.GetPrintPixelByMM(position.Height, graphics.DpiY);
                                         x2 = x1;
                                         y1 = UtilPrinter.GetPrintPixelByMM(line.Width / 2, graphics.DpiY);
-                                        tsplstring = $"LO {x1 + px},{y1 + py},{width},{(y2 - y1) + line.Width / 2}\r\n";
+                                        tsplstring = $"LO {x1 + px},{y1 + py},{width},{(y2 - y1) + UtilPrinter.GetPrintPixelByMM(line.Width / 2, graphics.DpiY)}\r\n";
                                         list.Add(Encoding.Default.GetBytes(tsplstring));
                                         hand = true;
                                     }
