@@ -67,7 +67,7 @@ namespace Bradenex.VLabel
             {
                 // The transform is saved here so that the horizontal scale below is undone at the
                 // end.
-                m = gMirror.Transform;
+                m = m ?? gMirror.Transform;
                 // The font size is fitted to the box first, and the width is then measured with
                 // that font. The order matters because the measure depends on the fitted size.
                 elText.CalMeetFontSizeForSingleText(gMirror, rect, value);
@@ -130,7 +130,7 @@ namespace Bradenex.VLabel
                 format.FormatFlags |= StringFormatFlags.FitBlackBox;
                 Graphics g = gMirror;
                 Pen p = new Pen(Color.Black);
-                m = gMirror.Transform;
+                m = m ?? gMirror.Transform;
                 int strLength = value.Length;
                 format.Alignment = StringAlignment.Far;
                 format.LineAlignment = StringAlignment.Near;
@@ -385,22 +385,22 @@ namespace Bradenex.VLabel
                 fnt = new PdfSharp.Drawing.XFont(fontname, elText.Font.Size, fontstyle);
                 double fWidth = gOri.MeasureString(value, fnt, format).Width;
                 // This is the same fit ratio as the screen path, box width over text width. It is
-                // stored in scaleX so that the closing inverse scale undoes it.
-                scaleX = (float)(rect.Width / fWidth);
-                scaleY = 1;
+                // folded into scaleX so that the closing inverse scale undoes it.
+                double geShi = rect.Width / fWidth;
                 PdfSharp.Drawing.XRect rectMeet = new PdfSharp.Drawing.XRect
                 {
                     X = rect.X,
                     Y = rect.Y,
-                    Width = Convert.ToInt32(rect.Width / scaleX),
+                    Width = Convert.ToInt32(rect.Width / geShi),
                     Height = rect.Height
                 };
 
                 // This is set so that the horizontal fit scale is reversed by the inverse
                 // ScaleTransform at the end.
                 isScale = true;
+                scaleX = (float)(scaleX * geShi);
 
-                gOri.ScaleTransform(scaleX, 1);
+                gOri.ScaleTransform(geShi, 1);
                 gOri.DrawString(value, fnt, brush, rectMeet, format);
             }
             else if (UtilString.Equals(elText.TextAlign, "justify"))
@@ -415,7 +415,7 @@ namespace Bradenex.VLabel
                     gOri.DrawString(txt, fnt, brush, rect, format);
                     if (txt.Equals(" "))
                     {
-                        rect.X = (int)(rect.X + fontSize.SpaceWidth + spaceSize);
+                        rect.X = (int)(rect.X + fontSize.SpaceWidth * 72 / dpi + spaceSize);
                     }
                     else
                     {
@@ -490,6 +490,8 @@ namespace Bradenex.VLabel
                 //旋转图片
                 bitMirror.RotateFlip(RotateFlipType.RotateNoneFlipX);
             }
+            g.Dispose();
+            bitMirror.Dispose();
         }
 
         /// <summary>
