@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.IO;
 using Dalreza.BradenexBarcode;
 using BradeNex.Framework.Util;
 using Bradenex.BradenexBarcode;
@@ -163,7 +165,7 @@ namespace Bradenex.VLabel
                         {
                             // A space token moves by the space width from FontSize rather than by
                             // a measured width.
-                            oData.X = (int)(oData.X + fontSize.SpaceWidth + surplus);
+                            oData.X = (int)(oData.X + fontSize.SpaceWidth * 72 / dpi + surplus);
                         }
                         else
                         {
@@ -213,8 +215,10 @@ namespace Bradenex.VLabel
             //恢复矩阵
             if (scale)
             {
-                g.ScaleTransform(1, 1);
+                g.ScaleTransform(1.0 / elText.ScaleX, 1.0 / elText.ScaleY);
             }
+            g2.Dispose();
+            bitmap.Dispose();
         }
         //获取单个文本
         public static List<string> TextToArray(string text, bool wordWrap=true)
@@ -580,7 +584,30 @@ namespace Bradenex.VLabel
             }
             else
             {
-                
+                // Types without a PDF encoder are drawn on a bitmap the size of the area and placed
+                // into the PDF as an image.
+                Bitmap bmpCode;
+                if (UtilString.Equals(barcode.Type, "MICRO_PDF_417"))
+                {
+                    bmpCode = new Bitmap(oData.Width, oData.Height);
+                    bmpCode.SetResolution(dpi, dpi);
+                    using (Graphics gCode = Graphics.FromImage(bmpCode))
+                    {
+                        gCode.Clear(emptyColor);
+                        BradenexMicroPDF417.Draw(gCode, scan, barcode.Pdf417ECLevel, barcode.PDF417Ratio, barcode.Size, 0, 0, oData.Width, oData.Height,
+                            barcode.Color, emptyColor, barcode.TextAlign, barcode.VerticalAlign, elText.VerticalAlign, MF, bmpMinUnitWidth);
+                    }
+                }
+                else
+                {
+                    bmpCode = GetBarcodeByZxing(barcode.Type, scan, oData.Width, oData.Height, barcode.IsGS1, barcode.CharacterSet);
+                }
+                MemoryStream ms = new MemoryStream();
+                bmpCode.Save(ms, ImageFormat.Png);
+                bmpCode.Dispose();
+                ms.Position = 0;
+                XImage xImg = XImage.FromStream(ms);
+                g.DrawImage(xImg, new XRect(oData.X / dpi * 72, oData.Y / dpi * 72, oData.Width / dpi * 72, oData.Height / dpi * 72));
             }
             //按区域显示
             if (!barcode.IsPureBarcode)
