@@ -274,7 +274,7 @@ namespace Bradenex.VLabel
                         else
                         {
                             // 读取文件
-                            _image = Image.FromFile(file);
+                            _image = Image.FromStream(new MemoryStream(File.ReadAllBytes(file)));
                             if (_image.RawFormat.Equals(ImageFormat.Png))
                             {
                                 try
@@ -283,7 +283,9 @@ namespace Bradenex.VLabel
                                     {
                                         var ms = new MemoryStream();
                                         _image.Save(ms, ImageFormat.Bmp);
+                                        Image src = _image;
                                         _image = new Bitmap(ms);
+                                        src.Dispose();
                                     }
                                 }
                                 catch (Exception e)
@@ -490,6 +492,8 @@ namespace Bradenex.VLabel
                     System.Windows.Forms.Form f = new System.Windows.Forms.Form();
                     Graphics graphics = Graphics.FromHwnd(f.Handle);
                     int dpi = (int)graphics.DpiX;
+                    graphics.Dispose();
+                    f.Dispose();
                     if (dpi != 96)
                     {
                         Image image = new Bitmap(_image);
