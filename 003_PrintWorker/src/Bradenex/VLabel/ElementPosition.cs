@@ -14,7 +14,7 @@ namespace Bradenex.VLabel
     public class ElementPosition
     {
         /// <summary>
-        /// Multiplier applied to margins, width and height when they are read, and to every value
+        /// Multiplier applied to margins, position, width and height when they are read, and to every value
         /// passed to a setter.
         /// </summary>
         private readonly int MF;
@@ -236,12 +236,12 @@ namespace Bradenex.VLabel
             {
                 if (_top == -1)
                 {
-                    _top = mapPosition.GetFloat("top", 0f);
+                    _top = mapPosition.GetFloat("top", 0f)*MF;
                 }
                 return _top;
             }
-            // The setter multiplies by MF but the getter returns the stored "top" as it is, so a
-            // set value and a read value are not on the same scale.
+            // The setter multiplies by MF, as the getter does for the stored "top", so a set value
+            // and a read value are on the same scale.
             set => _top = value*MF;
         }
 
@@ -252,7 +252,7 @@ namespace Bradenex.VLabel
             {
                 if (_left == -1)
                 {
-                    _left=mapPosition.GetFloat("left", 0f);
+                    _left=mapPosition.GetFloat("left", 0f)*MF;
                 }
                 return _left;
             }
