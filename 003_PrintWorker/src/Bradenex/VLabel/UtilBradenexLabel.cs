@@ -1,6 +1,7 @@
 using Dalreza.Config;
 using System;
 using System.IO;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using BradeNex.Framework.Ex;
@@ -179,7 +180,7 @@ namespace Bradenex.VLabel
             {
                 start = IndexOf(fileBytes, CropBox, index);
                 end = IndexOf(fileBytes, MediaBox, index);
-                if (start >= end) break;
+                if (start < 0 || start >= end) break;
 
                 indexs.Add(start);
 
@@ -258,7 +259,7 @@ namespace Bradenex.VLabel
             string old;
             if (end > tk && tk > 0)
             {
-                old = cropBox.Substring(tk + 1, cropBox.Length - tk - 3).Trim();
+                old = cropBox.Substring(tk + 1, end - tk - 1).Trim();
             }
             else
             {
@@ -266,11 +267,12 @@ namespace Bradenex.VLabel
             }
 
             var ss = old.Split(' ');
-            double y3 = Convert.ToSingle(ss[3]);
+            double y3 = Convert.ToSingle(ss[3], CultureInfo.InvariantCulture);
             double y1 = y3 - paperHeight / 25.4 * 72;
             double x3 = paperWidth / 25.4 * 72;
 
-            var rs = "/CropBox [ 0.0 " + y1.ToString("0.###") + " " + x3.ToString("0.###") + " " + ss[3] + " ]";
+            var rs = "/CropBox [ 0.0 " + y1.ToString("0.###", CultureInfo.InvariantCulture) + " " +
+                     x3.ToString("0.###", CultureInfo.InvariantCulture) + " " + ss[3] + " ]";
             return rs;
         }
 
@@ -287,7 +289,8 @@ namespace Bradenex.VLabel
             if (n == 0) return;
             // The document is loaded from a temp copy so the original path can be overwritten by
             // Save.
-            var tempPdf = Path.GetTempFileName() + ".pdf";
+            var tempBase = Path.GetTempFileName();
+            var tempPdf = tempBase + ".pdf";
             File.Copy(fullname, tempPdf, true);
             var pdfRawer = PdfDocument.Load(tempPdf);
             for (int i = 0; i < pdfRawer.PageCount; i++)
@@ -309,6 +312,7 @@ namespace Bradenex.VLabel
             pdfRawer.Save(fullname);
             pdfRawer.Dispose();
             File.Delete(tempPdf);
+            File.Delete(tempBase);
         }
 
         /// <summary>
