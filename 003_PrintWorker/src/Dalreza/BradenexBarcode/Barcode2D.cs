@@ -591,6 +591,7 @@ namespace Dalreza.BradenexBarcode
                     // stream.
                     var ms = new MemoryStream();
                     image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    ms.Position = 0;
                     XImage xImage = XImage.FromStream(ms);
                     g.DrawImage(xImage, Barcode0D.GetPDFRect(r, dpi));
                 }
