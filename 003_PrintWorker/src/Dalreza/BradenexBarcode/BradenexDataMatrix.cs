@@ -124,8 +124,15 @@ namespace Dalreza.BradenexBarcode
                         }
                     }
                 }
+                if (value.StartsWith("BRADENEX_BARCOE_ERROR: "))
+                {
+                    Barcode0D.DrawErr(g, x, y, value.Substring("BRADENEX_BARCOE_ERROR: ".Length));
+                    return;
+                }
                 // The renderer returns JSON text whose first element holds pixx and pixy, the
                 // module counts, and pixs, a flat row-major array of 0/1 values.
+                try
+                {
                 dynamic val = jsEngine.Script.raw(str2, value, options);
 
                 JsonElement root = JsonSerializer.Deserialize<JsonElement>(val);
@@ -155,6 +162,11 @@ namespace Dalreza.BradenexBarcode
                 // FixedMatrix is not applied here.
                 Barcode2D.DrawMatrix(g, renMatrix, x, y, w, h, textAlign, verticalAlign, textPosition, "",
             blackColor, blackColor, "", null, whiteColor, minLineWidthPixel * MF);
+                }
+                catch (Exception ex)
+                {
+                    Barcode0D.DrawErr(g, x, y, ex.Message);
+                }
             }
             else
             {
@@ -177,7 +189,7 @@ namespace Dalreza.BradenexBarcode
                     }
                     else
                     {
-                        var sizes = size.Split('*');
+                        var sizes = (size.StartsWith("dmre") ? size.Substring("dmre".Length + 1) : size).Split('*');
                         var rows = Convert.ToInt32(sizes[0]);
                         var columns = Convert.ToInt32(sizes[1]);
                         // MIN_SIZE only sets a lower bound. Longer data can still produce a bigger
@@ -245,7 +257,7 @@ namespace Dalreza.BradenexBarcode
                 }
                 else
                 {
-                    var sizes = size.Split('*');
+                    var sizes = (size.StartsWith("dmre") ? size.Substring("dmre".Length + 1) : size).Split('*');
                     var rows = Convert.ToInt32(sizes[0]);
                     var columns = Convert.ToInt32(sizes[1]);
                     encodeOpt.Add(EncodeHintType.MIN_SIZE, new Dimension(rows, columns));
