@@ -51,6 +51,7 @@ namespace Dalreza.PrintWorker
         private int countLog = 0;
 
         private FormBarTenderMonitor frmBtMonitor = null;
+        private JobBT pendingJobBT = null;
 
         const int WM_DEVICECHANGE = 537;
         const int DBT_DEVICEARRIVAL = 32768;
@@ -859,13 +860,14 @@ namespace Dalreza.PrintWorker
                 // The timer is stopped before a job is taken, so a slow print cannot overlap the
                 // next tick. The last line of the method starts it again.
                 timerJobBT.Enabled = false;
-                if (JobPoolBT.Count > 0)
+                if (pendingJobBT != null || JobPoolBT.Count > 0)
                 {
                     if (!global::PrintWorker.BarTender.BarTenderService.BarTenderEnvReady)
                     {
+                        timerJobBT.Enabled = true;
                         return;
                     }
-                    JobBT job = JobPoolBT.GetJobBT();
+                    JobBT job = pendingJobBT ?? JobPoolBT.GetJobBT();
                     // A job without a templet goes straight to the BarTender service. A templet
                     // job goes through the monitor form, which handles one job at a time.
                     if (job.Templet == null)
@@ -881,11 +883,19 @@ namespace Dalreza.PrintWorker
                         frmBtMonitor.ReShow();
                         if (frmBtMonitor.FLAG_RUNNING)
                         {
-                            Log.Info("上一个打印任务正在执行中，当前任务排队中...");
+                            if (pendingJobBT != job)
+                            {
+                                Log.Info("上一个打印任务正在执行中，当前任务排队中...");
+                            }
+                            pendingJobBT = job;
+                            timerJobBT.Enabled = true;
                             return;
                         }
                         else
+                        {
+                            pendingJobBT = null;
                             frmBtMonitor.PrintJob(job);
+                        }
                     }
                 }
             }
