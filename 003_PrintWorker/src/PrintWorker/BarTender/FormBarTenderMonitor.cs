@@ -166,6 +166,7 @@ namespace PrintWorker.BarTender
         public void Shutdown()
         {
             BarTenderService.StopEngine(this.engine);
+            this.engine = null;
         }
 
         private void ShowSummary(TempletBT templet, JobBT job)
