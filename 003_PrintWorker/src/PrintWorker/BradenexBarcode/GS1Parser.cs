@@ -80,6 +80,10 @@ namespace PrintWorker.BradenexBarcode
                             Description = AiDefinitions.ContainsKey(ai) ? AiDefinitions[ai] : "UNKNOWN"
                         });
                     }
+                    else
+                    {
+                        position++;
+                    }
                 }
                 else
                 {
