@@ -174,7 +174,7 @@ namespace PrintWorker.Cloud
             mTaskId = root.GetProperty("taskId").GetInt32().ToString();
             var html = root.GetProperty("htmlString").GetString();
             this.mPrinterName = root.GetProperty("printerName").GetString();
-            if (this.mPrinterName != null && this.mPrinterName.Trim().Length == 0)
+            if (this.mPrinterName == null || this.mPrinterName.Trim().Length == 0)
             {
                 this.mPrinterName = new PrintDocument().PrinterSettings.PrinterName;
             }
@@ -371,10 +371,12 @@ namespace PrintWorker.Cloud
                 wh.Width = (int)(pd.PageSizes[i].Width / 72 * dpi);
                 wh.Height = (int)(pd.PageSizes[i].Height / 72 * dpi);
                 fileName = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO_" + ymdhis+"_" + i.ToString("0000") + ".png");
-                Bitmap myImg = new Bitmap((int)wh.Width, (int)wh.Height);
-                Graphics g = Graphics.FromImage(myImg);
-                pd.Render(i, g, 96, 96, new Rectangle(0, 0, wh.Width, wh.Height), true);
-                myImg.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
+                using (Bitmap myImg = new Bitmap((int)wh.Width, (int)wh.Height))
+                using (Graphics g = Graphics.FromImage(myImg))
+                {
+                    pd.Render(i, g, 96, 96, new Rectangle(0, 0, wh.Width, wh.Height), true);
+                    myImg.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
+                }
             }
         }
 
@@ -441,7 +443,7 @@ namespace PrintWorker.Cloud
             try
             {
                 printSettings.MediaSize = Microsoft.Web.WebView2.Core.CoreWebView2PrintMediaSize.Custom;
-                if (mOrientation == 1)
+                if (mOrientation == 1 || mOrientation == 3)
                 {
                     printSettings.PageHeight = mPageWidth / 25.4F;
                     printSettings.PageWidth = mPageHeight / 25.4F;
