@@ -526,9 +526,9 @@ namespace PrintWorker.Cloud
             width = (int)((int)nudWidth.Value * dpiX / 25.4f);
             height = (int)((int)nudHeight.Value * dpiX / 25.4f);
 
-            // Printing continues while pages remain or, with maximumCopies at 1, while copies of
-            // the current page remain.
-            if (printPageIndex < pageTo || (maximumCopies == 1 && copiesIndex < nudCopies.Value))
+            // Printing continues while the page index lies inside the range; copies of the last
+            // page keep the index there until they are done.
+            if (printPageIndex < pageTo && copiesIndex < nudCopies.Value)
             {
                 // Each page reloads its file and reapplies the chosen rotation, which replaces the
                 // bitmap shown in the preview.
@@ -549,10 +549,10 @@ namespace PrintWorker.Cloud
 
                 e.Graphics.PageUnit = System.Drawing.GraphicsUnit.Pixel;
 
-                // rectClip is in pixels of the rotated source bitmap. After SelectThumb it spans
-                // the whole image, because the frame is placed at the image edges there.
-                int printWidth = rectClip.Width;
-                int printHeight = rectClip.Height;
+                // rectClip is in pixels of the rotated source bitmap. Without a crop, the size of
+                // the file being printed, after rotation, is used instead.
+                int printWidth = pnlTop.Visible ? rectClip.Width : bitmap.Width;
+                int printHeight = pnlTop.Visible ? rectClip.Height : bitmap.Height;
                 int printLeft, printTop;
 
                 if (radioFull.Checked)
