@@ -178,6 +178,7 @@ namespace PrintWorker.Cloud
                     switch (i)
                     {
                         case 0:
+                            this.pctThumb1.Image?.Dispose();
                             this.pctThumb1.Image = img;
                             this.pctThumb1.Visible = true;
                             this.pctThumb1.Tag = (i + startPage + 1).ToString();
@@ -186,21 +187,25 @@ namespace PrintWorker.Cloud
                             this.pctThumb1_Click(null, null);
                             break;
                         case 1:
+                            this.pctThumb2.Image?.Dispose();
                             this.pctThumb2.Image = img;
                             this.pctThumb2.Visible = true;
                             this.pctThumb2.Tag = (i + startPage + 1).ToString();
                             break;
                         case 2:
+                            this.pctThumb3.Image?.Dispose();
                             this.pctThumb3.Image = img;
                             this.pctThumb3.Visible = true;
                             this.pctThumb3.Tag = (i + startPage + 1).ToString();
                             break;
                         case 3:
+                            this.pctThumb4.Image?.Dispose();
                             this.pctThumb4.Image = img;
                             this.pctThumb4.Visible =true;
                             this.pctThumb4.Tag = (i + startPage + 1).ToString();
                             break;
                         case 4:
+                            this.pctThumb5.Image?.Dispose();
                             this.pctThumb5.Image = img;
                             this.pctThumb5.Visible = true;
                             this.pctThumb5.Tag = (i + startPage + 1).ToString();
@@ -527,8 +532,8 @@ namespace PrintWorker.Cloud
             ph = (int)((int)nudHeight.Value * dpi / 25.4f);
 
             // Page size in points converted to printer pixels at the printer's DPI.
-            if ( (printPageIndex < toPage && printPageIndex < pdfDocument.PageCount) || 
-                (this.maximumCopies == 1 && this.copiesIndex < this.nudCopies.Value) )
+            if ( (printPageIndex < toPage && printPageIndex < pdfDocument.PageCount) && 
+                this.copiesIndex < this.nudCopies.Value )
             {
                 w = (int)(this.pdfDocument.PageSizes[this.printPageIndex].Width * dpi / 72f);
                 h = (int)(this.pdfDocument.PageSizes[this.printPageIndex].Height * dpi / 72f);
@@ -615,6 +620,7 @@ namespace PrintWorker.Cloud
                     bmp.SetResolution(dpi, dpi);
                     Graphics g = Graphics.FromImage(bmp);
                     g.DrawImage(img, new Rectangle(0, 0, bmp.Width, bmp.Height), rect, GraphicsUnit.Pixel);
+                    g.Dispose();
                     bmp.SetResolution(dpi, dpi);
                 }
 
@@ -674,6 +680,9 @@ namespace PrintWorker.Cloud
                 // The destination is in pixels because PageUnit was set to Pixel above. The image
                 // fills w x h from the label's top-left corner.
                 e.Graphics.DrawImage(myImg, new Rectangle(0, 0, w, h));
+                if (myImg != bmp) myImg.Dispose();
+                if (bmp != img) bmp.Dispose();
+                img.Dispose();
 
 #pragma warning restore CA1416
 
@@ -1013,6 +1022,8 @@ namespace PrintWorker.Cloud
                         {
                             bmp.Save(Path.Combine(path, "page_" + j + ".png"), ImageFormat.Png);
                         }
+                        bmp.Dispose();
+                        img.Dispose();
                     }
 
                     MessageBox.Show("图片保存成功。", "提示信息", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -1090,6 +1101,9 @@ namespace PrintWorker.Cloud
                     this.pdfDocument.Dispose();
                     this.pdfDocument = null;
                     this.pdfDocument = PdfDocument.Load(this.txtFileName.Text);
+                    if (this.radio90.Checked) radio90_CheckedChanged(null, null);
+                    else if (this.radio180.Checked) radio180_CheckedChanged(null, null);
+                    else if (this.radio270.Checked) radio270_CheckedChanged(null, null);
 
                     LoadPDF();
                 }
