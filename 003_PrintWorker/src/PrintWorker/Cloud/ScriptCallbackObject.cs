@@ -38,13 +38,13 @@ namespace PrintWorker.Cloud
     public class ScriptCallbackObject
     {
         /// <summary>
-        /// Result data for getReturnResponse; created lazily by ok and never cleared here, so
-        /// entries from earlier calls stay in later responses.
+        /// Result data for getReturnResponse; created lazily by ok and cleared once each
+        /// response is built.
         /// </summary>
         private Hashtable htbReturnData = null;
         /// <summary>
-        /// Error messages collected by err; once non-null, every later getReturnResponse reports
-        /// failure, since this list is never reset here.
+        /// Error messages collected by err; while non-null, getReturnResponse reports failure,
+        /// and the list is reset once each response is built.
         /// </summary>
         private ArrayList listErr = null;
 
@@ -221,11 +221,11 @@ namespace PrintWorker.Cloud
                     bit.Save(ms1, ImageFormat.Jpeg);
                     // GetBuffer returns the whole internal buffer, which can be longer than
                     // Length, so trailing zero bytes may be included in the base64.
-                    return "data:image/jpg;base64," + Convert.ToBase64String(ms1.GetBuffer());
+                    return "data:image/jpg;base64," + Convert.ToBase64String(ms1.ToArray());
                 }
                 else
                 {
-                    return "data:image/png;base64," + Convert.ToBase64String(ms1.GetBuffer());
+                    return "data:image/png;base64," + Convert.ToBase64String(ms1.ToArray());
                 }
             }
             else return null;
@@ -260,11 +260,11 @@ namespace PrintWorker.Cloud
             {
                 ms = new MemoryStream();
                 bit.Save(ms, ImageFormat.Jpeg);
-                return "data:image/jpg;base64," + Convert.ToBase64String(ms.GetBuffer());
+                return "data:image/jpg;base64," + Convert.ToBase64String(ms.ToArray());
             }
             else
             {
-                return "data:image/png;base64," + Convert.ToBase64String(ms.GetBuffer());
+                return "data:image/png;base64," + Convert.ToBase64String(ms.ToArray());
             }
         }
 
@@ -685,6 +685,8 @@ namespace PrintWorker.Cloud
                 Graphics graphics = Graphics.FromImage(img);
                 pd.Render(i, graphics, 300, 300, new Rectangle(0, 0, size.Width, size.Height), true);
                 img.Save(fileName, ImageFormat.Png);
+                graphics.Dispose();
+                img.Dispose();
             }
         }
 
@@ -930,7 +932,10 @@ namespace PrintWorker.Cloud
 
 
 
-            return JsonSerializer.Serialize(ret);
+            string json = JsonSerializer.Serialize(ret);
+            htbReturnData = null;
+            listErr = null;
+            return json;
         }
 
     }
