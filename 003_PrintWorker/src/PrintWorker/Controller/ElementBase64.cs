@@ -54,15 +54,15 @@ namespace PrintWorker.Controller
             };
 
             // Create bitmap and then Graphics
-            Bitmap bmp = new Bitmap(10, 10);
-            System.Drawing.Graphics grapAtPos = System.Drawing.Graphics.FromImage(bmp);
+            using Bitmap bmp = new Bitmap(10, 10);
+            using System.Drawing.Graphics grapAtPos = System.Drawing.Graphics.FromImage(bmp);
             // 按像素量取再换算为毫米（libgdiplus 的 MeasureString 不理会 PageUnit）
             Func<SizeF, SizeF> mm = s => new SizeF(s.Width * 25.4f / grapAtPos.DpiX, s.Height * 25.4f / grapAtPos.DpiY);
 
             FontStyle fontStyle = FontStyle.Regular;
             if (bold) { fontStyle = fontStyle | FontStyle.Bold; }
             if (italic) { fontStyle = fontStyle | FontStyle.Italic; }
-            Font currentFont = new Font(fontName, fontSize, fontStyle);
+            using Font currentFont = new Font(fontName, fontSize, fontStyle);
 
             SizeF sizeF;
             if (wordWrap == false)
@@ -304,6 +304,11 @@ namespace PrintWorker.Controller
                 g.DrawString(e.Message, Dalreza.BradenexBarcode.Barcode0D.FONT_ERROR, Brushes.Red, 0, 0);  // 错误条码字体大小问题
                 names = BitmapToBase64(bmp, head.Name);
                 return names;
+            }
+            finally
+            {
+                g.Dispose();
+                bmp.Dispose();
             }
         }
 
