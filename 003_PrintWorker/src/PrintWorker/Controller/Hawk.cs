@@ -59,7 +59,7 @@ namespace PrintWorker.Controller
             {
                 Log.Info(data);
 
-                if (code.Equals("detection_state"))
+                if (topic.Equals("detection_state"))
                 {
                     HashMap result = UtilJson.DeserializeToHashMap(data);
 
