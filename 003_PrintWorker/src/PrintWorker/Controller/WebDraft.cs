@@ -26,6 +26,11 @@ namespace PrintWorker.Controller
             string saveFileFullName = UtilFile.Combine(folderPath, fileName);
             try
             {
+                if (IsExecutableFile(fileName))
+                {
+                    this.Err("不支持打开此类型的文件。");
+                    return;
+                }
                 // 先判断文件是否存在，存在不必重复下载
                 if (!File.Exists(saveFileFullName))
                 {
@@ -50,6 +55,19 @@ namespace PrintWorker.Controller
                 Log.Error(ex);
                 this.Err(ex);
             }
+        }
+
+        private static readonly string[] ExecutableExtensions = new string[]
+        {
+            ".exe", ".com", ".bat", ".cmd", ".scr", ".pif", ".cpl", ".msi", ".msp", ".ps1", ".psm1",
+            ".vbs", ".vbe", ".js", ".jse", ".wsf", ".wsh", ".hta", ".lnk", ".reg", ".jar", ".dll", ".url", ".inf", ".application"
+        };
+
+        private static bool IsExecutableFile(string fileName)
+        {
+            string name = (fileName ?? "").TrimEnd('.', ' ');
+            string ext = Path.GetExtension(name);
+            return Array.Exists(ExecutableExtensions, e => string.Equals(e, ext, StringComparison.OrdinalIgnoreCase));
         }
     }
 }
