@@ -1004,6 +1004,12 @@ namespace PrintWorker
                     if (!BarTenderService.BarTenderEnvReady)
                     { return; }
 
+                    if (frmBtMonitor != null && frmBtMonitor.FLAG_RUNNING)
+                    {
+                        Log.Info("上一个打印任务正在执行中，当前任务排队中...");
+                        return;
+                    }
+
                     JobBT job = JobPoolBT.GetJobBT();
                     if (job.Templet == null)
                     {
@@ -1017,11 +1023,6 @@ namespace PrintWorker
                         }
 
                         frmBtMonitor.ReShow();
-                        if (frmBtMonitor.FLAG_RUNNING)
-                        {
-                            Log.Info("上一个打印任务正在执行中，当前任务排队中...");
-                            return;
-                        }
                         frmBtMonitor.PrintJob(job);
                     }
                 }
@@ -1030,7 +1031,10 @@ namespace PrintWorker
             {
                 Log.Error(ex);
             }
-            timerJobBT.Enabled = true;
+            finally
+            {
+                timerJobBT.Enabled = true;
+            }
         }
 
         //NiceLabel
