@@ -52,7 +52,14 @@ namespace PrintWorker.H5Print
                     maxThread.Release();
                 }
             })));
-            await Task.WhenAll(tasks);
+            try
+            {
+                await Task.WhenAll(tasks);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex.Message);
+            }
         }
         public async Task<bool> StartBrowser(string message,string fullname)
         {
@@ -105,7 +112,7 @@ namespace PrintWorker.H5Print
             if(action == "print")
             {
                 mPrinterName = root.GetProperty("printerName").GetString();
-                if (mPrinterName != null && mPrinterName.Trim().Length == 0)
+                if (mPrinterName == null || mPrinterName.Trim().Length == 0)
                 {
                     mPrinterName = new System.Drawing.Printing.PrintDocument().PrinterSettings.PrinterName;
                 }
@@ -168,6 +175,7 @@ namespace PrintWorker.H5Print
             catch (Exception e)
             {
                 Log.Error(e.Message);
+                wvPrintPreview.Dispose();
                 return false;
             }
             await semaphore.WaitAsync();
@@ -175,6 +183,7 @@ namespace PrintWorker.H5Print
             {
                 wait.Stop();
             }
+            wvPrintPreview.Dispose();
             return true;
         }
 
@@ -349,10 +358,12 @@ namespace PrintWorker.H5Print
                     pagesizePixel.Height = (int)(pd.PageSizes[page].Height / 72 * DPI);
                     fn = UtilFile.Combine(ProjectConfig.PATH_VALDALIO_IMG_DESKTOP, "VALDALIO_" + ds + "_" + page.ToString("0000") + ".png");
 
-                    Bitmap bmp = new Bitmap(pagesizePixel.Width, pagesizePixel.Height);
-                    Graphics g = Graphics.FromImage(bmp);
-                    pd.Render(page, g, 96, 96, new System.Drawing.Rectangle(0, 0, pagesizePixel.Width, pagesizePixel.Height), true);
-                    bmp.Save(fn, ImageFormat.Png);
+                    using (Bitmap bmp = new Bitmap(pagesizePixel.Width, pagesizePixel.Height))
+                    using (Graphics g = Graphics.FromImage(bmp))
+                    {
+                        pd.Render(page, g, 96, 96, new System.Drawing.Rectangle(0, 0, pagesizePixel.Width, pagesizePixel.Height), true);
+                        bmp.Save(fn, ImageFormat.Png);
+                    }
             }
         }
         private async Task<bool> PrintToPrinter(WebView2 wvPrintPreview)
@@ -422,7 +433,7 @@ namespace PrintWorker.H5Print
             try
             {
                     printSettings.MediaSize = CoreWebView2PrintMediaSize.Custom;
-                    if (mOrientation == 1)
+                    if (mOrientation == 1 || mOrientation == 3)
                     {
                         printSettings.PageHeight = mPageWidth * mScale / 25.4f;
                         printSettings.PageWidth = mPageHeight * mScale / 25.4f;
