@@ -457,7 +457,8 @@ namespace PrintWorker.Job
                     for (int iCol = 0; iCol < nColumnCount; iCol++)
                     {
                         colName = list[iCol];
-                        sbuilder.Append((iCol > 0 ? "," : "") + elRowData.GetProperty(colName).ToString());
+                        string cellValue = elRowData.GetProperty(colName).ToString();
+                        sbuilder.Append((iCol > 0 ? "," : "") + (cellValue.IndexOf(",") >= 0 ? "\"" + cellValue + "\"" : cellValue));
                     }
                     writer.WriteLine(sbuilder);
                 }
