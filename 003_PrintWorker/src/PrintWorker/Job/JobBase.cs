@@ -56,22 +56,28 @@ namespace PrintWorker.Job
         public static void AddRipeData(int jobId, string ripeDataString)
         {
             Log.Info("收到 job_id = " + jobId + " 的计算后的数据。");
-            if (!DIC_RIPDATA.ContainsKey(jobId))
+            lock (DIC_RIPDATA)
             {
-                DIC_RIPDATA.Add(jobId, ripeDataString);
+                if (!DIC_RIPDATA.ContainsKey(jobId))
+                {
+                    DIC_RIPDATA.Add(jobId, ripeDataString);
+                }
             }
         }
         public static string getRipeDataString(int jobId)
         {
-            if (DIC_RIPDATA.ContainsKey(jobId))
+            lock (DIC_RIPDATA)
             {
-                string ret = DIC_RIPDATA[jobId];
-                DIC_RIPDATA.Remove(jobId);
-                Log.Info("取到 job_id = " + jobId + " 的数据结果。");
-                return ret;
+                if (DIC_RIPDATA.ContainsKey(jobId))
+                {
+                    string ret = DIC_RIPDATA[jobId];
+                    DIC_RIPDATA.Remove(jobId);
+                    Log.Info("取到 job_id = " + jobId + " 的数据结果。");
+                    return ret;
+                }
+                else
+                    return null;
             }
-            else
-                return null;
         }
         /// <summary>
         /// 检查该job是否已经打印完成，能否返回base64字符串
@@ -80,15 +86,18 @@ namespace PrintWorker.Job
         /// <returns>已完成返回base64字符串，未完成返回null</returns>
         public static List<string> CheckPrintResult(int jobId)
         {
-            if (DIC_BASE64.ContainsKey(jobId))
+            lock (DIC_BASE64)
             {
-                List<string> ret = DIC_BASE64[jobId];
-                DIC_BASE64.Remove(jobId);
-                Log.Info("取到 job_id = " + jobId + " 的base64结果。");
-                return ret;
+                if (DIC_BASE64.ContainsKey(jobId))
+                {
+                    List<string> ret = DIC_BASE64[jobId];
+                    DIC_BASE64.Remove(jobId);
+                    Log.Info("取到 job_id = " + jobId + " 的base64结果。");
+                    return ret;
+                }
+                else
+                    return null;
             }
-            else
-                return null;
         }
         #endregion
     }
