@@ -128,6 +128,8 @@ namespace PrintWorker.LabelSoftware
             System.Text.Json.JsonElement json_strData = request.GetJsonElement("data");
             string[][] array_a_data = new string[0][];
             bool bSuccess = GetLabel(strLabName);
+            if (!bSuccess)
+                return null;
 
             HashMap hmFreeVariableNames = new HashMap();
             for (int i = 1; i <= m_activeDocument.Variables.FreeVariables.Count; i++)
@@ -161,7 +163,7 @@ namespace PrintWorker.LabelSoftware
 
                 MemoryStream outStream = new MemoryStream();
                 b.Save(outStream, ImageFormat.Png);
-                byte[] bytes = outStream.GetBuffer();
+                byte[] bytes = outStream.ToArray();
                 return bytes;
             }
             else
@@ -236,6 +238,8 @@ namespace PrintWorker.LabelSoftware
         {
             ArrayList dicList = new ArrayList();
             bool bSuccess = GetLabel(labelFileName);
+            if (!bSuccess)
+                throw new Exception("打开标签文件失败：" + labelFileName);
             HashMap hmFreeVariableNames = new HashMap();
             for (int i = 1; i <= m_activeDocument.Variables.FreeVariables.Count; i++)
             {
@@ -254,6 +258,8 @@ namespace PrintWorker.LabelSoftware
         public static Hashtable GetLabelInfo(string labelFileName)
         {
             bool bSuccess = GetLabel(labelFileName);
+            if (!bSuccess)
+                throw new Exception("打开标签文件失败：" + labelFileName);
 
             ArrayList varList = new ArrayList();
             Hashtable hashLabelSettings = new Hashtable()
