@@ -139,15 +139,14 @@ namespace PrintWorker
 										receive = ns.Read(readBuffer, 0, readBuffer.Length);
 										if (receive != 0)
 										{
-											// Only the latest chunk is searched for the end tag,
-											// while the whole reply builds up in the memory
-											// stream.
+											// Each chunk is added to the memory stream, and the
+											// whole reply so far is searched for the end tag.
 											strData = System.Text.Encoding.GetEncoding(28591).GetString(readBuffer, 0, receive);
 											ms.Write(readBuffer, 0, receive);
 										}
 
 										// Wait for Message, InspectionOrder and InspectionResult element
-										if (strData.IndexOf("</VII>") > -1)
+										if (System.Text.Encoding.GetEncoding(28591).GetString(ms.ToArray()).IndexOf("</VII>") > -1)
 										{
 											byte[] resByte = ms.ToArray();
 											responseMessage = System.Text.Encoding.GetEncoding(28591).GetString(resByte, 0, resByte.Length);
@@ -161,6 +160,7 @@ namespace PrintWorker
 									{
 										Debug.WriteLine(e.Message + " " + e.StackTrace);
 										ns.Close();
+										return responseMessage;
 									}
 								}
 
@@ -253,19 +253,20 @@ namespace PrintWorker
 
 									}
 
-									// The event fires only when one read ends exactly with the tag
-									// and newline; if the tag arrives in the middle of a read,
-									// that text stays cached with the next message.
-									if (strData.EndsWith("</VII>\n"))
+									// The event fires once the cache holds the closing tag,
+									// wherever it falls in a read; text after it stays
+									// cached for the next message.
+									if (temp.IndexOf("</VII>\n") > -1)
 									{
 										ns.Flush();
-										if (FeedbackDataReceive != null)
+										while (FeedbackDataReceive != null && temp.IndexOf("</VII>\n") > -1)
 										{
-											byte[] dataBytes = System.Text.Encoding.ASCII.GetBytes(temp);
-											// The cache is cleared only when a handler is
+											int cut = temp.IndexOf("</VII>\n") + 7;
+											byte[] dataBytes = System.Text.Encoding.ASCII.GetBytes(temp.Substring(0, cut));
+											// The cache is trimmed only when a handler is
 											// attached, so with no subscriber, messages keep
 											// piling up in it.
-											temp = "";
+											temp = temp.Substring(cut);
 											FeedbackDataReceive(this, new DataReceiveEventArgs(dataBytes));
 										}
 										break;
@@ -362,13 +363,13 @@ namespace PrintWorker
 										temp = "" ;
 
 										// Multiple feedbacks (VII segments) in single feedback stream
-										while (data.IndexOf("</VII>") > -1)
+										while (data.IndexOf("</VII>\n") > -1)
 										{
 											// The closing tag "</VII>" is 6 characters; index + 7
 											// also takes the one character after it, the newline
 											// the feedback channel ends messages with. An index of
 											// 100 cuts 107 characters, 0 through 106.
-											int index = data.IndexOf("</VII>");
+											int index = data.IndexOf("</VII>\n");
 
 											// Get the single VII segment parsed from feedback stream
 											string tempdata1 = data.Substring(0, index + 7);
