@@ -100,7 +100,7 @@ namespace PrintWorker.Tests.Routes
         {
             Func<string, Device> hans = template => new Device(m =>
                 m.StartsWith("\u0002$Initialize_") ? (m == "\u0002$Initialize_" + template + "\u0003" ? "\u0002$Initialize_OK\u0003" : "\u0002$Initialize_Error\u0003")
-                : m.StartsWith("\u0002$Data_") ? (m.Split(',').Length == 2 ? "\u0002Receive_OK\u0003" : "\u0002$Receive_Error\u0003")
+                : m.StartsWith("\u0002$Data_") ? (m.Split(',').Length == 2 ? "\u0002$Receive_OK\u0003" : "\u0002$Receive_Error\u0003")
                 : m == "\u0002$MarkStart_\u0003" ? "\u0002$MarkStart_OK\u0003" : "\u0002$Error\u0003");
             Device ok = hans("ICD正面"), other = hans("ICD背面");
             Device prisaTor = new Device(m => "OK " + m.Split('\n').Length);
