@@ -84,10 +84,17 @@ namespace PrintWorker
                     continue;
                 }
 
-                if (this.Jobs.Count > 0)
+                global::PrintWorker.Job.JobBase job = null;
+                // Dequeue runs under the same lock that AddPrintTask takes on this.Jobs.
+                lock (this.Jobs)
                 {
-                    // Dequeue runs without the lock that AddPrintTask takes on this.Jobs.
-                    var job = this.Jobs.Dequeue();
+                    if (this.Jobs.Count > 0)
+                    {
+                        job = this.Jobs.Dequeue();
+                    }
+                }
+                if (job != null)
+                {
                     try
                     {
                         ProcessPrintTask(job);
@@ -185,6 +192,8 @@ namespace PrintWorker
                     {
                         Console.WriteLine("calc RipeString start:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
                         V8ScriptEngine engine = JsEnginePool.GetEngine();
+                        try
+                        {
 
                         var path = UtilFile.Combine(System.Windows.Forms.Application.StartupPath, "data\\Res");
                         var fileName = path + "\\prototype.js";
@@ -209,6 +218,11 @@ namespace PrintWorker
 
                         var result = engine.Script.computeData(templet.Content, job.RawString, false);
                         job.RipeString = result;
+                        }
+                        finally
+                        {
+                            JsEnginePool.ReturnEngine(engine);
+                        }
                         Console.WriteLine("calc RipeString final:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
                     }
                     else
