@@ -129,9 +129,9 @@ namespace PrintWorker.Templet
                     return templetDLabel;
                 }
             }
-            else if (dicET.ContainsKey(labelKey)) //先内存
+            else if (TryGetCached(labelKey, out TempletBase cached)) //先内存
             {
-                return dicET[labelKey];
+                return cached;
             }
             else if (isFile) //其次本地文件（最主要是本地调试用）
             {
@@ -403,12 +403,19 @@ namespace PrintWorker.Templet
                     templet = null;
                     BradeNex.Framework.Util.Log.D("调试信息：创建模板并发重复，忽略");
                 }
+                return dicET[key];
             }
-            return dicET[key];
+        }
+        private static bool TryGetCached(string key, out TempletBase templet)
+        {
+            lock (lockdicET)
+            {
+                return dicET.TryGetValue(key, out templet);
+            }
         }
         public static void RemoveTemplet(string key)
         {
-            lock (dicET)
+            lock (lockdicET)
             {
                 if (dicET.ContainsKey(key))
                 {
