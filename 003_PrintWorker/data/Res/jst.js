@@ -40,7 +40,7 @@ Jst.prototype.compute = function () {
             if (t == "symbol") return { BR: "\n" }[v];
             if (t == "field") {
                 r = self.get(v);
-                return self.fields[v].type == "date" && s.format ? r.toDate().format(s.format) : r;
+                return self.fields[v].type == "date" && s.format && r ? r.toDate().format(s.format) : r;
             }
             if (t == "script" || t == "scriptBlock") {
                 r = Jst.run(CS, $, t == "script" ? v : "(() => {" + v + "})()");

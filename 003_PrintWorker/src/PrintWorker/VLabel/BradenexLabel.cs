@@ -113,18 +113,18 @@ namespace PrintWorker.VLabel
             String rt;
             if (field.Type.Equals("date"))
             {
-                if (UtilString.NotEmpty(section.Format))
+                if (UtilString.NotEmpty(section.Format) && !string.IsNullOrEmpty(field.Value))
                 {
                     rt = Convert.ToDateTime(field.Value).ToString(section.Format);
                 }
                 else
                 {
-                    rt = field.Value.ToString();
+                    rt = Convert.ToString(field.Value);
                 }
             }
             else if (field.Type.Equals("string") || field.Type.Equals("seq"))
             {
-                rt = field.Value.ToString();
+                rt = Convert.ToString(field.Value);
             }
             else
             {

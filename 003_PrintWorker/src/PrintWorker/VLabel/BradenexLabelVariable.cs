@@ -113,7 +113,7 @@ namespace PrintWorker.VLabel
             string value;
             if (field.Type.Equals("date"))
             {
-                if (UtilString.NotEmpty(section.Format))
+                if (UtilString.NotEmpty(section.Format) && !string.IsNullOrEmpty(Convert.ToString(field.Value)))
                 {
                     // Date fields with a section format are parsed with Convert.ToDateTime, which
                     // uses the current culture and throws on unparseable text.
@@ -121,12 +121,12 @@ namespace PrintWorker.VLabel
                 }
                 else
                 {
-                    value = field.Value.ToString();
+                    value = Convert.ToString(field.Value);
                 }
             }
             else if (field.Type.Equals("string") || field.Type.Equals("seq"))
             {
-                value = field.Value.ToString();
+                value = Convert.ToString(field.Value);
             }
             else
             {
