@@ -233,6 +233,9 @@ namespace PrintWorker.VLabel
 				}
 			}
 
+			g.Dispose();
+			bitmap.Dispose();
+
 			return JsonSerializer.Serialize(result);
 		}
 	}
