@@ -23,10 +23,9 @@ namespace PrintWorker.VLabel
 				{
 					char c = text[i];
 					float charWidth = MeasureStringWidth(g, c.ToString(), font);
-					// Characters are placed at a uniform pitch of the current character's width,
-					// so proportional text is spaced by each character's own width rather than the
-					// accumulated width.
-					float charCenterOffset = currentOffset + i * charWidth + charWidth / 2;
+					// Characters are placed by accumulating the width of each preceding character.
+					float charCenterOffset = currentOffset + charWidth / 2;
+					currentOffset += charWidth;
 
 					// Characters whose centre falls before the start or past the end of the path
 					// are not drawn.
