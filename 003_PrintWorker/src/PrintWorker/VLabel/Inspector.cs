@@ -101,8 +101,8 @@ namespace PrintWorker.VLabel
         }
 
         /// <summary>
-        /// Runs on its own thread until the server closes the connection or an error occurs. Each
-        /// Receive is treated as one whole JSON message.
+        /// Runs on its own thread until the server closes the connection or an error occurs.
+        /// Received bytes are gathered and split into whole JSON messages, each handled in turn.
         /// </summary>
         private static void ReceiveMessage(object socket)
         {
@@ -114,6 +114,7 @@ namespace PrintWorker.VLabel
                 {
                     mSocket.ReceiveTimeout = timeout * 1000;
                 }
+                List<byte> pending = new List<byte>();
                 while (true)
                 {
                     int i = 0;
@@ -167,7 +168,8 @@ namespace PrintWorker.VLabel
                     // the else branch.
                     if (i > 0)
                     {
-                        string receivedText = Encoding.UTF8.GetString(mBuffer, 0, i);
+                        foreach (string receivedText in TakeMessages(pending, i))
+                        {
                         HashMap ht = UtilJson.DeserializeToHashMap(receivedText);
                         Log.Info("接收到数据：" + receivedText);
 
@@ -373,6 +375,7 @@ namespace PrintWorker.VLabel
                             Log.Info("处理接收到的数据和结果");
                             onReceivedInspectorData(_result, ht2);
                         }
+                        }
                     }
                     else
                     {
@@ -390,6 +393,43 @@ namespace PrintWorker.VLabel
             {
                 Console.WriteLine(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Appends the newly received bytes to pending and returns every complete top-level JSON
+        /// object found. Bytes of an unfinished object stay in pending for the next call.
+        /// </summary>
+        private static List<string> TakeMessages(List<byte> pending, int count)
+        {
+            for (int k = 0; k < count; k++)
+            {
+                pending.Add(mBuffer[k]);
+            }
+            byte[] data = pending.ToArray();
+            List<string> messages = new List<string>();
+            int depth = 0;
+            int start = 0;
+            bool inString = false;
+            bool escaped = false;
+            for (int k = 0; k < data.Length; k++)
+            {
+                byte b = data[k];
+                if (inString)
+                {
+                    if (escaped) escaped = false;
+                    else if (b == '\\') escaped = true;
+                    else if (b == '"') inString = false;
+                }
+                else if (b == '"') inString = true;
+                else if (b == '{') depth++;
+                else if (b == '}' && depth > 0 && --depth == 0)
+                {
+                    messages.Add(Encoding.UTF8.GetString(data, start, k + 1 - start));
+                    start = k + 1;
+                }
+            }
+            pending.RemoveRange(0, start);
+            return messages;
         }
 
         /// <summary>
