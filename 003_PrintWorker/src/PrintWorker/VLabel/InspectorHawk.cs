@@ -310,14 +310,13 @@ namespace PrintWorker.VLabel
                                         checkedValue = checkedValue.Replace("*", "");
                                         // A duplicate is not added to the set, so keySet grows by
                                         // one only for each distinct value. The "sn" and "name"
-                                        // entries record the duplicate for the receiver. A second
-                                        // duplicate in the same callback makes Hashtable.Add
-                                        // throw, and the catch below returns false.
+                                        // entries record the duplicate for the receiver. A later
+                                        // duplicate in the same callback replaces those entries.
                                         if (keySet.Contains(checkedValue) || dataList.Contains(checkedValue))
                                         {
                                             _result = Inspector.InspectorResult.SequenceAlert;
-                                            ht.Add("sn", checkedValue);
-                                            ht.Add("name", name5);
+                                            ht["sn"] = checkedValue;
+                                            ht["name"] = name5;
                                             Log.Error("检测到序列号重复，序列号：" + checkedValue);
                                         }
                                         else
