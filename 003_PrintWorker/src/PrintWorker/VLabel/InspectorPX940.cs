@@ -369,8 +369,7 @@ namespace PrintWorker.VLabel
                     int width = System.Convert.ToInt32(m.Groups["width"].Value);
                     byte[] data = Encoding.GetEncoding("ISO-8859-1").GetBytes(m.Groups["data"].Value);
                     // Assumes rows of exactly `width` bytes. For example, 40000 bytes at width 200
-                    // gives 200 rows. Any remainder is dropped from the height but still copied
-                    // below.
+                    // gives 200 rows. Any remainder is dropped and not copied below.
                     Int32 height = data.Length / width;
 
                     lock (mLockImage)
@@ -395,7 +394,10 @@ namespace PrintWorker.VLabel
 
                                 // Copy data from byte array to bitmap
                                 IntPtr pNative = bitmapData.Scan0;
-                                System.Runtime.InteropServices.Marshal.Copy(data, 0, pNative, data.Length);
+                                for (int row = 0; row < height; row++)
+                                {
+                                    System.Runtime.InteropServices.Marshal.Copy(data, row * width, IntPtr.Add(pNative, row * bitmapData.Stride), width);
+                                }
                                 bitmap.UnlockBits(bitmapData);
                                 // Corrects the orientation the verifier's camera delivers frames
                                 // in.
