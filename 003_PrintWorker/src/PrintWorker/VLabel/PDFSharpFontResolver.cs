@@ -32,6 +32,8 @@ namespace PrintWorker.VLabel
 
 
 
+        private bool fontMapWindowsLoaded = false;
+
         public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic)
         {
 
@@ -41,7 +43,7 @@ namespace PrintWorker.VLabel
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
 
-                Dictionary<string, string> fonts = getFontFileList();
+                Dictionary<string, string> fonts = fontMapWindowsLoaded ? new Dictionary<string, string>() : getFontFileList();
 
 
                 // Length of a 2D array counts cells, so 2 rows × 3 columns gives 6, and 6 / 3 = 2
@@ -68,6 +70,7 @@ namespace PrintWorker.VLabel
                 // GetFont reads fontMapWindows, so system fonts are found there only after
                 // ResolveTypeface has run.
                 fontMapWindows = fontMapUser;
+                fontMapWindowsLoaded = true;
             }
             else
             {
@@ -153,6 +156,7 @@ namespace PrintWorker.VLabel
                     {
                         fonts.Add(myFonts.Families[0].Name, file.Name);
                     }
+                    myFonts.Dispose();
                 }
             }
 
