@@ -224,16 +224,21 @@ namespace PrintWorker.Tests.PelleDor
             bin[14] = 1;
             bin[15] = 3;
             var client = new FWClient(Connect().ConnectionModule);
-            client.ParseBin(bin.Concat(data).ToArray());
             var steps = new List<string>();
             client.SwitchBootModeSuccessHandler = (s, c) => steps.Add("boot");
             client.UpdateProgressHandler = (s, percent) => steps.Add(percent + "%");
             client.SwitchAppModeSuccessHandler = (s, c) => steps.Add("app");
             client.UpdateFailedHandler = (s, c) => steps.Add("failed");
+            // A file whose header does not begin 00 01 is not burned.
+            client.ParseBin(new byte[48].Concat(data).ToArray());
             client.StartUpdate();
             client.ConstructUpdateQueue();
             client.StartUpdate();
-            Assert.Equal(new[] { "boot", "33%", "66%", "100%", "app" }, steps);
+            Assert.Null(device.FirmwareImage);
+            client.ParseBin(bin.Concat(data).ToArray());
+            client.ConstructUpdateQueue();
+            client.StartUpdate();
+            Assert.Equal(new[] { "boot", "failed", "33%", "66%", "100%", "app" }, steps);
             Assert.Equal(data, device.FirmwareImage);
             Assert.Equal("259", printer.GetFirmwareVersion());
         }
@@ -294,8 +299,7 @@ namespace PrintWorker.Tests.PelleDor
 
             public void PrintStart() => Success = null;
             public void PrintProgressUpdate(int progress) => Progress = progress;
-            // A failed job reports PrintOver(false) and then PrintOver(true); the first result stands.
-            public void PrintOver(bool success, Exception exception) => Success = Success ?? success;
+            public void PrintOver(bool success, Exception exception) => Success = success;
             public void PrintCanceled() { }
         }
     }
