@@ -14,10 +14,14 @@ namespace PrintWorker.Tests.Routes
     {
         static Dictionary<string, object> Map(string key, object value) => new Dictionary<string, object> { { key, value } };
 
-        static object Label(string sn) => new Dictionary<string, object>
+        static Dictionary<string, string> Serial(string name, string sn) => new Dictionary<string, string> { { "Operation name", name }, { "Result string", sn } };
+
+        /// <summary>A passed label whose serial operation read sn; with sn2, a second operation of the same key read that.</summary>
+        static object Label(string sn, string sn2 = null) => new Dictionary<string, object>
         {
             { "Result", true },
-            { "Cameras", Map("#00", Map("Operations", Map("#00", new Dictionary<string, string> { { "Operation name", "序号_SN" }, { "Result string", sn } }))) }
+            { "Cameras", Map("#00", Map("Operations", sn2 == null ? Map("#00", Serial("序号_SN", sn))
+                : new Dictionary<string, object> { { "#00", Serial("序号_SN", sn) }, { "#01", Serial("序号_SN$2", sn2) } })) }
         };
 
         static string Message => ProjectConfig.FormPW.frmHawk.Controls["lblMessage"].Text;
@@ -40,7 +44,7 @@ namespace PrintWorker.Tests.Routes
                 Assert.Contains("/register_callback", hawk.WaitFor("/Hawk/detection_result"));
                 Assert.Contains("/register_callback", hawk.WaitFor("/Hawk/detection_state"));
 
-                Assert.True(Call("/Hawk/detection_state", new { code = "detection_state", topic = "detection_state", data = new { code = 1, description = "就绪" } }).GetBool("ok"));
+                Assert.True(Call("/Hawk/detection_state", new { code = 0, topic = "detection_state", data = new { code = 1, description = "就绪" } }).GetBool("ok"));
                 Assert.False(InspectorHawk.DetectionPaused);
                 Assert.Equal("检测状态正常：就绪", Message);
 
@@ -51,6 +55,10 @@ namespace PrintWorker.Tests.Routes
                 Assert.Contains("\"result\":1", receiver.WaitFor(sn));
                 Call("/Hawk/detection_result", new { code = 0, topic = "detection_result", data = Label(sn) });
                 Assert.Contains("\"name\":\"sn\"", receiver.WaitFor("\"result\":-2"));
+                // Two serial operations of one label that read the same serial: one alert.
+                string twice = Guid.NewGuid().ToString("N");
+                Call("/Hawk/detection_result", new { code = 0, topic = "detection_result", data = Label(twice, twice) });
+                Assert.Contains("\"result\":-2", receiver.WaitFor(twice));
 
                 Assert.True(Call("/Hawk/reset_lights").GetBool("ok")); // no inspector_comm_port: the lights are left alone
                 Assert.True(Call("/Hawk/window_minimize").GetBool("ok"));
