@@ -107,7 +107,8 @@ namespace PrintWorker.Tests.Routes
         [Fact]
         public void BarTenderTempletJobPrintsThroughTheMonitor() => InProgram.Run(this, () => WithHttp(() =>
         {
-            foreach (var (route, data, rows) in new[] { ("/WebPrint/PrintBarTender", DATA, "B2,3 C3,4"), ("/LabelPrint/Print", "[{\"qty\":\"3\",\"code\":\"B2\"}],\"copies\":2", "B2,3 B2,3") })
+            foreach (var (route, data, rows) in new[] { ("/WebPrint/PrintBarTender", DATA, "B2,3 C3,4"), ("/LabelPrint/Print", "[{\"qty\":\"3\",\"code\":\"B2\"}],\"copies\":2", "B2,3 B2,3"),
+                ("/LabelPrint/Print", "[{\"qty\":\"3\",\"code\":\"B,2\"}],\"copies\":1", "\"B,2\",3") })
             {
                 string label = Label("btt", true);
                 string csv = Path.ChangeExtension(label, "csv");
@@ -117,6 +118,19 @@ namespace PrintWorker.Tests.Routes
                 Assert.Equal(("code,qty " + rows).Split(' '), File.ReadAllLines(csv));
                 Assert.True(Printed(job, 1));
             }
+
+            // A job that comes while the monitor still prints waits for a later tick.
+            object monitor = form.GetType().GetField("frmBtMonitor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            FieldInfo running = monitor.GetType().GetField("FLAG_RUNNING");
+            string waiting = Label("btt", true);
+            int last = LastJob();
+            running.SetValue(monitor, true);
+            Post("/WebPrint/PrintBarTender", "{\"printerName\":\"PDF\",\"diskBtw\":" + Json(waiting) + ",\"diskCsv\":" + Json(Path.ChangeExtension(waiting, "csv")) + ",\"data\":" + DATA + "}");
+            Tick("timerJobBT");
+            running.SetValue(monitor, false);
+            Tick("timerJobBT");
+            Assert.Equal("code,qty B2,3 C3,4".Split(' '), File.ReadAllLines(Path.ChangeExtension(waiting, "csv")));
+            Assert.True(Printed(last, 1));
         }));
 
         [Fact]
