@@ -68,6 +68,15 @@ namespace PrintWorker.Tests.Routes
             Bitmap bmp = Png(v.GetProperty("base64").GetString());
             Assert.Equal(new Size(472, 177), bmp.Size); // 40 x 15 mm at 300 dpi
             Assert.Equal("AB12", Scan(bmp));
+            // A rectangular (DMRE) size is drawn as a square symbol.
+            v = Post("/ElementBase64/Base64", new
+            {
+                dpiX = 300, dpiY = 300,
+                headString = "{\"name\":\"d1\",\"elementType\":\"barcode\",\"value\":\"HELLO-123\",\"scan\":\"HELLO-123\"}",
+                positionString = "{\"width\":15,\"height\":15,\"marginLeft\":1,\"marginTop\":1,\"marginRight\":1,\"marginBottom\":1}", frameString = "{}",
+                textString = "{\"name\":\"DejaVu Sans\",\"size\":8}", barcodeString = "{\"type\":\"DATA_MATRIX\",\"size\":\"dmre 8*48\"}"
+            });
+            Assert.Equal("HELLO-123", Scan(Png(v.GetProperty("base64").GetString())));
 
             JsonElement d = Post("/ElementGenerator/Base64", new
             {
@@ -79,6 +88,15 @@ namespace PrintWorker.Tests.Routes
             bmp = Png(d.GetProperty("base64").GetString());
             Assert.Equal(new Size(945, 354), bmp.Size); // drawn twice as large below 600 dpi
             Assert.Equal("AB12", Scan(bmp));
+            // A UPC without a value shows the sample code.
+            d = Post("/ElementGenerator/Base64", new
+            {
+                dpiX = 300, dpiY = 300, text = "", value = "",
+                headString = "{\"name\":\"u1\",\"elementType\":\"barcode\",\"barcodeType\":\"UPC\"}",
+                positionString = "{\"width\":40,\"height\":20}", frameString = "{}",
+                fontString = "{\"name\":\"DejaVu Sans\",\"size\":8}"
+            });
+            Assert.Equal("639382000393", Scan(Png(d.GetProperty("base64").GetString())));
         });
 
         [Fact]
