@@ -45,11 +45,11 @@ namespace PrintWorker.Tests.Browser
                         File.Delete(pdf);
                         string message = UtilJson.SerializeHashtable(new Hashtable {
                             { "action", "print" }, { "taskId", task }, { "printerName", ProjectConfig.ValdalioPrintToPDF }, { "copies", 1 },
-                            { "pageWidth", 60 }, { "pageHeight", 40 }, { "orientation", 1 },
+                            { "pageWidth", 60 }, { "pageHeight", 40 }, { "orientation", task == 3 ? 3 : 1 },
                             { "htmlString", "<!DOCTYPE html><html><body style=\"margin:0\"><div>标签 A-00" + task + "</div></body></html>" } });
                         // the reply comes once the print is done
                         Assert.Contains("\"result\": true", InProgram.Post("/WebPrint/PrintALabel", UtilJson.SerializeHashtable(new Hashtable { { "message", message } })));
-                        // Orientation 1 turns the 60 x 40 mm label: 40 x 60 mm, in points.
+                        // Orientations 1 and 3 turn the 60 x 40 mm label: 40 x 60 mm, in points.
                         double[] size = MediaBox(pdf);
                         Assert.InRange(size[0], 112, 114);
                         Assert.InRange(size[1], 168, 171);
