@@ -102,7 +102,10 @@ namespace PrintWorker.Tests.Routes
                 Assert.True(ProjectConfig.PrintStopped); // no other print until the verifier answers
                 byte[] report = Encoding.ASCII.GetBytes("<VII><LabelID>1</LabelID><VerificationResult>Pass</VerificationResult><VerificationReport><Label><Barcode ID=\"1\">"
                     + "<Symbology>Code128</Symbology><Data>AB12</Data><Grade>A</Grade><XPos>0</XPos><YPos>0</YPos></Barcode></Label></VerificationReport></VII>\n");
-                feedback.Result.GetStream().Write(report, 0, report.Length);
+                // it comes in two reads, split inside its closing tag
+                feedback.Result.GetStream().Write(report, 0, report.Length - 4);
+                Thread.Sleep(300);
+                feedback.Result.GetStream().Write(report, report.Length - 4, 4);
                 Until(() => { lock (commands) return commands.Count == 3; });
                 lock (commands) Assert.Equal(new[] {
                     "<VII Action=\"SetExecutionMode\"><Option>Async</Option></VII>", "<VII Action=\"SetVerifierMode\"><Option>2</Option></VII>",
