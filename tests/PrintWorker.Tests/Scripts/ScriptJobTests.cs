@@ -96,6 +96,9 @@ namespace PrintWorker.Tests.Scripts
             {
                 const string cv = "[{\"line\":\"Q:3x2=6\",\"stamp\":\"20240305\\n4\"},{\"line\":\"Q:5x2=10\",\"stamp\":\"20241231\\n1\"}]";
                 Assert.Equal(cv, Post("/LabelPrint/LocalGetCombineVariantData", new { type = "VLabel", content = Label, data = Rows }).GetProperty("cvData").GetString());
+                // a row without a date leaves the formatted date empty
+                Assert.Equal("[{\"line\":\"Q:3x2=6\",\"stamp\":\"\\n4\"}]", Post("/LabelPrint/LocalGetCombineVariantData",
+                    new { type = "VLabel", content = Label, data = "[[\"code\",\"qty\",\"day\"],[\"A-17\",\"3\",\"\"]]" }).GetProperty("cvData").GetString());
 
                 // 云端路由还把结果上传到 BradeNexSV（指向本机的监听）
                 var listener = new HttpListener();
