@@ -86,7 +86,9 @@ namespace PrintWorker.Tests.Routes
             File.Delete(pdf);
 
             r = Print("/LabelPrint/PrintVLabel", "PrintToImagePDF", new { fullname = Path.Combine(dir, "image.pdf") });
-            Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Convert.FromBase64String(r.GetProperty("base64")[0].GetString())));
+            string imagePdf = Encoding.ASCII.GetString(Convert.FromBase64String(r.GetProperty("base64")[0].GetString()));
+            Assert.StartsWith("%PDF", imagePdf);
+            Assert.EndsWith("%%EOF", imagePdf.TrimEnd());
             Assert.True(File.Exists(Path.Combine(dir, "image.pdf")));
 
             Assert.True(Print("/LabelPrint/PrintVLabel", "VALDALIO Image Desktop Writer", new { fullname = Path.Combine(dir, "desk.png") }).GetProperty("completed").GetBoolean());
