@@ -12,8 +12,8 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(Graphics g, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code39Writer code39Writer_byZ = new Code39Writer();
-			bool[] code = code39Writer_byZ.encode(barcode);
+			Code39Writer code39Writer = new Code39Writer();
+			bool[] code = code39Writer.encode(barcode);
 			Barcode1D.DrawLine(g, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
 
@@ -22,8 +22,8 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(XGraphics g, float dpi, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code39Writer code39Writer_byZ = new Code39Writer();
-			bool[] code = code39Writer_byZ.encode(barcode);
+			Code39Writer code39Writer = new Code39Writer();
+			bool[] code = code39Writer.encode(barcode);
 			Barcode1D.DrawLine(g, dpi, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
 	}

@@ -11,8 +11,8 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(Graphics g, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code93Writer code93Writer_byZ = new Code93Writer();
-			bool[] code = code93Writer_byZ.encode(barcode);
+			Code93Writer code93Writer = new Code93Writer();
+			bool[] code = code93Writer.encode(barcode);
 			Barcode1D.DrawLine(g, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
 		/// <summary>
@@ -20,8 +20,8 @@ namespace Dalreza.BradenexBarcode
 		/// </summary>
 		public new static void Draw(XGraphics g, float dpi, string barcode, int x, int y, int width, int height, System.Drawing.Color colorLine, System.Drawing.Color colorSpace, string textAlign, int minLineWidthPixel, int MF, bool meet)
 		{
-			Code93Writer code93Writer_byZ = new Code93Writer();
-			bool[] code = code93Writer_byZ.encode(barcode);
+			Code93Writer code93Writer = new Code93Writer();
+			bool[] code = code93Writer.encode(barcode);
 			Barcode1D.DrawLine(g, dpi, code, x, y, width, height, colorLine, colorSpace, textAlign, minLineWidthPixel, MF, meet);
 		}
 	}
