@@ -219,8 +219,6 @@ namespace PrintWorker.Cloud
                 {
                     ms1 = new MemoryStream();
                     bit.Save(ms1, ImageFormat.Jpeg);
-                    // GetBuffer returns the whole internal buffer, which can be longer than
-                    // Length, so trailing zero bytes may be included in the base64.
                     return "data:image/jpg;base64," + Convert.ToBase64String(ms1.ToArray());
                 }
                 else
