@@ -606,8 +606,7 @@ namespace Bradenex.VLabel
                 bmpCode.Save(ms, ImageFormat.Png);
                 bmpCode.Dispose();
                 ms.Position = 0;
-                XImage xImg = XImage.FromStream(ms);
-                g.DrawImage(xImg, new XRect(oData.X / dpi * 72, oData.Y / dpi * 72, oData.Width / dpi * 72, oData.Height / dpi * 72));
+                g.DrawImage(XImage.FromStream(ms), Barcode0D.GetPDFRect(oData, dpi));
             }
             //按区域显示
             if (!barcode.IsPureBarcode)
