@@ -894,15 +894,6 @@ namespace PrintWorker
                     Log.Error("登录网络共享目录失败");
                 }
             }
-
-            if (connectState(@"\\fileserver.example\Images\快速图片", "administrator", "<password>"))
-            {
-                Log.Info("登录网络共享目录成功");
-            }
-            else
-            {
-                Log.Error("登录网络共享目录失败");
-            }
         }
 
         public static bool connectState(string path, string userName, string passWord)

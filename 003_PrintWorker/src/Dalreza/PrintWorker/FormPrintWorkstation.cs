@@ -686,14 +686,6 @@ namespace Dalreza.PrintWorker
                     Log.Error("登录网络共享目录失败");
                 }
             }
-            if (connectState("\\\\share-host.example\\Images\\快速图片", "administrator", "SHARE_PASSWORD_PLACEHOLDER"))
-            {
-                Log.Info("登录网络共享目录成功");
-            }
-            else
-            {
-                Log.Error("登录网络共享目录失败");
-            }
         }
 
         /// <summary>
