@@ -533,7 +533,7 @@ namespace PelleDor.Printers {
                     case Diecut:
                     default:
                         CheckStatusBeforePrint(Diecut);
-                        CheckDiecutCount(copy, dtResponseClass.TotalLabel);
+                        CheckDiecutCount(copy * bitmaps.Length, dtResponseClass.TotalLabel);
                         await PrintDieCuttingBitmap(bitmaps, XOffset, YOffset, copy, copyCut, middleCut, lastCut);
                         break;
                 }

@@ -269,7 +269,9 @@ namespace PrintWorker.Tests.PelleDor
             device.MaterialType = 1;
             device.LabelsLeft = 1;
             await Assert.ThrowsAsync<LanrotorException>(() => p.Print(Label(out _), 0, 0, 0, 2, SplitLineEnum.None, false, false, true));
-            Assert.Equal(new[] { PrintingErrorEnum.CabinOpen, PrintingErrorEnum.MaterialLengthInsufficient, PrintingErrorEnum.MaterialCountInsufficient }, callbacks.Errors.ToArray());
+            device.LabelsLeft = 3; // two images, two copies: four labels
+            await Assert.ThrowsAsync<LanrotorException>(() => p.Print(new[] { Label(out _), Label(out _) }, 0, 0, 0, SplitLineEnum.None, 2, SplitLineEnum.None, false, false, false, true));
+            Assert.Equal(new[] { PrintingErrorEnum.CabinOpen, PrintingErrorEnum.MaterialLengthInsufficient, PrintingErrorEnum.MaterialCountInsufficient, PrintingErrorEnum.MaterialCountInsufficient }, callbacks.Errors.ToArray());
             Assert.Empty(device.Printed);
         }
 
