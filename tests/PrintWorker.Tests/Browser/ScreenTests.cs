@@ -161,7 +161,7 @@ namespace PrintWorker.Tests.Browser
             string dir = Path.Combine(InProgram.Folder, "pdf_test"), images = Path.Combine(dir, "images");
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
             Directory.CreateDirectory(images);
-            string a = Pdf(Path.Combine(dir, "a.pdf"), 2), b = Pdf(Path.Combine(dir, "b.pdf"), 1);
+            string a = Pdf(Path.Combine(dir, "a.pdf"), 4), b = Pdf(Path.Combine(dir, "b.pdf"), 1);
             var choices = new Queue<string>(new[] { a, images, "\"" + a + "\" \"" + b + "\"" });
             var form = new FormPrintPDF(null);
             using (Answer(w => w is CommonDialog ? choices.Dequeue() : null))
@@ -169,6 +169,8 @@ namespace PrintWorker.Tests.Browser
                 form.Show();
                 Click(form, "btnSelectFile");
                 ((CheckBox)form.Controls.Find("chkDistinct", true)[0]).Checked = false;
+                ((NumericUpDown)form.Controls.Find("nudStart", true)[0]).Value = 2; // pages 2 to 3
+                ((NumericUpDown)form.Controls.Find("nudFinal", true)[0]).Value = 3;
                 Click(form, "btnPrintToImage");
                 Click(form, "btnMerge");
             }
@@ -179,7 +181,7 @@ namespace PrintWorker.Tests.Browser
                 Assert.InRange(png.Width, 1415, 1418);
                 Assert.InRange(png.Height, 942, 945);
             }
-            Assert.Equal(3, PdfReader.Open(Path.Combine(dir, "MASO合并后的文件"), PdfDocumentOpenMode.Import).PageCount);
+            Assert.Equal(5, PdfReader.Open(Path.Combine(dir, "MASO合并后的文件"), PdfDocumentOpenMode.Import).PageCount);
         });
     }
 }

@@ -907,7 +907,7 @@ namespace PrintWorker.Cloud
                 HashMap hmRep = new HashMap();
                 // j stops at nudFinal pages counted from the start page, capped at the last page.
                 // Start 3 and final 5 on a 10-page file covers pages 3 to 7.
-                for (int i = (int)this.nudStart.Value - 1, limit = (int)this.nudFinal.Value, j = 0; ((j + i) < this.pdfDocument.PageCount) && j < limit; j++)
+                for (int i = (int)this.nudStart.Value - 1, limit = (int)this.nudFinal.Value - (int)this.nudStart.Value + 1, j = 0; ((j + i) < this.pdfDocument.PageCount) && j < limit; j++)
                 {
                     // 遍历所有页面
                     int k = j + i;
@@ -980,7 +980,7 @@ namespace PrintWorker.Cloud
                     width = (int)((s.Width / 72f) * DPI);
                     height = (int)(s.Height / 72f * DPI);
 
-                    for (int i = (int)this.nudStart.Value - 1, limit = (int)this.nudFinal.Value, j = 0; ((j + i) < this.pdfDocument.PageCount) && j < limit; j++)
+                    for (int i = (int)this.nudStart.Value - 1, limit = (int)this.nudFinal.Value - (int)this.nudStart.Value + 1, j = 0; ((j + i) < this.pdfDocument.PageCount) && j < limit; j++)
                     {
                         // 遍历所有页面
                         int k = j + i;
