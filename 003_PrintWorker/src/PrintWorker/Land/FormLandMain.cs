@@ -160,7 +160,8 @@ namespace PrintWorker.Land
                                 }
                             }));
                         }
-                        global::PrintWorker.VLabel.InspectorPX940.ClosePX940(); //清理PX940
+                        if (global::PrintWorker.Config.ProjectConfig.FLAG_SYSTEM_CLOSE)
+                            global::PrintWorker.VLabel.InspectorPX940.ClosePX940(); //清理PX940
                     }
                     catch (Exception ex)
                     {
