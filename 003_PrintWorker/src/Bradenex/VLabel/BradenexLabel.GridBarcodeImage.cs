@@ -410,16 +410,16 @@ namespace Bradenex.VLabel
             {
                 write.Format = BarcodeFormat.EAN_13;
                 // Values longer than 13 are cut to 13 digits, and values shorter than 12 are
-                // left-padded with zeros to 13. Values of 12 or 13 digits pass unchanged, so the
+                // left-padded with zeros to 12. Values of 12 or 13 digits pass unchanged, so the
                 // encoder can add or check the check digit. Example: "12345" becomes
-                // "0000000012345".
+                // "000000012345".
                 if (barcodeValue.Length > 13)
                 {
                     barcodeValue = barcodeValue.Substring(0, 13);
                 }
                 else if (barcodeValue.Length < 12)
                 {
-                    barcodeValue = barcodeValue.PadLeft(13, '0');
+                    barcodeValue = barcodeValue.PadLeft(12, '0');
                 }
             }
             else if (UtilString.Equals(barcodeType, "CODE_39"))
