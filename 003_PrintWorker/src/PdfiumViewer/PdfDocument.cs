@@ -162,6 +162,7 @@ namespace PdfiumViewer
                 {
                     e.Graphics.DrawImageUnscaled(bmp, 0, 0);
                 }
+                bmp.Dispose();
                 if (_printPageIndex < PageCount - 1)
                 {
                     e.HasMorePages = true;
@@ -400,8 +401,7 @@ namespace PdfiumViewer
         /// <returns></returns>
         public static PdfDocument Load(MemoryStream stream)
         {
-            byte[] fileContent = new byte[stream.Length];
-            stream.Read(fileContent, 0, fileContent.Length);
+            byte[] fileContent = stream.ToArray();
             return new PdfDocument(fileContent);
         }
 
