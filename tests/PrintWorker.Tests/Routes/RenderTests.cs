@@ -100,6 +100,16 @@ namespace PrintWorker.Tests.Routes
         });
 
         [Fact]
+        public void PdfPaperSizeIsSetOnEveryPageWhateverTheLengthOfItsCropBox() => InProgram.Run(this, () =>
+        {
+            string pdf = Path.Combine(InProgram.Folder, "crop.pdf");
+            File.WriteAllText(pdf, "A/CropBox [0 0 10 20]\n/MediaBox B/CropBox [0.0 0.0 100.25 20]\n/MediaBox C");
+            Bradenex.VLabel.UtilBradenexLabel.ModifyPdfPaperSize(pdf, 40, 30);
+            string box = "/CropBox [ 0.0 -65.039 113.386 20 ]\n"; // 40 x 30 mm, the top of the first box kept
+            Assert.Equal("A" + box + "/MediaBox B" + box + "/MediaBox C", File.ReadAllText(pdf));
+        });
+
+        [Fact]
         public void PrinterAndFontListsNameTheQueueTheVirtualPrintersAndTheFonts() => InProgram.Run(this, () =>
         {
             InProgram.StartHttp();

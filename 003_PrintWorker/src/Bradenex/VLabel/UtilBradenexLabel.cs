@@ -9,6 +9,7 @@ using BradeNex.Framework.Misc;
 using BradeNex.Framework.Util;
 using PdfiumViewer;
 using System.Collections.Generic;
+using System.Linq;
 using NPOI.OpenXmlFormats.Dml.WordProcessing;
 
 namespace Bradenex.VLabel
@@ -167,7 +168,8 @@ namespace Bradenex.VLabel
             var fileBytes = File.ReadAllBytes(fullpath);
             byte[] replaceBytes = null;
             List<int> indexs = new List<int>();
-            int tk = 0, len = 0, df = 0;
+            List<int> ends = new List<int>();
+            int tk = 0, len = 0;
             int index = 0, startX = 0;
 
             start = IndexOf(fileBytes, CropBox, 0);
@@ -183,6 +185,7 @@ namespace Bradenex.VLabel
                 if (start < 0 || start >= end) break;
 
                 indexs.Add(start);
+                ends.Add(end);
 
                 if (replaceBytes == null)
                 {
@@ -193,28 +196,24 @@ namespace Bradenex.VLabel
                     var cropBox = ParseCropBox(strContent, paperWidth, paperHeight) + skey;
                     replaceBytes = Encoding.Default.GetBytes(cropBox);
                     len = replaceBytes.Length;
-                    // df is how much longer or shorter each replaced span is; every span after it
-                    // in the output shifts by that much per earlier replacement.
-                    df = len - tk;
                 }
 
                 index = end + MediaBox.Length;
             }
 
-            // All spans get the same replacement, sized from the first one, so a different length
-            // in a later span would misplace the bytes.
-            byte[] targetBytes = new byte[fileBytes.Length + indexs.Count * df];
+            // All spans get the same replacement, built from the first one; each span is cut at its
+            // own end.
+            byte[] targetBytes = new byte[fileBytes.Length + indexs.Count * len - ends.Select((e, n) => e - indexs[n]).Sum()];
             index = 0;
             for (int n = 0; n < indexs.Count; n++)
             {
                 Array.Copy(fileBytes, index, targetBytes, startX, indexs[n] - index);
-                startX = indexs[n] + n * df;
+                startX += indexs[n] - index;
                 Array.Copy(replaceBytes, 0, targetBytes, startX, len);
-                index = indexs[n] + tk;
-                startX = index + (n + 1) * df;
+                index = ends[n];
+                startX += len;
             }
 
-            startX = index + df * indexs.Count;
             Array.Copy(fileBytes, index, targetBytes, startX, targetBytes.Length - startX);
 
             if (UtilString.IsEmpty(fullpathSaveAS)) fullpathSaveAS = fullpath;
