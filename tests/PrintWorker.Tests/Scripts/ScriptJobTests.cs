@@ -86,6 +86,9 @@ namespace PrintWorker.Tests.Scripts
                 JsonElement r = Post("/EmbeddedPrint/Print", new { printerName = "VALDALIO_BASE64", timeout = 200, content = Label.Replace("\"stamp\"}", "\"nope\"}"), data = Rows });
                 Assert.False(r.GetProperty("ok").GetBoolean());
                 Assert.Contains("Element refers to a variable (nope) that does not exist", r.GetProperty("error").GetString());
+                // ripe data that is no JSON
+                r = Post("/LabelPrint/PrintVLabel", new { printerName = "VALDALIO_BASE64", type = "VLabel", content = Label, data = "[{", dataIsRaw = false });
+                Assert.False(r.GetProperty("ok").GetBoolean());
             }));
         }
 

@@ -241,6 +241,7 @@ namespace PrintWorker.Job
                 {
                     Log.Error(e);
                     Log.Info(value);
+                    throw;
                 }
             }
         }
