@@ -66,6 +66,28 @@ namespace PrintWorker.Tests.Routes
             }
         });
     
+        [Fact]
+        public void InspectorReceiverGoesOnAfterAMessageWithoutAResult() => InProgram.Run(this, () =>
+        {
+            var camera = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); // the inspector's server
+            camera.Start();
+            Assert.Equal("127.0.0.1", ProjectConfig.INSPECTOR_SERVER_IP); // read first, as the program does: it opens config.ini
+            ProjectConfig.INSPECTOR_SERVER_PORT = ((System.Net.IPEndPoint)camera.LocalEndpoint).Port.ToString();
+            var results = new System.Collections.Concurrent.BlockingCollection<Inspector.InspectorResult>();
+            Assert.True(Inspector.Restart());
+            Inspector.Printing = true;
+            Inspector.onReceivedInspectorData += (result, ht) => results.Add(result);
+            using (var client = camera.AcceptTcpClient())
+            {
+                byte[] messages = System.Text.Encoding.UTF8.GetBytes("{\"Cameras\":{}}" + System.Text.Json.JsonSerializer.Serialize(Label("A1")));
+                client.GetStream().Write(messages, 0, messages.Length);
+                Assert.True(results.TryTake(out var first, 5000));
+                Assert.True(results.TryTake(out var second, 5000));
+                Assert.Equal((Inspector.InspectorResult.NormalAlert, Inspector.InspectorResult.OK), (first, second));
+            }
+            camera.Stop();
+        });
+
         [V8Fact]
         public void PrintOneFetchesTheRowFromTheServerAndPrintsIt() => InProgram.Run(this, () =>
         {

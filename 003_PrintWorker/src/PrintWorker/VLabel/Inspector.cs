@@ -174,16 +174,15 @@ namespace PrintWorker.VLabel
                         Log.Info("接收到数据：" + receivedText);
 
                         Hashtable ht2 = new Hashtable();
-                        // A missing or non-boolean Result throws here, and the outer catch ends
-                        // the thread.
-                        if (bool.Parse(((Hashtable)ht)["Result"].ToString()))
+                        // A missing or non-boolean Result counts as a failure.
+                        if (ht.GetBool("Result", false))
                         {
                             _result = InspectorResult.OK;
 
                             // Only camera #00 is read.
-                            HashMap jobj_cameras = UtilJson.DeserializeToHashMap(((Hashtable)ht)["Cameras"].ToString());
-                            HashMap jobj_camera = UtilJson.DeserializeToHashMap(((Hashtable)jobj_cameras)["#00"].ToString());
-                            HashMap jobj_operations = UtilJson.DeserializeToHashMap(((Hashtable)jobj_camera)["Operations"].ToString());
+                            HashMap jobj_cameras = UtilJson.DeserializeToHashMap(ht.GetString("Cameras", "{}"));
+                            HashMap jobj_camera = UtilJson.DeserializeToHashMap(jobj_cameras.GetString("#00", "{}"));
+                            HashMap jobj_operations = UtilJson.DeserializeToHashMap(jobj_camera.GetString("Operations", "{}"));
 
                             List<string> lstAll = new List<string>();
 
