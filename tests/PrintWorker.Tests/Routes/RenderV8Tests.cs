@@ -105,6 +105,14 @@ namespace PrintWorker.Tests.Routes
             File.Delete(vector);
             Print("/LabelPrint/PrintVLabel", "码尚PDF(测试)");
             Assert.Contains("/FontFile2", File.ReadAllText(WaitFile(vector)));
+            // a mirrored text, aligned left, lies at the right of its box
+            File.Delete(vector);
+            Print("/LabelPrint/PrintVLabel", "码尚PDF(测试)", null, Elements.Replace("\"size\":12,", "\"size\":12,\"mirror\":true,\"textAlign\":\"left\","));
+            using (Bitmap page = PdfiumViewer.PdfDocument.Load(WaitFile(vector)).Render(0, 203, 203, PdfiumViewer.PdfRenderFlags.None))
+            {
+                Func<int, int, bool> ink = (x0, x1) => Enumerable.Range(x0, x1 - x0).Any(x => Enumerable.Range(0, 80).Any(y => page.GetPixel(x, y).A > 0 && page.GetPixel(x, y).R < 128));
+                Assert.True(ink(250, 320) && !ink(0, 100));
+            }
         });
 
         [V8Fact]

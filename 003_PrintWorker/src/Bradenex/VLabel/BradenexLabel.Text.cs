@@ -348,6 +348,13 @@ namespace Bradenex.VLabel
             // The PDF box starts at the origin and its size is the element size in millimetres
             // converted to PDF points.
             PdfSharp.Drawing.XRect rect = new PdfSharp.Drawing.XRect(0, 0, GetPDFPoint(position.Width), GetPDFPoint(position.Height));
+            PdfSharp.Drawing.XGraphicsState mirrorState = null;
+            if (elText.Mirror)
+            {
+                // The text is drawn flipped about the box's vertical centre line.
+                mirrorState = gOri.Save();
+                gOri.ScaleAtTransform(-1, 1, new PdfSharp.Drawing.XPoint(rect.Width / 2, 0));
+            }
             PdfSharp.Drawing.XStringFormat format = new PdfSharp.Drawing.XStringFormat();
             format.Alignment = (PdfSharp.Drawing.XStringAlignment)elText.Format.Alignment;
             format.LineAlignment = (PdfSharp.Drawing.XLineAlignment)elText.Format.LineAlignment;
@@ -485,10 +492,9 @@ namespace Bradenex.VLabel
                 gOri.ScaleTransform(1 / scaleX, 1 / scaleY);
             }
 
-            if (elText.Mirror && bitMirror != null)
+            if (mirrorState != null)
             {
-                //旋转图片
-                bitMirror.RotateFlip(RotateFlipType.RotateNoneFlipX);
+                gOri.Restore(mirrorState);
             }
             g.Dispose();
             bitMirror.Dispose();
