@@ -79,7 +79,9 @@ namespace PrintWorker.Tests.Routes
             Inspector.onReceivedInspectorData += (result, ht) => results.Add(result);
             using (var client = camera.AcceptTcpClient())
             {
-                byte[] messages = System.Text.Encoding.UTF8.GetBytes("{\"Cameras\":{}}" + System.Text.Json.JsonSerializer.Serialize(Label("A1")));
+                // A message without Result, then a label whose two serial operations have one name.
+                var twice = Map("Operations", new Dictionary<string, object> { { "#00", Serial("序号_SN", "A1") }, { "#01", Serial("序号_SN", "A2") } });
+                byte[] messages = System.Text.Encoding.UTF8.GetBytes("{\"Cameras\":{}}" + System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, object> { { "Result", true }, { "Cameras", Map("#00", twice) } }));
                 client.GetStream().Write(messages, 0, messages.Length);
                 Assert.True(results.TryTake(out var first, 5000));
                 Assert.True(results.TryTake(out var second, 5000));

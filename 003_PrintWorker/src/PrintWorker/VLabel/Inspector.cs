@@ -251,10 +251,9 @@ namespace PrintWorker.VLabel
                                                 hsKeysUse.Add(code);
                                             }
 
-                                            // Reported even when duplicate. Two operations with
-                                            // the same key in one message make Hashtable.Add
-                                            // throw, which ends the receive thread.
-                                            ht2.Add(keyUse, code);
+                                            // Reported even when duplicate. Of two operations with
+                                            // the same key in one message, the last is reported.
+                                            ht2[keyUse] = code;
                                         }
                                         else if (key.ToLower().StartsWith("ocr_"))
                                         {
