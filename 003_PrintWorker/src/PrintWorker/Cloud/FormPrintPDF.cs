@@ -905,8 +905,8 @@ namespace PrintWorker.Cloud
             {
                 // 去重处理
                 HashMap hmRep = new HashMap();
-                // j stops at nudFinal pages counted from the start page, capped at the last page.
-                // Start 3 and final 5 on a 10-page file covers pages 3 to 7.
+                // j runs from the start page to the final page, capped at the last page.
+                // Start 3 and final 5 on a 10-page file covers pages 3 to 5.
                 for (int i = (int)this.nudStart.Value - 1, limit = (int)this.nudFinal.Value - (int)this.nudStart.Value + 1, j = 0; ((j + i) < this.pdfDocument.PageCount) && j < limit; j++)
                 {
                     // 遍历所有页面
